@@ -1,0 +1,14 @@
+namespace Pathos
+{
+    public enum Ammunition
+    {
+        Arrow,
+        Dart,
+        Bolt,
+        Pellet,
+        Bullet,
+        Shell,
+        Rocket,
+        Grenade,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Pathos
+{
+    public enum AssetOperation
+    {
+        Lock,
+        Unlock,
+        Untrap,
+        Kick,
+    }
+}

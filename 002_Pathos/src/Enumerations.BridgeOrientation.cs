@@ -1,0 +1,8 @@
+namespace Pathos
+{
+    public enum BridgeOrientation
+    {
+        Horizontal,
+        Vertical,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Pathos
+{
+    public enum ConditionType
+    {
+        TurnedHostile,
+        TurnedFriendly,
+        Killed,
+    }
+}

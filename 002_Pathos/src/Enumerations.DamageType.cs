@@ -1,0 +1,9 @@
+namespace Pathos
+{
+    public enum DamageType
+    {
+        Bludgeon,
+        Pierce,
+        Slash
+    }
+}

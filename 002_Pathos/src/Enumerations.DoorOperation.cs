@@ -1,0 +1,12 @@
+namespace Pathos
+{
+    public enum DoorOperation
+    {
+        Open,
+        Close,
+        Lock,
+        Unlock,
+        PickLock,
+        Kick
+    }
+}

@@ -1,0 +1,10 @@
+namespace Pathos
+{
+    public enum DoorState
+    {
+        Open,
+        Closed,
+        Locked,
+        Broken
+    }
+}

@@ -1,0 +1,11 @@
+namespace Pathos
+{
+    public enum EquipAction
+    {
+        Wield,
+        Wear,
+        Ready,
+        Employ,
+        Purse
+    }
+}

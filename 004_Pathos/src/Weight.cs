@@ -38,9 +38,7 @@ namespace Pathos
         public static Weight FromUnits(long Units) => new Weight(Units);
         public static Weight FromPounds(int Pounds)
         {
-            // Pounds * 100 is int arithmetic, so it wraps before clamping once the input goes
-            // above about 21 million pounds.
-            return new Weight(Pounds * 100);
+            return new Weight(Pounds * 100L);
         }
 
         #region Operators

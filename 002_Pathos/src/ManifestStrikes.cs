@@ -1,0 +1,15 @@
+namespace Pathos
+{
+    /// <summary>
+    /// Register of strikes for this manifest, built by reflection.
+    /// </summary>
+    public sealed class ManifestStrikes : ManifestRegister<StrikeEditor, Strike>
+    {
+        private ManifestStrikes()
+        {
+        }
+        private ManifestStrikes(Manifest Manifest) : base(Manifest)
+        {
+        }
+    }
+}

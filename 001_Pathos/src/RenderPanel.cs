@@ -1,6 +1,6 @@
 namespace Pathos
 {
-    internal sealed class RenderPanel
+    internal sealed partial class RenderPanel
     {
         private CustomPanel Base;
         private Inv.Render Render;

@@ -4,7 +4,7 @@ using Inv;
 
 namespace Pathos
 {
-  public sealed class Actor
+  public sealed partial class Actor
   {
     private Actor() { }
     internal Actor(Player Player)

@@ -4,7 +4,7 @@ using Inv.Support;
 
 namespace Pathos
 {
-    public sealed class Asset
+    public sealed partial class Asset
     {
         internal Asset(Item Item, Sanctity Sanctity, int? OverrideQuantity, Character Character)
         {

@@ -14,7 +14,7 @@ internal sealed class AttackResult
     /// Rolls the dice once, or twice on a critical, then adds the bonus; the result is never below
     /// 1, so a 1d4 roll of 2 with a bonus of -5 still deals 1.
     /// </summary>
-    public int Damage(Dice Dice, int Bonus)
+    public int Damage(Dice Dice, int Bonus = 0)
     {
         var Damage = RandomSupport.Roll(Dice);
         if (Critical)

@@ -15,5 +15,6 @@ namespace Pathos
         Mimic,
         Attack,
         Telekinesis,
+        None,
     }
 }

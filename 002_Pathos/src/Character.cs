@@ -5,7 +5,7 @@ namespace Pathos
     using System.Linq;
     using Inv.Support;
 
-    public sealed class Character
+    public sealed partial class Character
     {
         internal bool TeleportFatigued;
         internal bool TemporarilyAddled;

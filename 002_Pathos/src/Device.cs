@@ -8,7 +8,7 @@ namespace Pathos
   /// <summary>
   /// A trap kind; most behaviour is opt-in through nullable references and empty collections.
   /// </summary>
-  public sealed class Device : ManifestRecord
+  public sealed partial class Device : ManifestRecord
   {
     public string Name { get; internal set; }
     public string Description { get; internal set; }

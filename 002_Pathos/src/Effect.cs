@@ -746,7 +746,7 @@ public sealed class DetectEffect : Effect
     public bool RevealTraps { get; internal set; }
 }
 
-public sealed class StealItemEffect : Effect
+public sealed partial class StealItemEffect : Effect
 {
     internal StealItemEffect()
     {

@@ -497,7 +497,7 @@ namespace Pathos
             var TargetSquare = Interaction.TargetSquare;
             if (TargetSquare != null)
             {
-                var Delay = SourceCharacter != null ? GetActionDelay(SourceCharacter) : Delay.HalfSecond;
+                var Delay = SourceCharacter != null ? GetActionDelay(SourceCharacter) : Pathos.Delay.HalfSecond;
 
                 var TargetActor = TargetSquare.Character;
                 if (TargetActor != null)

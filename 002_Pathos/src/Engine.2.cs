@@ -7,7 +7,7 @@ namespace Pathos
 {
   internal sealed partial class Engine
   {
-    internal void KillCharacter(Character Attacker, Character Defender, string Cause)
+    internal void KillCharacter(Character Attacker, Character Defender, string Cause = null)
     {
       if (Defender.Deceased || Defender.Square == null)
         return;
@@ -1026,7 +1026,7 @@ namespace Pathos
         Journal.DenyService(PlayerCharacter, Service);
       }
     }
-    internal void ApplyStrike(Interaction Interaction, Delay Delay, Strike Strike, int Audibility, IEnumerable<Effect> Effects, bool Terminates)
+    internal void ApplyStrike(Interaction Interaction, Delay Delay, Strike Strike, int Audibility, IEnumerable<Effect> Effects, bool Terminates = false)
     {
       var TargetSquare = Interaction.TargetSquare;
 
@@ -1037,7 +1037,7 @@ namespace Pathos
 
       ApplyArea(Interaction, Effects, Terminates);
     }
-    internal void ApplyExplosion(Interaction Interaction, Delay Delay, Explosion Explosion, int Audibility, IEnumerable<Effect> Effects, bool Terminates)
+    internal void ApplyExplosion(Interaction Interaction, Delay Delay, Explosion Explosion, int Audibility, IEnumerable<Effect> Effects, bool Terminates = false)
     {
       var SourceCharacter = Interaction.SourceCharacter;
       var SourceSquare = Interaction.SourceSquare;

@@ -99,7 +99,7 @@ namespace Pathos
         /// Nothing changes between two actors, and a defender that is itself an actor is only
         /// interrupted.
         /// </summary>
-        internal void MakeHostile(Character Attacker, Character Defender, bool Accidental)
+        internal void MakeHostile(Character Attacker, Character Defender, bool Accidental = false)
         {
             var AttackerIsActor = IsActor(Attacker);
             var DefenderIsActor = IsActor(Defender);
@@ -171,7 +171,7 @@ namespace Pathos
             if (Defender != null)
                 RevealCharacter(Defender);
         }
-        internal void MakeHostile(Interaction Interaction, bool Accidental)
+        internal void MakeHostile(Interaction Interaction, bool Accidental = false)
         {
             MakeHostile(Interaction.SourceCharacter, Interaction.TargetCharacter, Accidental);
         }
@@ -200,7 +200,7 @@ namespace Pathos
                 if (!GetPropertySet(TransientCharacter).Contains(Property) || TransientCharacter.HasTransient(Property))
                 {
                     // The roll is scaled by ten, so a roll of 3 gives 30 turns.
-                    var Delay = Delay.FromTurns(RandomSupport.Roll(DurationDice) * 10);
+                    var Delay = Pathos.Delay.FromTurns(RandomSupport.Roll(DurationDice) * 10);
 
                     ExtendTransient(Extender, TransientCharacter, Property, Delay);
                 }
@@ -474,7 +474,7 @@ namespace Pathos
         }
         internal AttackResult AttackRoll(int AttackClass, int DefenceClass, Qualification Qualification)
         {
-            return AttackCheck(RandomSupport.Roll(DiceExtension.d20()), AttackClass, DefenceClass, Qualification);
+            return AttackCheck(RandomSupport.Roll(1.d20()), AttackClass, DefenceClass, Qualification);
         }
         /// <summary>
         /// Full resistance of 100 or more gives zero damage. A weakness doubles damage before

@@ -1,5 +1,4 @@
 using Inv.Support;
-using PathosLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +20,7 @@ namespace Pathos
 
             // Each positive rank is spent converting the asset to its upgrade item, one link of
             // the chain per rank, until the chain ends or the ranks run out.
+            Item FindEnchantmentUpgradeItem() => Manifest.Items.List.FirstOrDefault(I => I.DowngradeItem == EnchantAsset.Item); // the item that downgrades to this one.
             var UpgradeItem = FindEnchantmentUpgradeItem();
             while (UpgradeItem != null && Adjustment > Modifier.Zero)
             {
@@ -734,7 +734,7 @@ namespace Pathos
                         ApplyLevel(SubLocality);
                 }
             }
-            void ApplyWorld(PathosLibrary.World World)
+            void ApplyWorld(World World)
             {
                 if (World != null)
                 {

@@ -1,5 +1,4 @@
 using Inv.Support;
-using PathosLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Inv.Support;
-using Pathos.Library;
 
 namespace Pathos
 {

@@ -533,7 +533,7 @@ namespace Pathos
                     {
                       ActorInterrupt(MapCharacter);
 
-                      ExtendTransient(null, MapCharacter, Bout, DiceExtension.d20() + 5);
+                      ExtendTransient(null, MapCharacter, Bout, 1.d20() + 5);
 
                       Result = true;
                     }

@@ -4,5 +4,6 @@ namespace Pathos
     {
         Horizontal,
         Vertical,
+        Auto,
     }
 }

@@ -3,7 +3,7 @@ namespace Pathos
   /// <summary>
   /// Container and Surplus exist only while the feature has storage or a workbench.
   /// </summary>
-  public sealed class Fixture
+  public sealed partial class Fixture
   {
     private Fixture()
     {

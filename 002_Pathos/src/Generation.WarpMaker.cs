@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Inv.Support;
-using Pathos.Library;
 
 namespace Pathos
 {

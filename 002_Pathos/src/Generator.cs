@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace Pathos
 {
-    public sealed class Generator
+    public sealed partial class Generator
     {
         internal readonly Engine Engine;
         private readonly Probability<StockCheck> StockCheckProbability;
@@ -199,9 +199,9 @@ namespace Pathos
             Square.SetWall(new Wall(Barrier, Segment, Structure));
         }
 
-        public void PlaceSolidWall(Square Square, Barrier Barrier, WallSegment Segment) => PlaceWall(Square, Barrier, WallStructure.Solid, Segment);
+        public void PlaceSolidWall(Square Square, Barrier Barrier, WallSegment Segment = WallSegment.Auto) => PlaceWall(Square, Barrier, WallStructure.Solid, Segment);
         public void PlaceIllusionaryWall(Square Square, Barrier Barrier, WallSegment Segment) => PlaceWall(Square, Barrier, WallStructure.Illusionary, Segment);
-        public void PlacePermanentWall(Square Square, Barrier Barrier, WallSegment Segment) => PlaceWall(Square, Barrier, WallStructure.Permanent, Segment);
+        public void PlacePermanentWall(Square Square, Barrier Barrier, WallSegment Segment = WallSegment.Auto) => PlaceWall(Square, Barrier, WallStructure.Permanent, Segment);
 
         public void RemoveWall(Square Square)
         {
@@ -362,7 +362,7 @@ namespace Pathos
             if (Device != null)
                 PlaceTrap(Square, Device, Revealed);
         }
-        public void PlaceTrap(Square Square, Device Device, bool Revealed, int? Triggered = null)
+        public void PlaceTrap(Square Square, Device Device, bool Revealed = false, int? Triggered = null)
         {
             Inv.Assert.CheckNotNull(Square, nameof(Square));
             Inv.Assert.CheckNotNull(Device, nameof(Device));
@@ -548,7 +548,7 @@ namespace Pathos
                 PlaceFloor(Square, Ground);
             }
         }
-        public Boulder PlaceBoulder(Square Square, Block Block, bool IsRigid, bool PreventPrisoner = false, Entity PrisonerEntity = null, Character PrisonerCharacter = null)
+        public Boulder PlaceBoulder(Square Square, Block Block, bool IsRigid = false, bool PreventPrisoner = false, Entity PrisonerEntity = null, Character PrisonerCharacter = null)
         {
             Inv.Assert.CheckNotNull(Square, nameof(Square));
             Inv.Assert.Check(Square.Wall == null, "Cannot place a boulder on a wall.");
@@ -1315,7 +1315,7 @@ namespace Pathos
         {
             return RandomEntity(MinimumDifficulty(Square), MaximumDifficulty(Square), E => KindList.Contains(E.Kind), ExceptExtinct: true);
         }
-        public Entity RandomEntity(int MinimumDifficulty, int MaximumDifficulty, Func<Entity, bool> FilterFunc, bool ExceptExtinct = true)
+        public Entity RandomEntity(int MinimumDifficulty, int MaximumDifficulty, Func<Entity, bool> FilterFunc, bool ExceptExtinct = true, bool PreferCommon = false)
         {
             var EntityQuery = Manifest.Entities.List.Where(E => E.IsEncounter && E.Frequency > 0 && E.Difficulty >= MinimumDifficulty && E.Difficulty <= MaximumDifficulty && (FilterFunc == null || FilterFunc(E)));
 
@@ -1324,7 +1324,7 @@ namespace Pathos
 
             // The weight is difficulty squared plus frequency, so harder entities within the range
             // are much more likely. Example: difficulty 5 with frequency 3 gives a weight of 28.
-            return ProbabilitySupport.ToProbability(EntityQuery, E => E.Difficulty * E.Difficulty + E.Frequency).GetRandomOrNull();
+            return ProbabilitySupport.ToProbability(EntityQuery, E => PreferCommon ? E.Frequency : E.Difficulty * E.Difficulty + E.Frequency).GetRandomOrNull();
         }
 
         public Horde RandomHorde(int MinimumDifficulty, int MaximumDifficulty)

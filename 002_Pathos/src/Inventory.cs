@@ -8,7 +8,7 @@ namespace Pathos
   /// Holds one character's items in two places: a carried stash and an equipment array indexed by
   /// slot.
   /// </summary>
-  public sealed class Inventory
+  public sealed partial class Inventory
   {
     internal Inventory()
     {

@@ -3,7 +3,7 @@ using Inv;
 
 namespace Pathos
 {
-  public sealed class Level
+  public sealed partial class Level
   {
     private Level() { }
     internal Level(Site Site, int Index, Map Map)

@@ -11,5 +11,17 @@ namespace Pathos
         private ManifestCompanions(Manifest Manifest) : base(Manifest)
         {
         }
+
+        /// <summary>
+        /// The eggs a companion may hatch from when a hero's pet names no entity.
+        /// </summary>
+        public IReadOnlyList<Egg> Eggs { get; private set; } = Array.Empty<Egg>();
+
+        public void SetEggs(params Egg[] EggArray)
+        {
+            Manifest.CheckFinal();
+
+            this.Eggs = EggArray;
+        }
     }
 }

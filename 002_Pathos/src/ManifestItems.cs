@@ -11,5 +11,19 @@ namespace Pathos
         private ManifestItems(Manifest Manifest) : base(Manifest)
         {
         }
+
+        /// <summary>
+        /// The items that stand in for others when their skill is abolished.
+        /// </summary>
+        public IReadOnlyList<AbolitionReplacement> AbolitionReplacements => AbolitionReplacementList;
+
+        public void AddAbolitionReplacement(Item AbolitionItem, Item ReplacementItem)
+        {
+            Manifest.CheckFinal();
+
+            AbolitionReplacementList.Add(new AbolitionReplacement(AbolitionItem, ReplacementItem));
+        }
+
+        private readonly Inv.DistinctList<AbolitionReplacement> AbolitionReplacementList = new Inv.DistinctList<AbolitionReplacement>();
     }
 }

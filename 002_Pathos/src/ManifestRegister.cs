@@ -17,14 +17,13 @@ namespace Pathos
         {
             this.Manifest = Manifest;
             this.RecordList = new Inv.DistinctList<TRecord>();
-            this.Editor = new TEditor { Manifest = Manifest, AddRecord = Add };
+            this.Editor = new TEditor { AddRecord = Add };
         }
 
         public TEditor Editor { get; }
         public IReadOnlyList<TRecord> List => RecordList;
         public TRecord First => RecordList.Count > 0 ? RecordList[0] : null;
         public TRecord Last => RecordList.Count > 0 ? RecordList[RecordList.Count - 1] : null;
-        public TRecord this[int Index] => RecordList[Index];
 
         protected readonly Manifest Manifest;
 
@@ -34,7 +33,7 @@ namespace Pathos
 
             // Records keep their constructors private; the index is the next position.
             var Record = (TRecord)Activator.CreateInstance(typeof(TRecord), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new object[] { RecordList.Count }, null);
-            Action?.Invoke(Record);
+            Action(Record);
             RecordList.Add(Record);
             return Record;
         }
@@ -49,7 +48,6 @@ namespace Pathos
     public abstract class ManifestEditor<TRecord>
         where TRecord : ManifestRecord
     {
-        internal Manifest Manifest { get; set; }
         internal Func<Action<TRecord>, TRecord> AddRecord { get; set; }
 
         protected TRecord New(Action<TRecord> Action) => AddRecord(Action);

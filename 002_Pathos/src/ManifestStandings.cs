@@ -11,5 +11,11 @@ namespace Pathos
         private ManifestStandings(Manifest Manifest) : base(Manifest)
         {
         }
+
+        /// <summary>
+        /// Assumes thresholds descend in register order; the first threshold met wins, and scores
+        /// below all fall to Last.
+        /// </summary>
+        internal Standing Find(int KarmaScore) => List.FirstOrDefault(S => KarmaScore >= S.Threshold) ?? Last;
     }
 }

@@ -10,7 +10,7 @@ namespace Pathos
     /// Holds a square grid plus the zones and areas laid over it. The characters on the map are
     /// tracked in a set, with an array snapshot cached for iteration.
     /// </summary>
-    public sealed class Map
+    public sealed partial class Map
     {
         internal Map(string Name, int Width, int Height)
             : this()
@@ -941,7 +941,7 @@ namespace Pathos
     /// <summary>
     /// A set of squares with a cached bounding box. Each square belongs to at most one zone.
     /// </summary>
-    public sealed class Zone
+    public sealed partial class Zone
     {
         private Zone()
         {

@@ -4,7 +4,7 @@ using Inv;
 
 namespace Pathos
 {
-  public sealed class Player
+  public sealed partial class Player
   {
     private Player() { }
     internal Player(Adventure Adventure, string Identity, string Handle)

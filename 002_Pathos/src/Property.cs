@@ -9,7 +9,7 @@ namespace Pathos
   /// A character trait or status; most derived flags read true when a value differs from its
   /// neutral default.
   /// </summary>
-  public sealed class Property : ManifestRecord
+  public sealed partial class Property : ManifestRecord
   {
     public string Name { get; internal set; }
     public string Description { get; internal set; }

@@ -6,7 +6,7 @@ namespace Pathos
 	/// A trainable skill; the armour fields tune speed penalties and the dexterity cap for wearing
 	/// armour in this skill.
 	/// </summary>
-	public sealed class Skill : ManifestRecord
+	public sealed partial class Skill : ManifestRecord
 	{
 		private Skill()
 		{

@@ -127,7 +127,7 @@ namespace Pathos
 		public override string ToString() => $"{Race}/{Gender}={Glyph}";
 	}
 
-	public sealed class Class : ManifestRecord
+	public sealed partial class Class : ManifestRecord
 	{
 		private Class()
 		{

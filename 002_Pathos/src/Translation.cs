@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace Pathos
 {
-  internal static class Translation
+  internal static partial class Translation
   {
     static Translation()
     {
@@ -843,6 +843,6 @@ namespace Pathos
       }
     }
 
-    private readonly DistinctList<string> ArgumentList;
+    private readonly Inv.DistinctList<string> ArgumentList;
   }
 }

@@ -8,7 +8,7 @@ namespace Pathos
   /// Everything placed in one game's world. Name matching differs between the lists, so check each
   /// Add method's rule.
   /// </summary>
-  public sealed class World
+  public sealed partial class World
   {
     internal World()
     {

@@ -6,7 +6,7 @@ namespace Pathos
     /// <summary>
     /// Represents the ratio between Base and Range.
     /// </summary>
-    public readonly struct Chance
+    public readonly partial struct Chance
     {
         public readonly int Base;
         public readonly int Range;

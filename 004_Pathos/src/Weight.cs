@@ -6,7 +6,7 @@ namespace Pathos
     /// <summary>
     /// Represents a unit of mass, 100u = 1lb.
     /// </summary>
-    public readonly struct Weight : IComparable
+    public readonly partial struct Weight : IComparable
     {
         /// <summary>
         /// Both the clamp limits and IsMax/IsMin use these bounds, so a clamped result can be

@@ -146,7 +146,7 @@ namespace Pathos
               if (FarmInnerGate && StrangeCreatureSpawn)
                 Generator.PlaceCharacter(EntitySquare, StrangeEntity);
               else
-                Generator.PlaceCharacter(EntitySquare, FarmClearing.Section.MinimumDifficulty, FarmClearing.Section.MaximumDifficulty, FarmVariant.EntityList);
+                Generator.PlaceSpecificCharacter(EntitySquare, FarmClearing.Section.MinimumDifficulty, FarmClearing.Section.MaximumDifficulty, FarmVariant.EntityList);
 
               var Character = EntitySquare.Character;
               if (Character != null)

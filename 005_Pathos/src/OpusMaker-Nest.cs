@@ -223,7 +223,7 @@ partial class OpusMaker
                         if (Void.IsVoid() && Void.GetAdjacentSquares(1).Any(S => S.Floor != null && S.Wall == null))
                         {
                             Void.SetLit(true);
-                            Generator.PlaceWall(Void, Codex.Barriers.cave_wall);
+                            Generator.PlaceWall(Void, Codex.Barriers.cave_wall, WallStructure.Solid, WallSegment.Auto);
                         }
                     }
 
@@ -243,7 +243,7 @@ partial class OpusMaker
                             // place entities.
                             {
                                 if (RandomSupport.Hit(Chance.OneIn2))
-                                    Generator.PlaceCharacter(CorridorTile, Section.MinimumDifficulty, Section.MaximumDifficulty,  NestVariant.EntityList);
+                                    Generator.PlaceSpecificCharacter(CorridorTile, Section.MinimumDifficulty, Section.MaximumDifficulty,  NestVariant.EntityList);
                             }
 
                             // place traps.

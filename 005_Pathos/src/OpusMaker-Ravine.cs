@@ -9,7 +9,7 @@ partial class OpusMaker
 {
     private sealed partial class RavineBuilder(OpusMaker Maker) : Builder(Maker)
     {
-        private readonly Variance<RavineVariant> RavineVariance = new(
+        private Variance<RavineVariant> RavineVariance => field ??= new(
         [
             new()
             {

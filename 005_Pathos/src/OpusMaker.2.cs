@@ -189,7 +189,7 @@ namespace Pathos
           NewTransportRoute(Character, Maker.GoodCharacterList.GetRandom());
 
         // setup character teleportation to this area
-        Generator.PlacePassage(Maker.FinaleSquare, Codex.Portals.rift);
+        Generator.PlacePassage(Maker.FinaleSquare, Codex.Portals.rift, null);
       }
 
       private readonly Variance<FinaleVariant> FinaleVariance;
@@ -625,7 +625,7 @@ namespace Pathos
             FinaleSquare = FinaleSquare.GetAdjacentSquares().Where(S => S.Floor?.Ground == Codex.Grounds.obsidian_floor).GetRandomOrNull() ?? HellMap.GetSquares().Where(S => S.Floor?.Ground == Codex.Grounds.obsidian_floor).GetRandomOrNull();
           }
 
-          Generator.PlacePassage(FinaleSquare, Codex.Portals.rift);
+          Generator.PlacePassage(FinaleSquare, Codex.Portals.rift, null);
 
           {
             // The rift square is the only transition into this level.

@@ -140,7 +140,7 @@ namespace Pathos
                 foreach (var Square in UndergroundMap.GetSquares(PitRegion).Where(S => S.Floor?.Ground == PitVariant.Ground).ToArray())
                 {
                     if (Square.Character == null && RandomSupport.Hit(Chance.OneIn7))
-                        Generator.PlaceCharacter(Square, Section.MinimumDifficulty, Section.MaximumDifficulty, new Kind[] { PitVariant.Kind });
+                        Generator.PlaceSpecificCharacter(Square, Section.MinimumDifficulty, Section.MaximumDifficulty, new Kind[] { PitVariant.Kind });
                 }
             }
 

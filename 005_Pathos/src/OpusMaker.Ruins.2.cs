@@ -275,7 +275,7 @@ namespace Pathos
                         else if (LiveSquare.Character == null)
                         {
                             if (RandomSupport.Hit(Chance.OneIn10))
-                                Generator.PlaceCharacter(LiveSquare, RuinVariant.MinimumDifficulty, RuinVariant.MaximumDifficulty);
+                                Generator.PlaceCharacter(LiveSquare, RuinVariant.MinimumDifficulty, RuinVariant.MaximumDifficulty, null);
 
                             if (RandomSupport.Hit(Chance.OneIn20))
                                 Generator.PlaceRandomAsset(LiveSquare);

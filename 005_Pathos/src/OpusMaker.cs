@@ -632,7 +632,7 @@ namespace Pathos
             }
         }
 
-        private void DeviatingTunnel(Region ConstraintRegion, Square FromSquare, Square ToSquare, Barrier TunnelBarrier, Ground TunnelGround, bool IsLit, WallStructure TunnelStructure)
+        private void DeviatingTunnel(Region ConstraintRegion, Square FromSquare, Square ToSquare, Barrier TunnelBarrier, Ground TunnelGround, bool IsLit = false, WallStructure TunnelStructure = WallStructure.Solid)
         {
             foreach (var Square in DeviatingPath(FromSquare, ToSquare, ConstraintRegion))
                 Tunnel(Square, TunnelBarrier, TunnelGround, IsLit, TunnelStructure);
@@ -681,7 +681,7 @@ namespace Pathos
 
         private Trap RandomContainerTrap(Square Square, int Difficulty)
         {
-            return Generator.NewTrap(Generator.RandomContainerDevice(Square, Difficulty));
+            return Generator.NewTrap(Generator.RandomContainerDevice(Square, Difficulty), false);
         }
 
         private Entity RandomMercenaryEntity(OpusSection Section)

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Inv.Support;
 using Pathos;
-using PathosLibrary;
-using PathosEngine;
 
 namespace Pathos
 {

@@ -12,6 +12,7 @@ namespace Inv
         public int X { get; }
         public int Y { get; }
 
+        public Point Translate(int DX, int DY) => new Point(X + DX, Y + DY);
         public int ManhattanDistance(Point Other) => Math.Abs(X - Other.X) + Math.Abs(Y - Other.Y);
 
         public bool Equals(Point Other) => X == Other.X && Y == Other.Y;

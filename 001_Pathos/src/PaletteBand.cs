@@ -1,0 +1,15 @@
+namespace Pathos
+{
+    /// <summary>
+    /// A row of controls across the top of a palette.
+    /// </summary>
+    internal sealed class PaletteBand : Inv.Panel<Inv.Stack>
+    {
+        internal PaletteBand(Inv.Surface Surface)
+        {
+            this.Base = Surface.NewHorizontalStack();
+        }
+
+        public void AddPanel(Inv.Panel Panel) => Base.AddPanel(Panel);
+    }
+}

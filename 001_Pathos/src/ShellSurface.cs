@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+
+namespace Pathos
+{
+    /// <summary>
+    /// What the launch, arena and studio surfaces share: the window surface, a client area under the
+    /// layers of its queries, the settings panel (Escape toggles it), the tileset chooser and a message box.
+    /// </summary>
+    internal abstract class ShellSurface
+    {
+        protected ShellSurface(Shell Shell)
+        {
+            this.Shell = Shell;
+            this.Surface = Shell.Window.NewSurface();
+
+            var Overlay = Surface.NewOverlay();
+            Surface.Content = Overlay;
+            Overlay.Background.In(Theme.BackgroundColour);
+
+            this.Layers = Surface.NewOverlay();
+            Overlay.AddPanel(Layers);
+
+            this.AtlasTypeQuery = new AtlasTypeQuery(Shell, Surface);
+            Overlay.AddPanel(AtlasTypeQuery);
+            this.MessageQuery = new MessageQuery(Shell, Surface);
+            Overlay.AddPanel(MessageQuery);
+            this.SettingsQuery = new SettingsQuery(Shell, Surface);
+            Overlay.AddPanel(SettingsQuery);
+
+            Surface.ArrangeEvent += () =>
+            {
+                AtlasTypeQuery.Arrange();
+                MessageQuery.Arrange();
+            };
+            Surface.KeystrokeEvent += (Stroke) =>
+            {
+                if (Stroke.Key == Inv.Key.Escape)
+                    SettingsQuery.Toggle();
+                else
+                    Keystroke(Stroke);
+            };
+        }
+
+        public Shell Shell { get; }
+        public Inv.Surface Surface { get; }
+
+        public void Show()
+        {
+            Shell.Window.Transition(Surface);
+        }
+        public void ChangeTileset()
+        {
+            AtlasTypeQuery.Show();
+        }
+        /// <summary>
+        /// Moves to the next display language and lays the surface out again.
+        /// </summary>
+        public void ChangeLanguage()
+        {
+            var List = Language.All.List;
+            var Index = List.ToList().FindIndex(L => L.Code == Shell.Game.Settings.Language);
+
+            Shell.Game.Settings.Language = List[(Index + 1) % List.Count].Code;
+            Shell.SaveSettings();
+            Surface.Rearrange();
+        }
+        /// <summary>
+        /// The message box is cleared, filled by the caller and shown.
+        /// </summary>
+        public void AskMessage(Action<MessageQuery> Action)
+        {
+            MessageQuery.Clear();
+            Action(MessageQuery);
+            MessageQuery.Show();
+        }
+        public void ShowMessage(string Title, string Text)
+        {
+            AskMessage(Q =>
+            {
+                Q.Text = Title + Environment.NewLine + Text;
+                Q.AddRightButton(Literal.CLOSE, Inv.Colour.DimGray).SingleTapEvent += Q.Hide;
+            });
+        }
+        public void ViewSubject(Guide Guide)
+        {
+            ShowMessage(Guide.Title, Guide.Text);
+        }
+
+        public static implicit operator Inv.Surface(ShellSurface ShellSurface) => ShellSurface?.Surface;
+
+        protected virtual void Keystroke(Inv.Keystroke Keystroke)
+        {
+        }
+        protected CaptionButton NewCaptionButton(string Text, Inv.Colour Colour, Action Action)
+        {
+            var Result = new CaptionButton(Shell, Surface);
+            Result.Text = Text;
+            Result.Colour = Colour;
+            Result.IsFocusable = true;
+            Result.SingleTapEvent += Action;
+            return Result;
+        }
+
+        protected readonly Inv.Overlay Layers;
+        protected readonly SettingsQuery SettingsQuery;
+        private readonly AtlasTypeQuery AtlasTypeQuery;
+        private readonly MessageQuery MessageQuery;
+    }
+}

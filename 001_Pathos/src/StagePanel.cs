@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inv.Support;
+
+namespace Pathos
+{
+    /// <summary>
+    /// The adventure in play: the board around the player and the in-game queries over it. Each frame
+    /// runs one engine turn; the player's taps and keys become the prime character's decision.
+    /// </summary>
+    internal sealed class StagePanel : Inv.Panel<Inv.Overlay>
+    {
+        public StagePanel(Shell Shell, Inv.Surface Surface)
+        {
+            this.Shell = Shell;
+            this.Surface = Surface;
+
+            this.Base = Surface.NewOverlay();
+
+            this.BoardPanel = new BoardPanel(Shell, Surface);
+            Base.AddPanel(BoardPanel);
+            BoardPanel.SelectEvent += Select;
+
+            this.PersonalQuery = new PersonalQuery(Shell, this, Surface);
+            Base.AddPanel(PersonalQuery);
+            this.TalkQuery = new TalkQuery(Shell, this, Surface);
+            Base.AddPanel(TalkQuery);
+            this.CraftQuery = new CraftQuery(Shell, this, Surface);
+            Base.AddPanel(CraftQuery);
+            this.RaceQuery = new RaceQuery(Shell, Surface);
+            Base.AddPanel(RaceQuery);
+            this.PresentQuery = new PresentQuery(Shell, this, Surface);
+            Base.AddPanel(PresentQuery);
+            this.DirectQuery = new DirectQuery(Shell, Surface);
+            Base.AddPanel(DirectQuery);
+            this.HelpQuery = new HelpQuery(Shell, Surface);
+            Base.AddPanel(HelpQuery);
+
+            Surface.ArrangeEvent += Arrange;
+            Surface.ComposeEvent += Compose;
+        }
+
+        public Shell Shell { get; }
+        public Player Player { get; private set; }
+        public BoardPanel BoardPanel { get; }
+        public DirectQuery DirectQuery { get; }
+        public HelpQuery HelpQuery { get; }
+        public HelpQuery SubjectQuery => HelpQuery;
+        public int ViewWidth => Surface.Window.Width;
+        public LastPersonalAction? LastPersonalAction { get; private set; }
+
+        public int EdgeWidth() => Shell.EdgeWidth;
+        public void Start(Player Player, string Introduction)
+        {
+            this.Player = Player;
+            this.LastPersonalAction = null;
+            HideBlockingPanels();
+            BoardPanel.View(Player.Prime.Square);
+
+            PresentQuery.Text = Introduction;
+            PresentQuery.Show();
+        }
+        public void SetLastPersonalAction(LastPersonalAction Action)
+        {
+            this.LastPersonalAction = Action;
+        }
+        public void HideBlockingPanels()
+        {
+            TalkQuery.Cancel();
+            CraftQuery.Cancel();
+            RaceQuery.Cancel();
+            PresentQuery.Cancel();
+            DirectQuery.Hide();
+            HelpQuery.Hide();
+        }
+
+        public void ActionWait(bool Rest) => Decide(Player.Prime.Character, Rest ? new RestCommand() : new WaitCommand());
+        public void ActionKick(Character Character) => AskDirection(Literal.KICK, Dice.One, D => Decide(Character, new KickCommand(D)));
+        public void ActionBlink(Character Character) => AskDirection(Literal.BLINK, Dice.One, D => Decide(Character, new BlinkCommand(D)));
+        public void ActionSlide(Character Character) => AskDirection(Literal.SLIDE, Dice.One, D => Decide(Character, new SlideCommand(D)));
+        public void ActionJump(Character Character) => AskDirection(Literal.JUMP, Dice.One, D => Decide(Character, new JumpCommand(D)));
+        public void ActionTelekinesis(Character Character) => AskDirection(Literal.TELEKINESIS, Dice.One, D => Decide(Character, new TelekinesisCommand(D, null)));
+        public void ActionTunnel() => AskDirection(Literal.TUNNEL, Dice.One, D => Decide(Player.Prime.Character, new TunnelCommand(D)));
+        public void ActionMimic(Character Character) => Decide(Character, new MimicCommand());
+        public void ActionTeleport(Character Character) => Decide(Character, new TeleportCommand(null));
+        public void ActionRevert(Character Character) => Decide(Character, new PolymorphCommand(Character.Entity));
+        /// <summary>
+        /// Offers the races of the entities the character has met.
+        /// </summary>
+        public void ActionPolymorph(Character Character)
+        {
+            AskPolymorph(Character, Character.Knowledge.GetEncounteredEntities().Select(E => E.Race));
+        }
+        public void MasterPolymorph(Character Character)
+        {
+            AskPolymorph(Character, Shell.Manifest.Races.List);
+        }
+        /// <summary>
+        /// The next square pressed on the board is where the character goes.
+        /// </summary>
+        public void MasterTeleport(Character Character)
+        {
+            this.PressAction = Square => Decide(Character, new TeleportCommand(Square));
+        }
+        /// <summary>
+        /// A tap uses the slot's item or casts its spell (asking which way); a context tap explains the item.
+        /// </summary>
+        public void ActionQuick(QuickOrientation Orientation, bool IsContext)
+        {
+            var Select = Player.Prime.GetSelect(Orientation);
+            var Character = Player.Prime.Character;
+
+            if (Select.Action == QuickAction.Item && Select.Asset != null)
+            {
+                if (IsContext)
+                    HelpQuery.ShowItem(Select.Asset.Item);
+                else
+                    Decide(Character, new UseAssetCommand(Select.Asset, null, null, null, null, null));
+            }
+            else if (Select.Action == QuickAction.Spell && Select.Spell != null && !IsContext)
+            {
+                AskDirection(Translation.GetName(Select.Spell), Dice.One, D => Decide(Character, new CastSpellCommand(Select.Spell, D, null)));
+            }
+        }
+        public Glyph GetQuickGlyph(QuickSelect Select, QuickAction? Action, bool IsIcon)
+        {
+            return Action == QuickAction.Item ? Select.Asset?.Item.Glyph : Action == QuickAction.Spell ? Select.Spell?.Glyph : null;
+        }
+        public Inv.Colour GetQuickColour(QuickAction? Action, bool IsIcon)
+        {
+            return Action == QuickAction.Item ? Inv.Colour.DarkGreen : Action == QuickAction.Spell ? Inv.Colour.DarkBlue : Inv.Colour.DimGray;
+        }
+        public string GetQuickText(QuickSelect Select, QuickAction? Action, bool IsIcon)
+        {
+            return Action == QuickAction.Item && Select.Asset != null ? Translation.GetName(Select.Asset.Item) : Action == QuickAction.Spell && Select.Spell != null ? Translation.GetName(Select.Spell) : "";
+        }
+        /// <summary>
+        /// Keeps the other character busy for as long as the player, so neither acts apart while they talk.
+        /// </summary>
+        public void MutualDelay(Character Character, Delay Delay)
+        {
+            Shell.Engine.SetBusy(Player.Prime.Character, Delay);
+            Shell.Engine.SetBusy(Character, Delay);
+        }
+        /// <summary>
+        /// Rims the panel in red while a hostile character stands next to the actor.
+        /// </summary>
+        public void VicinityAnimate(Actor Actor, Inv.Border Border)
+        {
+            var Threat = Actor.Square.GetAdjacentSquares(1).Any(S => S.Character != null && Shell.Engine.IsHostile(Actor.Character, S.Character));
+
+            Border.Set(2).In(Threat ? Inv.Colour.Red : Theme.PanelColour);
+        }
+        public string RenderDialogueDocument(DialogueDocument Document) => Document.EvaluateMarkdownText();
+
+        internal void Keystroke(Inv.Keystroke Keystroke)
+        {
+            if (Player == null)
+                return;
+
+            if (KeyDirectionDictionary.TryGetValue(Keystroke.Key, out var Direction))
+                Decide(Player.Prime.Character, new MoveCommand(Direction));
+            else if (Keystroke.Key == Inv.Key.Enter)
+                PersonalQuery.Show();
+            else if (Keystroke.Key == Inv.Key.C)
+                CraftQuery.Ask("CRAFT", Shell.Manifest.Items.List.Where(I => !I.Grade.Unique).ToDistinctList(), I => Decide(Player.Prime.Character, new CraftCommand(I, 1)));
+            else if (KeyPersonalDictionary.TryGetValue(Keystroke.Key, out var PersonalAction))
+                PersonalAction(PersonalQuery);
+        }
+
+        private void Decide(Character Character, Command Command)
+        {
+            Character.Decision.Set(Command);
+        }
+        private void AskDirection(string Title, Dice Range, Action<Direction> Action)
+        {
+            DirectQuery.Ask(Title, Range, false, Action);
+        }
+        private void AskPolymorph(Character Character, IEnumerable<Race> Races)
+        {
+            RaceQuery.Ask(Literal.POLYMORPH, Races.Where(R => R != null).ToDistinctList(), Race =>
+            {
+                var Entity = Shell.Manifest.Entities.List.FirstOrDefault(E => E.Race == Race);
+                if (Entity != null)
+                    Decide(Character, new PolymorphCommand(Entity));
+            });
+        }
+        /// <summary>
+        /// A press on the player opens the personal actions; on a neighbour with something to say, the
+        /// talk; anywhere else, a step that way.
+        /// </summary>
+        private void Select(Square Square)
+        {
+            var PlayerSquare = Player?.Prime.Square;
+            if (PlayerSquare == null)
+                return;
+
+            if (PressAction != null)
+            {
+                var Action = PressAction;
+                PressAction = null;
+                Action(Square);
+            }
+            else if (Square == PlayerSquare)
+                PersonalQuery.Show();
+            else if (Square.Character?.Dialogue != null && PlayerSquare.IsAdjacent(Square))
+                TalkQuery.Talk(Player.Prime.Character, Square.Character);
+            else
+                Decide(Player.Prime.Character, new MoveCommand(PlayerSquare.AsDirection(Square)));
+        }
+        private void Compose()
+        {
+            if (Player == null)
+                return;
+
+            Shell.Engine.Process();
+            BoardPanel.View(Player.Prime.Square);
+
+            if (PersonalQuery.IsVisible)
+                PersonalQuery.Compose();
+            if (TalkQuery.IsVisible)
+                TalkQuery.Compose(false);
+        }
+        private void Arrange()
+        {
+            PersonalQuery.Arrange();
+            TalkQuery.Arrange();
+            CraftQuery.Arrange();
+            RaceQuery.Arrange();
+            PresentQuery.Arrange();
+        }
+
+        private readonly Inv.Surface Surface;
+        private readonly PersonalQuery PersonalQuery;
+        private readonly TalkQuery TalkQuery;
+        private readonly CraftQuery CraftQuery;
+        private readonly RaceQuery RaceQuery;
+        private readonly PresentQuery PresentQuery;
+        private Action<Square> PressAction;
+
+        private static readonly Dictionary<Inv.Key, Direction> KeyDirectionDictionary = new Dictionary<Inv.Key, Direction>()
+        {
+            { Inv.Key.Up, Direction.North },
+            { Inv.Key.Down, Direction.South },
+            { Inv.Key.Left, Direction.West },
+            { Inv.Key.Right, Direction.East },
+            { Inv.Key.Home, Direction.Northwest },
+            { Inv.Key.PageUp, Direction.Northeast },
+            { Inv.Key.End, Direction.Southwest },
+            { Inv.Key.PageDown, Direction.Southeast },
+        };
+        private static readonly Dictionary<Inv.Key, Action<PersonalQuery>> KeyPersonalDictionary = new Dictionary<Inv.Key, Action<PersonalQuery>>()
+        {
+            { Inv.Key.A, Q => Q.Attack() },
+            { Inv.Key.B, Q => Q.Blink() },
+            { Inv.Key.H, Q => Q.Hide() },
+            { Inv.Key.J, Q => Q.Jump() },
+            { Inv.Key.K, Q => Q.Kick() },
+            { Inv.Key.M, Q => Q.Mimic() },
+            { Inv.Key.P, Q => Q.Pray() },
+            { Inv.Key.S, Q => Q.Slide() },
+            { Inv.Key.T, Q => Q.Teleport() },
+            { Inv.Key.U, Q => Q.Tunnel() },
+            { Inv.Key.X, Q => Q.Telekinesis() },
+            { Inv.Key.Z, Q => Q.PolymorphOrRevert() },
+            { Inv.Key.Space, Q => Q.Wait() },
+        };
+    }
+}

@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+
+namespace Pathos
+{
+    /// <summary>
+    /// The quest studio: the quest's world on the board, its dialogues, a property set and a palette of volatiles to choose from.
+    /// </summary>
+    internal sealed class StudioSurface : ActionSurface
+    {
+        public StudioSurface(Shell Shell)
+            : base(Shell)
+        {
+            var Dock = Surface.NewVerticalDock();
+            Layers.AddPanel(Dock);
+
+            var Toolbar = Surface.NewHorizontalStack();
+            Dock.AddHeader(Toolbar);
+            Toolbar.AddPanel(NewCaptionButton(Literal.DIALOGUE, Inv.Colour.DarkSlateBlue, () => DialoguePicker.Show(DialogueQuery.Edit)));
+            Toolbar.AddPanel(NewCaptionButton(Literal.PROPERTIES, Inv.Colour.DarkSlateBlue, () => PropertyPicker.Show(PropertyArray, P => PropertyArray = P)));
+
+            this.VolatilePalette = new VolatilePalette(Shell, Surface);
+            Dock.AddFooter(VolatilePalette);
+            VolatilePalette.Size.SetHeight(120);
+            VolatilePalette.SelectEvent += (Volatile) => VolatilePalette.Caption = "VOLATILES: " + Translation.GetName(Volatile);
+            VolatilePalette.ContextEvent += (Volatile) => ShowMessage(Translation.GetName(Volatile), Volatile.Name);
+
+            this.Board = new BoardPanel(Shell, Surface);
+            Dock.AddClient(Board);
+
+            this.DialoguePicker = new DialoguePicker(this, Surface);
+            Layers.AddPanel(DialoguePicker);
+            this.DialogueQuery = new DialogueQuery(Shell, Surface);
+            Layers.AddPanel(DialogueQuery);
+            this.PropertyPicker = new PropertyPicker(Shell, this, Surface);
+            Layers.AddPanel(PropertyPicker);
+            this.HelpPanel = new HelpQuery(Shell, Surface);
+            Layers.AddPanel(HelpPanel);
+
+            Surface.ArrangeEvent += () => DialogueQuery.Arrange();
+        }
+
+        public Quest Quest { get; private set; }
+        public Manifest Manifest => Shell.Manifest;
+        public HelpQuery HelpPanel { get; }
+        public override BoardPanel BoardPanel => Board;
+
+        /// <summary>
+        /// Opens a new, empty quest.
+        /// </summary>
+        public void Start()
+        {
+            this.Quest = new Quest() { Name = "quest", World = new World() };
+            this.PropertyArray = new Property[0];
+            VolatilePalette.Caption = "VOLATILES";
+            VolatilePalette.Compose(Manifest.Volatiles.List);
+            Board.View(Quest.World.Maps.FirstOrDefault()?[0, 0]);
+            Show();
+        }
+        /// <summary>
+        /// Writes the quest as text to its file in the data folder; Announce says so afterwards.
+        /// </summary>
+        public void Save(bool Announce)
+        {
+            Save();
+
+            if (Announce)
+                ShowMessage(Quest.Name, "Saved.");
+        }
+
+        protected override void Save()
+        {
+            var Writer = new StringWriter();
+            new SyntaxWriter(new Inv.Syntax.Writer(Writer), Manifest).WriteQuest(Quest);
+
+            Directory.CreateDirectory(Shell.Game.DataFolder);
+            File.WriteAllText(Path.Combine(Shell.Game.DataFolder, Quest.Name + ".quest.txt"), Writer.ToString());
+        }
+
+        private readonly BoardPanel Board;
+        private readonly VolatilePalette VolatilePalette;
+        private readonly DialoguePicker DialoguePicker;
+        private readonly DialogueQuery DialogueQuery;
+        private readonly PropertyPicker PropertyPicker;
+        private Property[] PropertyArray;
+    }
+}

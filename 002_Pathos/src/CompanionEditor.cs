@@ -1,0 +1,7 @@
+namespace Pathos
+{
+    public sealed class CompanionEditor : ManifestEditor<Companion>
+    {
+        public Companion Add(string Name) => New(R => R.Name = Name);
+    }
+}

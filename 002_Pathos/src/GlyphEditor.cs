@@ -1,0 +1,7 @@
+namespace Pathos
+{
+    public sealed class GlyphEditor : ManifestEditor<Glyph>
+    {
+        public Glyph Add(string Name) => New(R => R.Name = Name);
+    }
+}

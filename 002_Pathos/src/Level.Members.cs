@@ -1,0 +1,7 @@
+namespace Pathos
+{
+    public sealed partial class Level
+    {
+        public IEnumerable<Map> Maps => GetMaps();
+    }
+}

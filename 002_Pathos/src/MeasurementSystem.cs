@@ -1,0 +1,8 @@
+namespace Pathos
+{
+    public enum MeasurementSystem
+    {
+        Metric,
+        Imperial
+    }
+}

@@ -1,0 +1,25 @@
+namespace Pathos
+{
+    /// <summary>
+    /// What a use is for (its purpose) and the property, element or items it bears on.
+    /// </summary>
+    public sealed class Precept
+    {
+        internal Precept(Purpose Purpose, Property Property, Element Element, Item[] ItemArray)
+        {
+            this.Purpose = Purpose;
+            this.Property = Property;
+            this.Element = Element;
+            this.ItemArray = ItemArray ?? Array.Empty<Item>();
+        }
+
+        public Purpose Purpose { get; }
+        public Property Property { get; }
+        public Element Element { get; }
+        public IReadOnlyList<Item> Items => ItemArray;
+
+        public override string ToString() => $"{Purpose} {Property?.Name ?? Element?.Name}".Trim();
+
+        private readonly Item[] ItemArray;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pathos
+{
+    public enum QuickAction
+    {
+        Item,
+        Spell
+    }
+}

@@ -1,0 +1,13 @@
+namespace Pathos
+{
+    public enum Size
+    {
+        Tiny,
+        Small,
+        Medium,
+        Large,
+        Huge,
+        Giant,
+        Gigantic
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pathos
+{
+    public sealed class SonicEditor : ManifestEditor<Sonic>
+    {
+        public Sonic Add(string Name) => New(R => R.Name = Name);
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace Pathos
+{
+    internal sealed class CodexEggs
+    {
+        internal CodexEggs(Codex Codex)
+        {
+            var E = Codex.Entities;
+            void Add(Entity Layer, Entity Hatchling = null) => Codex.Manifest.Eggs.Editor.Add(Layer.Name + " egg", Layer, Hatchling ?? Layer);
+
+            Add(E.chicken);
+            Add(E.cave_spider);
+            Add(E.giant_spider);
+            Add(E.snake);
+            Add(E.python);
+            foreach (var Dragon in new[] { E.baby_black_dragon, E.baby_blue_dragon, E.baby_deep_dragon, E.baby_green_dragon, E.baby_orange_dragon, E.baby_red_dragon, E.baby_shimmering_dragon, E.baby_white_dragon, E.baby_yellow_dragon })
+            {
+                foreach (var Layer in Dragon.Evolution.Entities)
+                    Add(Layer, Dragon);
+            }
+
+            List = Codex.Manifest.Eggs.List;
+        }
+
+        public readonly IReadOnlyList<Egg> List;
+    }
+}

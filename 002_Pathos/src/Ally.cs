@@ -14,7 +14,7 @@ namespace Pathos
         public Character Character { get; }
         public Clock Loyalty { get; private set; }
         public Delay Duration { get; private set; }
-        public Tactic Tactic { get; private set; }
+        public Tactic Tactic { get; }
 
         /// <summary>
         /// On a map and alive.
@@ -28,7 +28,6 @@ namespace Pathos
             this.Loyalty = Loyalty;
             this.Duration = Duration;
         }
-        internal void SetTactic(Tactic Tactic) => this.Tactic = Tactic;
 
         public override string ToString() => $"{Character} ({Tactic})";
     }

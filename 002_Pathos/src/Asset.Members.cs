@@ -7,7 +7,6 @@ namespace Pathos
         /// How the item can be worn or wielded, when it can.
         /// </summary>
         public Equip Equipment => Item.Equip;
-        public Weight Weight => TotalWeight();
         /// <summary>
         /// The creature this asset holds or stands for: a corpse's character, a tin's contents or
         /// an egg's hatchling.

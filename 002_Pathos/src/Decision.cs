@@ -10,7 +10,6 @@ namespace Pathos
         {
         }
 
-        public bool HasCommand() => Command != null;
         public void Cancel() => Command = null;
         internal void Set(Command Command) => this.Command = Command;
         public void Attack(Direction Direction) => Command = new AttackCommand(Direction);

@@ -18,7 +18,6 @@ namespace Pathos
 
         public static Delay FromTurns(int Turns) => new Delay(Turns);
         public static Delay Max(Delay A, Delay B) => A.Turns >= B.Turns ? A : B;
-        public static Delay Min(Delay A, Delay B) => A.Turns <= B.Turns ? A : B;
 
         public int GetTurns() => Turns;
 
@@ -33,10 +32,7 @@ namespace Pathos
         public static Delay operator +(Delay A, int Turns) => new Delay(A.Turns + Turns);
         public static Delay operator -(Delay A, int Turns) => new Delay(A.Turns - Turns);
         public static Delay operator *(Delay A, int Factor) => new Delay(A.Turns * Factor);
-        public static Delay operator *(Delay A, float Factor) => new Delay((int)Math.Round(A.Turns * Factor));
-        public static Delay operator /(Delay A, int Divisor) => new Delay(A.Turns / Divisor);
         public static Delay operator ++(Delay A) => new Delay(A.Turns + 1);
-        public static Delay operator --(Delay A) => new Delay(A.Turns - 1);
         public static bool operator ==(Delay A, Delay B) => A.Turns == B.Turns;
         public static bool operator !=(Delay A, Delay B) => A.Turns != B.Turns;
         public static bool operator <(Delay A, Delay B) => A.Turns < B.Turns;

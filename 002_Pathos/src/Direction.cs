@@ -18,9 +18,6 @@ namespace Pathos
         Down = South,
         Left = West,
         Right = East,
-        UpLeft = Northwest,
-        UpRight = Northeast,
-        DownLeft = Southwest,
-        DownRight = Southeast
+        UpLeft = Northwest
     }
 }

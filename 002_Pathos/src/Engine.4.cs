@@ -257,7 +257,7 @@ namespace Pathos
                             UnpolymorphCharacter(Character, false);
                     }
 
-                    CheckLostProperty(Remover, Character, new PropertySet() { Property });
+                    CheckLostProperty(Remover, Character, new PropertySet(new[] { Property }));
                 }
 
                 IfActor(Character, Actor =>

@@ -15,7 +15,6 @@ namespace Pathos
 
         public bool Contains(T Value) => (Bits & Bit(Value)) != 0;
         public EnumSet<T> Union(T Value) => new EnumSet<T>(Bits | Bit(Value));
-        public bool IsEmpty() => Bits == 0;
 
         public override string ToString() => string.Join(", ", Enum.GetValues<T>().Where(Contains).Distinct());
 

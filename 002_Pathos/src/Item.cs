@@ -68,7 +68,6 @@ namespace Pathos
         public Weight CapacityBonusFactor { get; internal set; }
         public bool HasCapacityBonus => CapacityBonusFactor != Weight.Zero;
         public Entity[] DerivativeEntities { get; internal set; }
-        public IReadOnlyList<Element> Weaknesses { get; internal set; } = Array.Empty<Element>();
 
         public Weapon Weapon { get; internal set; }
         public Armour Armour { get; internal set; }
@@ -100,7 +99,7 @@ namespace Pathos
         /// </summary>
         public bool HasEnchantment() => Weapon != null || Armour != null || HasCapacityBonus || (Equip != null && (Equip.AttackBoost || Equip.DamageBoost || Equip.DefenceBoost || Equip.SpeedBoost || Equip.BoostAttributes != null));
         public bool HasCharacter() => Type == ItemType.Corpse || Type == ItemType.Egg || Confinement;
-        public bool HasWeakness(Element Element) => Weaknesses.Contains(Element) || (Material != null && Material.Weaknesses.Contains(Element));
+        public bool HasWeakness(Element Element) => Material != null && Material.Weaknesses.Contains(Element);
         public Use GetUse(Motion Motion) => UseList.FirstOrDefault(U => U.Motion == Motion);
         public IEnumerable<Skill> GetSkills() => new[] { Weapon?.Skill, Armour?.Skill, UtilitySkill }.Where(S => S != null).Distinct();
         /// <summary>

@@ -3,7 +3,6 @@ namespace Pathos
     public sealed partial class Map
     {
         public int Width => Region.Width;
-        public int Height => Region.Height;
 
         public IEnumerable<Square> AllTileSquares() => GetSquares();
     }

@@ -16,7 +16,6 @@ namespace Pathos
 
         public IEnumerable<Location> GetLocations() => LocationList;
         public bool HasLocation(Square Square) => LocationDictionary.ContainsKey(Square);
-        public Location GetLocation(Square Square) => LocationDictionary.GetValueOrDefault(Square);
         /// <summary>
         /// Gets the square's location, adding an empty one the first time.
         /// </summary>

@@ -634,7 +634,7 @@ namespace Pathos
       return Map.GenerationType.Get(GenerationType.Name());
     }
 
-    public static string GetKilledByCause(string ConductEndCause)
+    public static string GetKilledByCause(this string ConductEndCause)
     {
       // Find the first concept based on a literal match.
       var Result = ConductEndCause;

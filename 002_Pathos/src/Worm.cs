@@ -15,9 +15,6 @@ namespace Pathos
 
         public Character Head { get; }
         public IReadOnlyList<Character> Tails => TailList;
-        public int TailLength => TailList.Count;
-
-        public IEnumerable<Character> GetTails() => TailList;
 
         internal void AddTail(Character Tail)
         {

@@ -68,6 +68,11 @@ namespace Pathos
             return new Weight(t1.Units * t2);
         }
 
+        public static Weight operator *(int t1, Weight t2)
+        {
+            return new Weight(t1 * t2.Units);
+        }
+
         public static Weight operator /(Weight t1, int t2)
         {
             // Integer division truncates toward zero, so 150 units divided by 2 gives 75, and

@@ -63,7 +63,10 @@ namespace Pathos
             sellsword = Person(nameof(sellsword), 3, 2, 1.d8());
             sellsword.IsMercenary = true;
             musketeer = Person(nameof(musketeer), 4, 2, 1.d10());
-            musketeer.Startup.GraduationList.Add(new Graduation(Codex.Skills.firearms, Codex.Qualifications.proficient));
+            grenadier = Person(nameof(grenadier), 7, 1, 2.d6());
+            // The outposts weigh their firearm guards by how far below the strongest they are.
+            foreach (var Gunner in new[] { musketeer, grenadier })
+                Gunner.Startup.GraduationList.Add(new Graduation(Codex.Skills.firearms, Codex.Qualifications.proficient));
             proudfoot = Person(nameof(proudfoot), 2, 1, 1.d4());
             Oracle = Unique(Person(nameof(Oracle), 12, 0, 1.d4()));
             Assassin_Mortimer = Unique(Person(nameof(Assassin_Mortimer), 10, 0, 2.d6()));
@@ -174,7 +177,7 @@ namespace Pathos
         private static (Entity, Entity, Entity, Entity) Four(Entity[] Array) => (Array[0], Array[1], Array[2], Array[3]);
 
         public readonly IReadOnlyList<Entity> List;
-        public readonly Entity human, mayor, shopkeeper, priest, sellsword, musketeer, proudfoot, Oracle, Assassin_Mortimer;
+        public readonly Entity human, mayor, shopkeeper, priest, sellsword, musketeer, grenadier, proudfoot, Oracle, Assassin_Mortimer;
         public readonly Entity chicken, sheep, lamb, goat, pig, cow, bull, seal, pony, horse, warhorse;
         public readonly Entity sewer_rat, giant_rat, rat_king, jackal, wolf, panther, tiger, snake, python, cave_spider, giant_spider;
         public readonly Entity lichen, acid_blob, floating_eye, blue_jelly, brown_pudding, giant_worm, kobold, large_kobold, troll;

@@ -34,13 +34,13 @@ namespace Pathos
             }
             Item Weapon(string Name, Skill Skill, Dice Damage, DamageType DamageType, int Rarity, Grade Grade = null)
             {
-                var Result = Add(Name, ItemType.MeleeWeapon, M.iron, 4, 10, weapon, Rarity, Grade);
+                var Result = Add(Name, ItemType.MeleeWeapon, M.iron, 4, 10, Grade == null ? weapon : null, Rarity, Grade);
                 Result.Weapon = new Weapon() { Skill = Skill, DamageDice = Damage, DamageElement = Codex.Elements.physical, DamageType = DamageType };
                 return Result;
             }
             Item Armour(string Name, ItemType Type, Material Material, Skill Skill, int Defence, int Rarity, Grade Grade = null)
             {
-                var Result = Add(Name, Type, Material, 15, 20, armour, Rarity, Grade);
+                var Result = Add(Name, Type, Material, 15, 20, Grade == null ? armour : null, Rarity, Grade);
                 Result.Armour = new Armour(Skill, new Defence(Defence));
                 return Result;
             }
@@ -78,6 +78,10 @@ namespace Pathos
             cheese.Nutrition = 200;
             apple = Add(nameof(apple), ItemType.Food, M.vegetable, 1, 1, food, 3);
             apple.Nutrition = 100;
+            corpse = Add(nameof(corpse), ItemType.Corpse, M.animal, 50, 0);
+            corpse.Nutrition = 300;
+            foreach (var Entity in Codex.Entities.List)
+                Entity.Corpse = new Corpse(corpse, Chance.OneIn2);
             tin = Add(nameof(tin), ItemType.Tin, M.iron, 1, 5);
             egg = Add(nameof(egg), ItemType.Egg, M.animal, 1, 1);
             egg.Nutrition = 80;
@@ -100,20 +104,20 @@ namespace Pathos
             silver_ring = Add(nameof(silver_ring), ItemType.Ring, M.silver, 0, 50, jewellery, 2);
             silver_ring.Equip = new Equip();
 
-            // The uniques handed to bosses and hoards.
+            // The uniques handed to bosses and hoards, kept out of the stocks so random loot leaves them.
             foreach (var UniqueName in new[] { "Sunblade", "Moonblade", "Stormhammer" })
                 Weapon(UniqueName.ToLowerInvariant(), S.heavy_blade, 2.d8(), DamageType.Slash, 1, unique);
             foreach (var UniqueName in new[] { "Aegis", "Dawnplate", "Nightmail" })
                 Armour(UniqueName.ToLowerInvariant(), ItemType.Suit, M.silver, S.heavy_armour, 8, 1, unique);
             foreach (var UniqueName in new[] { "Crown of Ages", "Orb of Dusk" })
-                Add(UniqueName.ToLowerInvariant().Replace(' ', '_'), ItemType.Amulet, M.gold, 2, 500, jewellery, 1, unique).Equip = new Equip();
+                Add(UniqueName.ToLowerInvariant().Replace(' ', '_'), ItemType.Amulet, M.gold, 2, 500, null, 1, unique).Equip = new Equip();
 
             List = Manifest.Items.List;
         }
 
         public readonly IReadOnlyList<Item> List;
         public readonly List<Item> DragonScales;
-        public readonly Item gold_coin, dagger, long_sword, club, leather_armour, chain_mail, cheese, apple, tin, egg, sack, chest, large_box, ruby_key;
+        public readonly Item gold_coin, dagger, long_sword, club, leather_armour, chain_mail, cheese, apple, corpse, tin, egg, sack, chest, large_box, ruby_key;
         public readonly Item brass_bugle, bronze_bell, leather_drum, tin_whistle, tooled_horn, wooden_flute, wooden_harp, ring_of_invisibility, silver_ring;
     }
 }

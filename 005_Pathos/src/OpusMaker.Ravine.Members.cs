@@ -14,7 +14,7 @@ namespace Pathos
 
                 bool Block(Direction Horizontal, Direction Vertical, Direction Diagonal) => Same(Square.Adjacent(Horizontal)) && Same(Square.Adjacent(Vertical)) && Same(Square.Adjacent(Diagonal));
 
-                return Block(Direction.Left, Direction.Up, Direction.UpLeft) || Block(Direction.Right, Direction.Up, Direction.UpRight) || Block(Direction.Left, Direction.Down, Direction.DownLeft) || Block(Direction.Right, Direction.Down, Direction.DownRight);
+                return Block(Direction.Left, Direction.Up, Direction.UpLeft) || Block(Direction.Right, Direction.Up, Direction.Northeast) || Block(Direction.Left, Direction.Down, Direction.Southwest) || Block(Direction.Right, Direction.Down, Direction.Southeast);
             }
         }
     }

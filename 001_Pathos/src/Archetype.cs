@@ -19,12 +19,11 @@ namespace Pathos
         public Inv.DistinctList<Skill> InitialSkillList { get; private set; }
 
         /// <summary>
-        /// The kit is returned so the caller can set more on it after adding it.
+        /// The kit is also returned to the caller.
         /// </summary>
         internal Kit AddStartingKit(Chance IssueChance, params Item[] ItemArray)
         {
-            var Kit = new Kit() { IssueChance = IssueChance };
-            Kit.ItemList.AddRange(ItemArray);
+            var Kit = new Kit(Dice.One, IssueChance, Dice.One, null, ItemArray, new Enchantment[] { });
             StartingKitList.Add(Kit);
             return Kit;
         }

@@ -136,7 +136,7 @@ namespace Pathos
         private readonly Inv.Stack SingleStack;
     }
 
-    internal sealed class QuestButton : Inv.Panel<Inv.Overlay>
+    internal sealed partial class QuestButton : Inv.Panel<Inv.Overlay>
     {
         internal QuestButton(Shell Shell, Inv.Surface Surface, Generation Generation)
         {

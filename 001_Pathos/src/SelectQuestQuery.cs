@@ -44,7 +44,7 @@ namespace Pathos
 					// Generations that need master mode are listed only while it is on.
 					if (!Generation.RequiresMasterMode || Shell.IsMasterMode)
 					{
-						var Button = new QuestButton(Surface, Generation);
+						var Button = new QuestButton(Shell, Surface, Generation);
 						Stack.AddPanel(Button);
 						Button.Background.Colour = Shell.GetBackgroundColour();
 						// The gap goes after each button, on the bottom when vertical and on the

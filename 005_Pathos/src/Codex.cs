@@ -36,6 +36,7 @@ namespace Pathos
             Traits = new CodexTraits(this);
             Kinds = new CodexKinds(this);
             Entities = new CodexEntities(this);
+            Stocks = new CodexStocks(this);
             Items = new CodexItems(this);
             Devices = new CodexDevices(this);
             Features = new CodexFeatures(this);
@@ -73,6 +74,7 @@ namespace Pathos
         public readonly CodexTraits Traits;
         public readonly CodexKinds Kinds;
         public readonly CodexEntities Entities;
+        public readonly CodexStocks Stocks;
         public readonly CodexItems Items;
         public readonly CodexDevices Devices;
         public readonly CodexFeatures Features;

@@ -16,12 +16,11 @@ namespace Pathos
             unique.Unique = true;
             unique.Indestructible = true;
 
-            Stock NewStock(string Name, int Rarity) => Manifest.Stocks.Editor.Add(Name, Codex.GetGlyph(Name), Rarity);
-            var weapon = NewStock("weapon", 3);
-            var armour = NewStock("armour", 2);
-            var food = NewStock("food", 3);
-            var tool = NewStock("tool", 2);
-            var jewellery = NewStock("jewellery", 1);
+            var weapon = Codex.Stocks.weapon;
+            var armour = Codex.Stocks.armour;
+            var food = Codex.Stocks.food;
+            var tool = Codex.Stocks.tool;
+            var jewellery = Codex.Stocks.jewellery;
 
             // The stock lists the item when it has one; a rarity of zero keeps it out of random draws.
             Item Add(string Name, ItemType Type, Material Material, int Pounds, int Coins, Stock Stock = null, int Rarity = 0, Grade Grade = null)

@@ -1,0 +1,9 @@
+namespace Cylavex
+{
+    internal enum PathType
+    {
+        Straight,
+        Corridor,
+        WindingRoad
+    }
+}

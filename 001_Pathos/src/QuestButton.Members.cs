@@ -1,0 +1,7 @@
+namespace Pathos
+{
+    internal sealed partial class QuestButton
+    {
+        public Inv.Background Background => this.Button.Background;
+    }
+}

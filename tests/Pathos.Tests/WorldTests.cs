@@ -1,0 +1,30 @@
+using Pathos;
+using Xunit;
+
+namespace Pathos.Tests
+{
+    public class WorldTests
+    {
+        [Fact]
+        public void OpusModuleBuildsTheWorld()
+        {
+            var Codex = new Codex();
+            var Engine = new Engine(Codex.Manifest);
+            new OpusModule(Codex).Execute(Engine.Generator);
+
+            var World = Engine.Adventure.World;
+            var Overland = World.GetMap("_Overland_");
+            var Underground = World.GetMap("_Underground_");
+            // The player rises from the sarcophagus of the Rebirth cave below the origin.
+            Assert.Same(Underground, World.Start.Map);
+            Assert.NotNull(World.Start.Floor);
+            Assert.True(World.HasSite("_Kaloi_") && World.HasSite("_Station_"));
+            // Farms, ruins, nests and lairs each build a site of their own.
+            Assert.True(World.Sites.Count >= 6);
+            // One area for each of the 5 x 5 sections; the origin and the towns dig below.
+            Assert.Equal(25, Overland.Areas.Count);
+            Assert.Contains(Underground.Areas, A => A.Name == "_Rebirth_");
+            Assert.Contains(Underground.Areas, A => A.Name == "_Sewers_");
+        }
+    }
+}

@@ -5,7 +5,7 @@ namespace Pathos
     /// </summary>
     public sealed class Settings
     {
-        public string Language { get; set; } = "en";
+        public string Language { get; set; } = "en-British";
         public string QuestHandle { get; set; }
         public string TileAtlas { get; set; }
         public bool AutoSave { get; set; } = true;

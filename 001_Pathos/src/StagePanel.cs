@@ -6,8 +6,8 @@ using Inv.Support;
 namespace Pathos
 {
     /// <summary>
-    /// The adventure in play: the board around the player and the in-game queries over it. Each frame
-    /// runs one engine turn; the player's taps and keys become the prime character's decision.
+    /// The adventure in play: the board around the player and the in-game queries over it. The player's
+    /// taps and keys become the prime character's decision, which the next frame carries out.
     /// </summary>
     internal sealed class StagePanel : Inv.Panel<Inv.Overlay>
     {
@@ -214,7 +214,12 @@ namespace Pathos
             if (Player == null)
                 return;
 
-            Shell.Engine.Process();
+            // Turns run while the player has a command waiting (Decision names it) or is still busy
+            // carrying one out, so the world waits for the player's input.
+            var Character = Player.Prime.Character;
+            for (var Turn = 0; Turn < 1000 && (Character.Decision.ToString() != "" || Shell.Engine.IsBusy(Character)); Turn++)
+                Shell.Engine.Process();
+
             BoardPanel.View(Player.Prime.Square);
 
             if (PersonalQuery.IsVisible)

@@ -124,12 +124,12 @@ namespace Pathos
             }
 
             /// <summary>
-            /// The picture (with an optional one laid over it), the name and an optional description as the hint.
+            /// The picture, the name after an optional quantity, and an optional description as the hint.
             /// </summary>
-            public void Set(Inv.Image Image, Inv.Image OverlayImage, string Text, string Description)
+            public void Set(Inv.Image Image, string Quantity, string Text, string Description)
             {
-                Graphic.Image = OverlayImage ?? Image;
-                Label.Text = Text;
+                Graphic.Image = Image;
+                Label.Text = Quantity == null ? Text : Quantity + " " + Text;
                 Base.Hint = Description;
             }
 

@@ -53,3 +53,22 @@ namespace Pathos.Tests
         }
     }
 }
+
+namespace Pathos.Tests
+{
+    public class EffectTests
+    {
+        [Fact]
+        public void EffectTypesFoundByReflectionIncludeTheOlderOnes()
+        {
+            var TypeArray = Effect.InstanceTypeArray();
+            Assert.Contains(typeof(DetectEffect), TypeArray);
+            Assert.Contains(typeof(DetectionEffect), TypeArray);
+            Assert.Contains(typeof(EnchantmentEffect), TypeArray);
+            Assert.Contains(typeof(ExtendTransientEffect), TypeArray);
+            Assert.Contains(typeof(PossibleEffect), TypeArray);
+            Assert.Contains(typeof(TameEffect), TypeArray);
+            Assert.DoesNotContain(typeof(Effect), TypeArray);
+        }
+    }
+}

@@ -30,14 +30,16 @@ namespace Pathos
             Save();
         }
         /// <summary>
-        /// The text of a saved adventure can be written but not yet read back, so this only reports what is there.
+        /// Plays on from the adventure saved in quicksave.txt (by quick save or save and quit), as it was then.
         /// </summary>
         public void QuickLoad()
         {
-            var FilePath = Path.Combine(Shell.Game.DataFolder, QuickSaveName);
-
-            ShowMessage("QUICK LOAD", File.Exists(FilePath) ? "Reading a saved adventure is not available; the save is in " + FilePath : "There is no quick save.");
+            if (HasSave())
+                Shell.LoadAdventure(File.ReadAllText(Path.Combine(Shell.Game.DataFolder, QuickSaveName)));
+            else
+                ShowMessage("QUICK LOAD", "There is no quick save.");
         }
+        public bool HasSave() => File.Exists(Path.Combine(Shell.Game.DataFolder, QuickSaveName));
         /// <summary>
         /// The master console: the adventure's seed, turn and the player's whereabouts.
         /// </summary>

@@ -410,7 +410,7 @@ namespace Pathos
             // index and the node's rendered text.
             this.Label.Text = DialogueNode == null ? "-" : DialogueNode.Index.ToString();
             this.TooltipTextBlock.Clear();
-            this.TooltipTextBlock.AddMarkdownText(DialogueNode == null ? "no link selected" : DialogueNode.Document.EvaluateMarkdownText());
+            this.TooltipTextBlock.AddMarkdownText(DialogueNode == null ? "no link selected" : DialogueNode.Document.EvaluateMarkdownText() ?? "");
         }
 
         private readonly Inv.Label Label;

@@ -20,6 +20,8 @@ namespace Pathos
             Stack.AddPanel(QuestButton);
             this.PlayButton = NewCaptionButton("PLAY", Inv.Colour.ForestGreen, Play);
             Stack.AddPanel(PlayButton);
+            this.ContinueButton = NewCaptionButton("CONTINUE", Inv.Colour.ForestGreen, () => Shell.ArenaSurface.QuickLoad());
+            Stack.AddPanel(ContinueButton);
             Stack.AddPanel(NewCaptionButton("STUDIO", Inv.Colour.DarkSlateBlue, () => Shell.StudioSurface.Start()));
             Stack.AddPanel(NewCaptionButton("SETTINGS", Inv.Colour.DimGray, () => SettingsQuery.Show()));
 
@@ -83,6 +85,7 @@ namespace Pathos
         private void Refresh()
         {
             QuestButton.Text = SelectedGeneration()?.Name ?? "CHOOSE A QUEST";
+            ContinueButton.Visibility.Set(Shell.ArenaSurface.HasSave());
         }
         private void Play()
         {
@@ -96,6 +99,7 @@ namespace Pathos
 
         private readonly CaptionButton QuestButton;
         private readonly CaptionButton PlayButton;
+        private readonly CaptionButton ContinueButton;
         private readonly CaptionButton UpdateButton;
         private readonly QuestQuery QuestQuery;
     }

@@ -28,7 +28,7 @@ namespace Pathos
             SetCaption(AboutButton, "ABOUT", true);
 
             LanguageLabel.Text = "LANGUAGE";
-            LanguageButton.Text = Language.All.List.FirstOrDefault(L => L.Code == Settings.Language)?.Name ?? Settings.Language;
+            LanguageButton.Text = Language.All.List.FirstOrDefault(IsLanguageActive)?.Name ?? Settings.Language;
             foreach (var Entry in MeasurementButtonDictionary)
             {
                 Entry.Value.Text = Entry.Key.ToString().ToUpper();

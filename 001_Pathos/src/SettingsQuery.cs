@@ -602,13 +602,13 @@ namespace Pathos
       this.JournalOutButton.SingleTapEvent += () =>
       {
         // Message delay in seconds. The default sentinel is first turned into the real default
-        // delay, then lowered by one second. Anything at or below 0.5 becomes the never sentinel,
-        // and anything up to 1 snaps to 0.5; for example, 1.5 becomes 0.5, and 0.5 becomes never.
+        // delay, then lowered by one second. Anything below 0.5 becomes the never sentinel, and
+        // anything up to 1 snaps to 0.5; for example, 1.5 becomes 0.5, and 0.5 becomes never.
         if (Shell.Profile.JournalDelay == Game.DefaultJournalValue)
           Shell.Profile.JournalDelay = Game.DefaultJournalDelay.Seconds;
 
         Shell.Profile.JournalDelay--;
-        if (Shell.Profile.JournalDelay <= 0.5f)
+        if (Shell.Profile.JournalDelay < 0.5f)
           Shell.Profile.JournalDelay = Game.NeverJournalValue;
         else if (Shell.Profile.JournalDelay <= 1f)
           Shell.Profile.JournalDelay = 0.5f;

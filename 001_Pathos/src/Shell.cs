@@ -15,6 +15,7 @@ namespace Pathos
             this.Application = Application;
             this.Window = Application.Window;
             this.Profile = Game.Load<Profile>("profile.json");
+            Translation.Map.Language = Language.All.List.FirstOrDefault(L => L.Code == Game.Settings.Language) ?? Translation.Map.Language;
             var Codex = new Codex();
             this.Manifest = Codex.Manifest;
             this.Engine = new Engine(Manifest);
@@ -78,9 +79,15 @@ namespace Pathos
         {
             return IsMasterMode ? Theme.MasterModeColour : Theme.BackgroundColour;
         }
+        /// <summary>
+        /// The modules, then each quest saved by the studio in the data folder, imported and built when played.
+        /// </summary>
         public IEnumerable<Generation> GetGenerations()
         {
-            return GenerationList;
+            var QuestFiles = System.IO.Directory.Exists(Game.DataFolder) ? System.IO.Directory.GetFiles(Game.DataFolder, "*.quest.txt").Order() : Enumerable.Empty<string>();
+
+            return GenerationList.Concat(QuestFiles.Select(F => System.IO.Path.GetFileName(F)[..^".quest.txt".Length]).Select(Name => new Generation(GenerationType.Quest, "quest:" + Name, Name, "A quest made in the studio.", Inv.Colour.Purple, false,
+                G => G.BuildWorld(G.ImportQuest(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Game.DataFolder, Name + ".quest.txt"))).World))));
         }
         public AtlasType DefaultAtlasType() => AtlasTypeList[0];
         public Inv.Image GetAtlasTypeImage(AtlasType AtlasType) => Theme.GetBlankImage("atlas " + AtlasType.Name);
@@ -121,6 +128,23 @@ namespace Pathos
             Engine.StartPlayer(Player, Adventure.World.Start);
 
             ArenaSurface.Start(Player, Generation.Name + Environment.NewLine + Generation.Description);
+        }
+        /// <summary>
+        /// The adventure saved as text, read into a fresh engine, and its first player back in the arena.
+        /// </summary>
+        internal void LoadAdventure(string Text)
+        {
+            // the manifest's item appearances are swapped as the saved adventure had them.
+            Engine.Adventure.ReverseShuffle();
+            this.Engine = new Engine(Manifest);
+            var Adventure = Engine.Adventure;
+            new SyntaxReader(new Inv.Syntax.Reader(Text), Manifest).ReadAdventure(Adventure);
+            Adventure.CommitShuffle();
+
+            var Player = Adventure.PlayerList.First();
+            Player.Profile = Profile;
+
+            ArenaSurface.Start(Player, GetGenerations().FirstOrDefault(G => G.Handle == Adventure.ModuleHandle)?.Name + Environment.NewLine + "Turn " + Adventure.Clock.GetTurns());
         }
         internal void CheckForUpdates()
         {

@@ -25,6 +25,8 @@ namespace Pathos
             Overlay.AddPanel(AtlasTypeQuery);
             this.MessageQuery = new MessageQuery(Shell, Surface);
             Overlay.AddPanel(MessageQuery);
+            this.SubjectQuery = new HelpQuery(Shell, Surface);
+            Overlay.AddPanel(SubjectQuery);
             this.SettingsQuery = new SettingsQuery(Shell, Surface);
             Overlay.AddPanel(SettingsQuery);
 
@@ -61,7 +63,8 @@ namespace Pathos
             var List = Language.All.List;
             var Index = List.ToList().FindIndex(L => L.Code == Shell.Game.Settings.Language);
 
-            Shell.Game.Settings.Language = List[(Index + 1) % List.Count].Code;
+            Translation.Map.Language = List[(Index + 1) % List.Count];
+            Shell.Game.Settings.Language = Translation.Map.Language.Code;
             Shell.SaveSettings();
             Surface.Rearrange();
         }
@@ -82,9 +85,12 @@ namespace Pathos
                 Q.AddRightButton(Literal.CLOSE, Inv.Colour.DimGray).SingleTapEvent += Q.Hide;
             });
         }
+        /// <summary>
+        /// The guide shows above the message box, which stays open beneath it.
+        /// </summary>
         public void ViewSubject(Guide Guide)
         {
-            ShowMessage(Guide.Title, Guide.Text);
+            SubjectQuery.Show(Guide);
         }
 
         public static implicit operator Inv.Surface(ShellSurface ShellSurface) => ShellSurface?.Surface;
@@ -106,5 +112,6 @@ namespace Pathos
         protected readonly SettingsQuery SettingsQuery;
         private readonly AtlasTypeQuery AtlasTypeQuery;
         private readonly MessageQuery MessageQuery;
+        private readonly HelpQuery SubjectQuery;
     }
 }

@@ -80,31 +80,34 @@ namespace Pathos
         public void ActionBlink(Character Character) => AskDirection(Literal.BLINK, Dice.One, D => Decide(Character, new BlinkCommand(D)));
         public void ActionSlide(Character Character) => AskDirection(Literal.SLIDE, Dice.One, D => Decide(Character, new SlideCommand(D)));
         public void ActionJump(Character Character) => AskDirection(Literal.JUMP, Dice.One, D => Decide(Character, new JumpCommand(D)));
-        public void ActionTelekinesis(Character Character) => AskDirection(Literal.TELEKINESIS, Dice.One, D => Decide(Character, new TelekinesisCommand(D, null)));
+        public void ActionTelekinesis(Character Character) => AskDirection(Literal.TELEKINESIS, Dice.One, D => Decide(Character, new TelekinesisCommand(D, ExamineAlong(Character.Square, D))));
         public void ActionTunnel() => AskDirection(Literal.TUNNEL, Dice.One, D => Decide(Player.Prime.Character, new TunnelCommand(D)));
         public void ActionMimic(Character Character) => Decide(Character, new MimicCommand());
         public void ActionTeleport(Character Character) => Decide(Character, new TeleportCommand(null));
         public void ActionRevert(Character Character) => Decide(Character, new PolymorphCommand(Character.Entity));
         /// <summary>
-        /// Offers the races of the entities the character has met.
+        /// Offers the forms of the entities the character has met.
         /// </summary>
         public void ActionPolymorph(Character Character)
         {
-            AskPolymorph(Character, Character.Knowledge.GetEncounteredEntities().Select(E => E.Race));
+            AskPolymorph(Character, Character.Knowledge.GetEncounteredEntities(), Entity => Decide(Character, new PolymorphCommand(Entity)));
         }
+        /// <summary>
+        /// Master actions take effect at once and need no ability.
+        /// </summary>
         public void MasterPolymorph(Character Character)
         {
-            AskPolymorph(Character, Shell.Manifest.Races.List);
+            AskPolymorph(Character, Shell.Manifest.Entities.List, Entity => Shell.Engine.PolymorphCharacter(Character, Entity));
         }
         /// <summary>
         /// The next square pressed on the board is where the character goes.
         /// </summary>
         public void MasterTeleport(Character Character)
         {
-            this.PressAction = Square => Decide(Character, new TeleportCommand(Square));
+            this.PressAction = Square => Shell.Engine.TeleportCharacter(Character, Square, true);
         }
         /// <summary>
-        /// A tap uses the slot's item or casts its spell (asking which way); a context tap explains the item.
+        /// A tap uses the slot's item (its first use open to the character) or casts its spell (asking which way); a context tap explains the item.
         /// </summary>
         public void ActionQuick(QuickOrientation Orientation, bool IsContext)
         {
@@ -116,7 +119,7 @@ namespace Pathos
                 if (IsContext)
                     HelpQuery.ShowItem(Select.Asset.Item);
                 else
-                    Decide(Character, new UseAssetCommand(Select.Asset, null, null, null, null, null));
+                    Decide(Character, new UseAssetCommand(Select.Asset, null, null, Shell.Engine.GetUses(Character, Select.Asset).FirstOrDefault()?.Motion, null, null));
             }
             else if (Select.Action == QuickAction.Spell && Select.Spell != null && !IsContext)
             {
@@ -136,6 +139,15 @@ namespace Pathos
             return Action == QuickAction.Item && Select.Asset != null ? Translation.GetName(Select.Asset.Item) : Action == QuickAction.Spell && Select.Spell != null ? Translation.GetName(Select.Spell) : "";
         }
         /// <summary>
+        /// At a workbench: the items of a material its surplus holds (none elsewhere); the chosen one is crafted.
+        /// </summary>
+        public void ActionCraft(Character Character)
+        {
+            var Surplus = Character.Square.Fixture?.Surplus;
+
+            CraftQuery.Ask("CRAFT", Shell.Manifest.Items.List.Where(I => Surplus != null && !I.Grade.Unique && Surplus.GetScrap(I.Material) != null).ToDistinctList(), I => Decide(Character, new CraftCommand(I, 1)));
+        }
+        /// <summary>
         /// Keeps the other character busy for as long as the player, so neither acts apart while they talk.
         /// </summary>
         public void MutualDelay(Character Character, Delay Delay)
@@ -152,7 +164,7 @@ namespace Pathos
 
             Border.Set(2).In(Threat ? Inv.Colour.Red : Theme.PanelColour);
         }
-        public string RenderDialogueDocument(DialogueDocument Document) => Document.EvaluateMarkdownText();
+        public string RenderDialogueDocument(DialogueDocument Document) => Document.EvaluateMarkdownText() ?? "";
 
         internal void Keystroke(Inv.Keystroke Keystroke)
         {
@@ -164,7 +176,7 @@ namespace Pathos
             else if (Keystroke.Key == Inv.Key.Enter)
                 PersonalQuery.Show();
             else if (Keystroke.Key == Inv.Key.C)
-                CraftQuery.Ask("CRAFT", Shell.Manifest.Items.List.Where(I => !I.Grade.Unique).ToDistinctList(), I => Decide(Player.Prime.Character, new CraftCommand(I, 1)));
+                ActionCraft(Player.Prime.Character);
             else if (KeyPersonalDictionary.TryGetValue(Keystroke.Key, out var PersonalAction))
                 PersonalAction(PersonalQuery);
         }
@@ -177,14 +189,31 @@ namespace Pathos
         {
             DirectQuery.Ask(Title, Range, false, Action);
         }
-        private void AskPolymorph(Character Character, IEnumerable<Race> Races)
+        /// <summary>
+        /// The query shows the races of the forms other than the character's own; the first form of the chosen race is taken.
+        /// </summary>
+        private void AskPolymorph(Character Character, IEnumerable<Entity> Entities, Action<Entity> Action)
         {
-            RaceQuery.Ask(Literal.POLYMORPH, Races.Where(R => R != null).ToDistinctList(), Race =>
+            var FormList = Entities.Where(E => E.Race != null && E != Character.GetEntity()).ToDistinctList();
+
+            RaceQuery.Ask(Literal.POLYMORPH, FormList.Select(E => E.Race).Distinct().ToDistinctList(), Race => Action(FormList.First(E => E.Race == Race)));
+        }
+        /// <summary>
+        /// What telekinesis reaches that way (a creature, boulder or item within ten squares, as the engine reaches), or an empty examine.
+        /// </summary>
+        private static Examine ExamineAlong(Square Square, Direction Direction)
+        {
+            foreach (var Along in Enumerable.Range(1, 10).Select(D => Square.Adjacent(Direction, D)).TakeWhile(S => S != null))
             {
-                var Entity = Shell.Manifest.Entities.List.FirstOrDefault(E => E.Race == Race);
-                if (Entity != null)
-                    Decide(Character, new PolymorphCommand(Entity));
-            });
+                if (Along.Character != null)
+                    return new Examine(Along.Character);
+                if (Along.Boulder != null)
+                    return new Examine(Along.Boulder);
+                if (Along.HasAssets())
+                    return new Examine(Along.TopAsset());
+            }
+
+            return new Examine((Asset)null);
         }
         /// <summary>
         /// A press on the player opens the personal actions; on a neighbour with something to say, the

@@ -7,8 +7,7 @@ namespace Pathos
     {
         internal static void LoadQuest(Manifest Manifest, Quest Quest, System.IO.Stream Stream)
         {
-            // Reading side: issue 11
-            throw new NotImplementedException();
+            new SyntaxReader(new Inv.Syntax.Reader(new System.IO.StreamReader(Stream)), Manifest).ReadQuest(Quest);
         }
     }
 }

@@ -924,6 +924,7 @@ namespace Pathos
                         // hold glyph and the spill uses it. With zero or several possible glyphs,
                         // any non-null glyph is written.
                         WriteOptionalGlyph(Spill.HoldGlyph, Spill.Volatile.HoldGlyphs.Count == 1 ? Spill.Volatile.HoldGlyphs[0] : null);
+                        Base.WriteSpace();
                         if (Spill.IsForever())
                         {
                             Base.WriteKeyword("forever");
@@ -1948,6 +1949,7 @@ namespace Pathos
         {
             if (Sequence != null && Sequence.IsSet)
             {
+                Base.WriteSpace();
                 Base.WriteIdentifier(Identifier);
 
                 WriteSequence(Sequence);

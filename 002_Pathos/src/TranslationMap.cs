@@ -3,7 +3,7 @@ namespace Pathos
     // The translation concepts Translation reads; an empty concept gives back the key (or the fallback).
     internal sealed class TranslationMap
     {
-        public readonly Language Language = Language.All.BritishEnglish;
+        public Language Language = Language.All.BritishEnglish; // the shell sets it from Settings.Language
         public readonly Inv.Translation.Concept
             AfflictionDescription = new(),
             AfflictionName = new(),

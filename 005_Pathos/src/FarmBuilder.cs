@@ -194,7 +194,7 @@ namespace Pathos
           var StrangeAreaX = ((StrangeCore.Radius + 1) * 2) + 5;
           var StrangeAreaY = ((StrangeCore.Radius + 1) * 2) + 5;
 
-          var StrangeMap = Generator.Adventure.World.AddMap(Generator.EscapedModuleTerm("Strange Farm"), StrangeAreaX, StrangeAreaY);
+          var StrangeMap = Generator.Adventure.World.AddMap(FarmName, StrangeAreaX, StrangeAreaY);
           StrangeMap.SetDifficulty(FarmClearing.Section.Distance + 1);
           StrangeMap.SetTerminal(true);
           StrangeMap.SetAtmosphere(this.Codex.Atmospheres.forest);

@@ -1,0 +1,241 @@
+using Xunit;
+
+namespace Pathos.Tests
+{
+    /// <summary>
+    /// The in-game screens over the arena, driven as a player would: taps and keys on the surface,
+    /// then a frame, which runs the turns; the results are read from the journal and the world.
+    /// </summary>
+    [Collection("Shell")]
+    public class ScreensTests
+    {
+        private Inv.Application Application;
+        private Shell Shell;
+        private Actor Actor;
+        private Character Character => Actor.Character;
+        private Inv.Surface Surface => Application.Window.ActiveSurface;
+
+        // A new game of the opus world with its introduction closed; Prepare may add content to the
+        // manifest first, as the Codex lacks what some actions need.
+        private void Play(Action<Manifest> Prepare = null)
+        {
+            this.Application = new Inv.Application();
+            this.Shell = new Game(Path.Combine(Path.GetTempPath(), "pathos-screens-" + Environment.ProcessId)).NewShell(Application);
+            Application.Start();
+            Prepare?.Invoke(Shell.Manifest);
+            Shell.NewAdventure(Shell.GetGenerations().First(), "screens");
+            this.Actor = Shell.ArenaSurface.StagePanel.Player.Prime;
+            Tap("CLOSE");
+        }
+        private void Tap(params string[] Captions)
+        {
+            foreach (var Caption in Captions)
+            {
+                var Button = Surface.FindButton(Caption);
+                Assert.True(Button != null, Caption + " is not offered:" + Environment.NewLine + Surface.Outline());
+                Button.SingleTap();
+                Application.Window.Process();
+            }
+        }
+        private void Key(Inv.Key Key)
+        {
+            Surface.Keystroke(new Inv.Keystroke(Key, false, false, false));
+            Application.Window.Process();
+        }
+        private void Personal(params string[] Captions)
+        {
+            Key(Inv.Key.Enter);
+            Tap(Captions);
+        }
+        // An open square next to the character, and the way to it.
+        private (Square, Direction) Beside()
+        {
+            var Square = Character.Square;
+            var Direction = new[] { Pathos.Direction.North, Pathos.Direction.East, Pathos.Direction.South, Pathos.Direction.West }.First(D => Shell.Engine.CanMove(Square.Adjacent(D), Character));
+            return (Square.Adjacent(Direction), Direction);
+        }
+        private string Journal => string.Join(Environment.NewLine, Actor.Log.GetEvents().Select(E => E.Message));
+
+        [Fact]
+        public void PersonalActionsRunTheirCommands()
+        {
+            Play();
+            var Turn = Shell.Engine.Adventure.Clock.GetTurns();
+            Personal("WAIT");
+            Assert.True(Shell.Engine.Adventure.Clock.GetTurns() > Turn);
+
+            Personal("KICK", "NORTH");
+            Assert.Equal(1, Actor.Conduct.Kicks.Value);
+
+            Personal("PRAY");
+            Assert.Contains("Kaloi", Journal);
+
+            var (Square, Direction) = Beside();
+            Personal("SLIDE", Direction.ToString());
+            Assert.Equal(Square, Character.Square);
+        }
+
+        [Fact]
+        public void TalentsOfferTheirActions()
+        {
+            Play();
+            Assert.DoesNotContain("BLINK", Surface.Outline());
+            foreach (var Ability in Character.CurrentForm.Abilities.Concat(Character.MaximumForm.Abilities))
+                Ability.Score = 18;
+            foreach (var Property in new[] { Shell.Manifest.Blinking.Property, Shell.Manifest.Jumping.Property, Shell.Manifest.Telekinesis.Property, Shell.Manifest.Tunnelling.Property })
+                Shell.Engine.GainTalent(null, Character, Property);
+
+            var Start = Character.Square;
+            var (_, Direction) = Beside();
+            Personal("BLINK", Direction.ToString());
+            Assert.Equal(1, Actor.Conduct.Blinks.Value);
+
+            var Blinked = Character.Square;
+            Personal("JUMP", Direction.Reverse().ToString());
+            Assert.NotEqual(Blinked, Character.Square);
+
+            Personal("TUNNEL", "NORTH");
+            Personal("TELEKINESIS", "NORTH");
+            Assert.Equal(1, Actor.Conduct.Telekineses.Value);
+        }
+
+        [Theory]
+        [InlineData("HIDE", false)]
+        [InlineData("MIMIC", true)]
+        public void ConcealmentRevealsAndConceals(string Action, bool Mimicry)
+        {
+            // The Codex has no entity that hides or mimics: the hero's is given the concealment,
+            // which the new game starts in.
+            Play(M => M.Heroes.List.First().Entity.Concealment = new Concealment(Mimicry));
+            Assert.True(Character.IsConcealed());
+            Personal("REVEAL");
+            Assert.False(Character.IsConcealed());
+            Personal(Action);
+            Assert.True(Character.IsConcealed());
+        }
+
+        [Fact]
+        public void AttackAsksTheWayAndStrikes()
+        {
+            Play();
+            var (Square, Direction) = Beside();
+            Shell.Engine.Generator.PlaceCharacter(Square, Shell.Manifest.Entities.List.First(E => E.Name == "wolf"));
+            Personal("ATTACK", Direction.ToString());
+            Assert.Contains(Shell.Engine.Story.Beats, B => B.Name == "Attacking" && B.Character == Character);
+        }
+
+        [Fact]
+        public void DismountAndExpelLeaveWhatTheyHold()
+        {
+            Play();
+            var Steed = Shell.Engine.Generator.CreateCharacter(Character.Square, Shell.Manifest.Entities.List.First(E => E.Name == "cow"));
+            Steed.SetSquare(Character.Square);
+            Character.Mount(Steed);
+            var (Square, Direction) = Beside();
+            Personal("DISMOUNT", Direction.ToString());
+            Assert.Null(Character.Steed);
+            Assert.Equal(Square, Character.Square);
+
+            Character.SetStomach(new Stomach(Character));
+            var Apple = Shell.Engine.Generator.CreateAsset(Character.Square, Shell.Manifest.Items.List.First(I => I.Name == "apple"));
+            Character.Stomach.PlaceAsset(Apple);
+            Personal("EXPEL");
+            Assert.Contains(Apple, Character.Square.GetAssets());
+        }
+
+        [Fact]
+        public void TeleportAtWill()
+        {
+            // The Codex has no teleport at will: regeneration is given the rule.
+            Play(M =>
+            {
+                var Teleporting = M.Properties.List.First(P => P.Name == "life regeneration");
+                Teleporting.TeleportChance = Chance.OneIn2;
+                Teleporting.SpatialAnchoring = true;
+            });
+            Shell.Engine.GainTalent(null, Character, Shell.Manifest.Properties.List.First(P => P.Name == "life regeneration"));
+            var Square = Character.Square;
+            Personal("TELEPORT");
+            Assert.NotEqual(Square, Character.Square);
+            Assert.Equal(1, Actor.Conduct.Teleports.Value);
+        }
+
+        [Fact]
+        public void QuickIconUsesItsItem()
+        {
+            // The Codex's items have no uses: the cheese is given one, with its only motion.
+            Play(M =>
+            {
+                var Motion = M.Motions.List.First();
+                Motion.InfluencingAttribute = M.Attributes.List.First();
+                M.Items.List.First(I => I.Name == "cheese").UseList.Add(new Use(Motion));
+            });
+            var Cheese = Character.Inventory.GetPossessedAssets().First(A => A.Item.Name == "cheese");
+            var Select = Actor.GetSelect(QuickOrientation.North);
+            Select.Action = QuickAction.Item;
+            Select.Asset = Cheese;
+            Key(Inv.Key.Enter);
+            Tap("cheese cheese");
+            Assert.Contains("cheese", Journal);
+        }
+
+        [Fact]
+        public void PolymorphAsksTheFormAndRevertAsksToConfirm()
+        {
+            // The Codex has no polymorph at will nor another entity with a race: regeneration is given
+            // the rule, and the wolf is a human the hero has met.
+            Entity Wolf = null;
+            Play(M =>
+            {
+                var Shifting = M.Properties.List.First(P => P.Name == "life regeneration");
+                Shifting.PolymorphChance = Chance.OneIn2;
+                Shifting.CorporealShifting = true;
+                Wolf = M.Entities.List.First(E => E.Name == "wolf");
+                Wolf.Race = M.Races.List.First();
+            });
+            Shell.Engine.GainTalent(null, Character, Shell.Manifest.Properties.List.First(P => P.Name == "life regeneration"));
+            Personal("POLYMORPH");
+            Assert.Contains(Literal.There_are_no_known_polymorphs, Surface.Outline());
+            Shell.ArenaSurface.StagePanel.HideBlockingPanels();
+
+            Character.Knowledge.EncounterEntity(Wolf);
+            Personal("POLYMORPH");
+            PressForm();
+            Assert.Equal(Wolf, Character.GetEntity());
+
+            Personal("REVERT");
+            Assert.Equal(Wolf, Character.GetEntity());
+            Tap("CONFIRM REVERT");
+            Assert.False(Character.IsPolymorphed());
+        }
+        // The race query's one form: its cell is the middle of the 720 square render, above the 48 reserved.
+        private void PressForm()
+        {
+            Surface.Outline();
+            var Render = Surface.Targets.OfType<Inv.Render>().Last();
+            Render.Press(new Inv.Point(336, 336));
+            Render.Release(new Inv.Point(336, 336));
+            Application.Window.Process();
+        }
+
+        [Fact]
+        public void MasterModeTeleportsAndPolymorphs()
+        {
+            Play(M => M.Entities.List.First(E => E.Name == "wolf").Race = M.Races.List.First());
+            Key(Inv.Key.Escape);
+            Tap("MASTER MODE OFF", "MASTER MODE");
+
+            var (Square, _) = Beside();
+            Personal("MASTER TELEPORT");
+            var Board = Shell.ArenaSurface.StagePanel.BoardPanel;
+            var Render = Surface.Targets.OfType<Inv.Render>().First();
+            Render.Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize));
+            Application.Window.Process();
+            Assert.Equal(Square, Character.Square);
+
+            Personal("MASTER POLYMORPH");
+            PressForm();
+            Assert.Equal("wolf", Character.GetEntity().Name);
+        }
+    }
+}

@@ -25,6 +25,10 @@ namespace Pathos
         public string Description { get; }
         public Inv.Colour Colour { get; }
         public bool RequiresMasterMode { get; }
+        /// <summary>
+        /// Where feedback on it goes (a module's author); null when there is nowhere.
+        /// </summary>
+        public string Email { get; init; }
 
         /// <summary>
         /// False when there is nothing to build the world with.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Pathos
@@ -20,7 +21,7 @@ namespace Pathos
             this.Manifest = Codex.Manifest;
             this.Engine = new Engine(Manifest);
             foreach (var Module in new Module[] { new OpusModule(Codex) })
-                GenerationList.Add(new Generation(GenerationType.Module, Module.Handle, Module.Name, Module.Description, Module.Colour, Module.RequiresMasterMode, Module.Execute));
+                GenerationList.Add(new Generation(GenerationType.Module, Module.Handle, Module.Name, Module.Description, Module.Colour, Module.RequiresMasterMode, Module.Execute) { Email = Module.Email });
             this.HelpContext = new HelpContext();
             this.AtlasTypeList = new Inv.DistinctList<AtlasType>() { new AtlasType("Default"), new AtlasType("Classic") };
 
@@ -79,15 +80,9 @@ namespace Pathos
         {
             return IsMasterMode ? Theme.MasterModeColour : Theme.BackgroundColour;
         }
-        /// <summary>
-        /// The modules, then each quest saved by the studio in the data folder, imported and built when played.
-        /// </summary>
         public IEnumerable<Generation> GetGenerations()
         {
-            var QuestFiles = System.IO.Directory.Exists(Game.DataFolder) ? System.IO.Directory.GetFiles(Game.DataFolder, "*.quest.txt").Order() : Enumerable.Empty<string>();
-
-            return GenerationList.Concat(QuestFiles.Select(F => System.IO.Path.GetFileName(F)[..^".quest.txt".Length]).Select(Name => new Generation(GenerationType.Quest, "quest:" + Name, Name, "A quest made in the studio.", Inv.Colour.Purple, false,
-                G => G.BuildWorld(G.ImportQuest(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Game.DataFolder, Name + ".quest.txt"))).World))));
+            return GenerationList.Concat(GetQuestGenerations());
         }
         public AtlasType DefaultAtlasType() => AtlasTypeList[0];
         public Inv.Image GetAtlasTypeImage(AtlasType AtlasType) => Theme.GetBlankImage("atlas " + AtlasType.Name);
@@ -154,8 +149,26 @@ namespace Pathos
                 UpdateCheckEvent(new UpdateContext(LaunchSurface, Address));
         }
 
+        /// <summary>
+        /// Each quest the studio saved in the data folder; one with a start is imported from its file when played. Its world
+        /// was built by a generation before the studio saved it (the reader restores it as written), so it is not built again.
+        /// </summary>
+        private IEnumerable<Generation> GetQuestGenerations()
+        {
+            if (!Directory.Exists(Game.DataFolder))
+                yield break;
+
+            foreach (var FilePath in Directory.GetFiles(Game.DataFolder, "*" + QuestExtension).Order())
+            {
+                var Name = Path.GetFileName(FilePath)[..^QuestExtension.Length];
+                var IsPlayable = File.ReadLines(FilePath).Any(L => L.StartsWith(SyntaxGrammar.StartKeyword + " "));
+
+                yield return new Generation(GenerationType.Quest, "quest:" + Name, Name, "A quest made in the studio.", Inv.Colour.Purple, false, IsPlayable ? G => G.Adventure.SetWorld(G.ImportQuest(File.ReadAllBytes(FilePath)).World) : null);
+            }
+        }
         private ShellSurface ActiveShellSurface() => new ShellSurface[] { ArenaSurface, StudioSurface }.FirstOrDefault(S => Window.IsActiveSurface(S)) ?? LaunchSurface;
 
         private readonly Inv.DistinctList<Generation> GenerationList = new Inv.DistinctList<Generation>();
+        private const string QuestExtension = ".quest.txt";
     }
 }

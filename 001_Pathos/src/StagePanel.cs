@@ -21,6 +21,9 @@ namespace Pathos
             this.BoardPanel = new BoardPanel(Shell, Surface);
             Base.AddPanel(BoardPanel);
             BoardPanel.SelectEvent += Select;
+            this.JournalLabel = Surface.NewLabel();
+            Base.AddPanel(JournalLabel);
+            JournalLabel.Alignment.BottomCenter();
 
             this.PersonalQuery = new PersonalQuery(Shell, this, Surface);
             Base.AddPanel(PersonalQuery);
@@ -55,9 +58,16 @@ namespace Pathos
         {
             this.Player = Player;
             this.LastPersonalAction = null;
+            this.LastEvent = null;
+            JournalLabel.Text = null;
             HideBlockingPanels();
             BoardPanel.View(Player.Prime.Square);
 
+            // The adventure's module is presented with a way to contact its author.
+            var Generation = Shell.GetGenerations().FirstOrDefault(G => G.Handle == Player.Adventure.ModuleHandle && G.Email != null);
+            PresentQuery.FeedbackType = Generation != null ? Translation.GetName(Generation.Type) : null;
+            PresentQuery.FeedbackName = Generation?.Name;
+            PresentQuery.FeedbackEmail = Generation?.Email;
             PresentQuery.Text = Introduction;
             PresentQuery.Show();
         }
@@ -246,15 +256,30 @@ namespace Pathos
             // Turns run while the player has a command waiting (Decision names it) or is still busy
             // carrying one out, so the world waits for the player's input.
             var Character = Player.Prime.Character;
-            for (var Turn = 0; Turn < 1000 && (Character.Decision.ToString() != "" || Shell.Engine.IsBusy(Character)); Turn++)
+            var Turns = 0;
+            for (; Turns < 1000 && (Character.Decision.ToString() != "" || Shell.Engine.IsBusy(Character)); Turns++)
                 Shell.Engine.Process();
 
             BoardPanel.View(Player.Prime.Square);
+            if (Turns > 0 || JournalLabel.Text == null)
+                WriteJournal();
 
             if (PersonalQuery.IsVisible)
                 PersonalQuery.Compose();
             if (TalkQuery.IsVisible)
                 TalkQuery.Compose(false);
+        }
+        /// <summary>
+        /// The turn, what the story told of the squares in view (listed, as this screen does not animate),
+        /// then the player's journal events written since the last time.
+        /// </summary>
+        private void WriteJournal()
+        {
+            var Beats = Shell.Engine.Story.TakeBeats().Where(B => B.Square?.Map == BoardPanel.ViewMap && BoardPanel.ViewRegion.Contains(B.Square.X, B.Square.Y)).Select(B => B.ToString());
+            var Events = Player.Prime.Log.GetEvents().TakeWhile(E => E != LastEvent).Reverse().Select(E => E.Message).ToArray();
+            this.LastEvent = Player.Prime.Log.GetEvents().FirstOrDefault();
+
+            JournalLabel.Text = string.Join(Environment.NewLine, Beats.Concat(Events).Prepend("Turn " + Shell.Engine.Adventure.Clock));
         }
         private void Arrange()
         {
@@ -272,6 +297,8 @@ namespace Pathos
         private readonly RaceQuery RaceQuery;
         private readonly PresentQuery PresentQuery;
         private Action<Square> PressAction;
+        private readonly Inv.Label JournalLabel;
+        private Event LastEvent;
 
         private static readonly Dictionary<Inv.Key, Direction> KeyDirectionDictionary = new Dictionary<Inv.Key, Direction>()
         {

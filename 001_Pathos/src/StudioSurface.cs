@@ -46,11 +46,13 @@ namespace Pathos
         public override BoardPanel BoardPanel => Board;
 
         /// <summary>
-        /// Opens a new, empty quest.
+        /// Opens a new quest on the world the chosen quest's generation builds (an empty world when none is chosen).
         /// </summary>
         public void Start()
         {
-            this.Quest = new Quest() { Name = "quest", World = new World() };
+            var Engine = new Engine(Manifest);
+            Shell.GetGenerations().FirstOrDefault(G => G.Handle == Shell.Game.Settings.QuestHandle && G.IsGenerate())?.Execute(Engine.Generator);
+            this.Quest = new Quest() { Name = "quest", World = Engine.Adventure.World };
             this.PropertyArray = new Property[0];
             VolatilePalette.Caption = "VOLATILES";
             VolatilePalette.Compose(Manifest.Volatiles.List);

@@ -98,7 +98,7 @@ namespace Pathos
             while (Base.TryReadKeyword(ActorKeyword))
             {
                 // the player is made with its main actor; any further actors follow it.
-                var Actor = Player.GetActors().Any(A => A.Character == null) ? Player.Main : Player.AddActor();
+                var Actor = Player.Main.Character == null ? Player.Main : Player.AddActor();
                 Actor.SetCharacter(ReadCharacterReference());
 
                 Base.ReadKeyword(ConductKeyword);
@@ -391,17 +391,14 @@ namespace Pathos
 
             // the map's own character list is "character ~a~b;", a character definition has more after its reference.
             var Position = Base.Position;
-            if (Base.TryReadKeyword(CharacterKeyword) && Base.TryReadToken(TokenType.Character) && Base.NextIsIdentifier() && Base.ReadIdentifier() != null && (Base.NextIsToken(TokenType.Character) || Base.NextIsSymbol(';')))
+            var IsCharacterList = Base.TryReadKeyword(CharacterKeyword) && Base.TryReadToken(TokenType.Character) && Base.ReadIdentifier() != null && (Base.NextIsToken(TokenType.Character) || Base.NextIsSymbol(';'));
+            Base.Position = Position;
+            if (IsCharacterList)
             {
-                Base.Position = Position;
                 Base.ReadKeyword(CharacterKeyword);
                 while (Base.TryReadToken(TokenType.Character))
                     Map.AddCharacter(ReadCharacterReference());
                 Base.ReadSymbol(';');
-            }
-            else
-            {
-                Base.Position = Position;
             }
 
             while (Base.NextIsSymbol('('))

@@ -15,9 +15,9 @@ namespace Pathos.Tests
         private Character Character => Actor.Character;
         private Inv.Surface Surface => Application.Window.ActiveSurface;
 
-        // A new game of the opus world with its introduction closed; Prepare may add content to the
-        // manifest first, as the Codex lacks what some actions need.
-        private void Play(Action<Manifest> Prepare = null)
+        // A new game of the opus world, its introduction closed; Prepare may complete content of the
+        // manifest first, where the Codex lacks what an action needs.
+        private void Play(Action<Manifest> Prepare = null, bool Close = true)
         {
             this.Application = new Inv.Application();
             this.Shell = new Game(Path.Combine(Path.GetTempPath(), "pathos-screens-" + Environment.ProcessId)).NewShell(Application);
@@ -25,7 +25,8 @@ namespace Pathos.Tests
             Prepare?.Invoke(Shell.Manifest);
             Shell.NewAdventure(Shell.GetGenerations().First(), "screens");
             this.Actor = Shell.ArenaSurface.StagePanel.Player.Prime;
-            Tap("CLOSE");
+            if (Close)
+                Tap("CLOSE");
         }
         private void Tap(params string[] Captions)
         {
@@ -85,7 +86,6 @@ namespace Pathos.Tests
             foreach (var Property in new[] { Shell.Manifest.Blinking.Property, Shell.Manifest.Jumping.Property, Shell.Manifest.Telekinesis.Property, Shell.Manifest.Tunnelling.Property })
                 Shell.Engine.GainTalent(null, Character, Property);
 
-            var Start = Character.Square;
             var (_, Direction) = Beside();
             Personal("BLINK", Direction.ToString());
             Assert.Equal(1, Actor.Conduct.Blinks.Value);
@@ -94,9 +94,15 @@ namespace Pathos.Tests
             Personal("JUMP", Direction.Reverse().ToString());
             Assert.NotEqual(Blinked, Character.Square);
 
-            Personal("TUNNEL", "NORTH");
-            Personal("TELEKINESIS", "NORTH");
-            Assert.Equal(1, Actor.Conduct.Telekineses.Value);
+            // Telekinesis fetches the apple beside; tunnelling goes where the apple was.
+            var (Square, Way) = Beside();
+            var Apple = Shell.Engine.Generator.CreateAsset(Square, Shell.Manifest.Items.List.First(I => I.Name == "apple"));
+            Square.PlaceAsset(Apple);
+            Personal("TELEKINESIS", Way.ToString());
+            Assert.DoesNotContain(Apple, Square.GetAssets());
+
+            Personal("TUNNEL", Way.ToString());
+            Assert.Equal(Square, Character.Square);
         }
 
         [Theory]
@@ -121,7 +127,7 @@ namespace Pathos.Tests
             var (Square, Direction) = Beside();
             Shell.Engine.Generator.PlaceCharacter(Square, Shell.Manifest.Entities.List.First(E => E.Name == "wolf"));
             Personal("ATTACK", Direction.ToString());
-            Assert.Contains(Shell.Engine.Story.Beats, B => B.Name == "Attacking" && B.Character == Character);
+            Assert.Contains("Attacking 10 " + Character.Square.GetAddress() + " Kaloi " + Direction, Surface.Outline());
         }
 
         [Fact]
@@ -208,6 +214,14 @@ namespace Pathos.Tests
             Tap("CONFIRM REVERT");
             Assert.False(Character.IsPolymorphed());
         }
+        // A press on the board at the square, as a tap there.
+        private void Press(Square Square)
+        {
+            var Board = Shell.ArenaSurface.StagePanel.BoardPanel;
+            Surface.Outline();
+            Surface.Targets.OfType<Inv.Render>().First().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize));
+            Application.Window.Process();
+        }
         // The race query's one form: its cell is the middle of the 720 square render, above the 48 reserved.
         private void PressForm()
         {
@@ -227,15 +241,82 @@ namespace Pathos.Tests
 
             var (Square, _) = Beside();
             Personal("MASTER TELEPORT");
-            var Board = Shell.ArenaSurface.StagePanel.BoardPanel;
-            var Render = Surface.Targets.OfType<Inv.Render>().First();
-            Render.Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize));
-            Application.Window.Process();
+            Press(Square);
             Assert.Equal(Square, Character.Square);
 
             Personal("MASTER POLYMORPH");
             PressForm();
             Assert.Equal("wolf", Character.GetEntity().Name);
+        }
+
+        [Fact]
+        public void CraftListsWhatTheWorkbenchCanMakeAndCraftsIt()
+        {
+            // The Codex has no workbench: the bed is given one.
+            Play(M => M.Features.List.First(F => F.Name == "bed").Workbench = new Workbench() { CraftSkill = M.Skills.List.First() });
+            Key(Inv.Key.C);
+            Assert.Null(Surface.FindButton("dagger dagger"));
+
+            var Fixture = Shell.Engine.Generator.PlaceFixture(Character.Square, Shell.Manifest.Features.List.First(F => F.Name == "bed"));
+            var Dagger = Shell.Manifest.Items.List.First(I => I.Name == "dagger");
+            Fixture.Surplus.Increase(Dagger.Material, Weight.FromUnits(10000));
+            Fixture.Surplus.Essence = Essence.FromUnits(1000);
+            Key(Inv.Key.C);
+            Tap("dagger dagger");
+            Assert.Equal(1, Actor.Conduct.Crafts.Value);
+            Assert.Contains(Character.Square.GetAssets().Concat(Character.Inventory.GetPossessedAssets()), A => A.Item == Dagger);
+        }
+
+        // The opus world has no dialogue: one is added to it, as the studio does, for a human beside
+        // the hero; its branch to the second node marks the juncture "told".
+        private Square Talker(bool Neutral)
+        {
+            var World = Shell.Engine.Adventure.World;
+            var Dialogue = World.AddDialogue("greeting");
+            Dialogue.Root.Document.Fragment("Well met.");
+            var News = Dialogue.Node();
+            News.Document.Fragment("The well is dry.");
+            News.Sequence.Add(World.AddJuncture("told"));
+            Dialogue.Root.Branch("Any news?", News);
+            Dialogue.Root.Branch("Farewell.");
+            var (Square, _) = Beside();
+            Shell.Engine.Generator.PlaceCharacter(Square, Shell.Manifest.Entities.List.First(E => E.Name == "human"));
+            Square.Character.SetNeutral(Neutral);
+            Shell.Engine.Generator.AssignDialogue(Square.Character, Dialogue);
+            return Square;
+        }
+
+        [Fact]
+        public void TalkShowsTheNodeAndABranchRunsItsSequence()
+        {
+            Play();
+            Press(Talker(true));
+            Assert.Contains("Well met.", Surface.Outline());
+            Tap("DialogueConsequence128x128 Any news?");
+            Assert.True(Shell.Engine.Adventure.World.GetJuncture("told").Happened);
+            Assert.Contains("The well is dry.", Surface.Outline());
+        }
+
+        [Fact]
+        public void TalkIsRefusedWithAHostileBeside()
+        {
+            // Beside the hostile talker stands the hero.
+            Play();
+            var Square = Talker(false);
+            Press(Square);
+            Assert.DoesNotContain("Well met.", Surface.Outline());
+            Assert.Contains(Shell.Engine.Story.Beats, B => B.Name == "Caption" && B.Parts.Contains((string)Literal.NOT_NOW));
+        }
+
+        [Fact]
+        public void PresentShowsTheModuleAndContactsItsAuthor()
+        {
+            Play(Close: false);
+            Assert.Contains("Kaloi Opus", Surface.Outline());
+            var Launched = new List<Uri>();
+            Application.Web.LaunchEvent += Launched.Add;
+            Tap("CONTACT");
+            Assert.Equal("mailto:jordan.reeve@mail.example?subject=Module%3A%20Kaloi%20Opus", Assert.Single(Launched).OriginalString);
         }
     }
 }

@@ -35,7 +35,41 @@ namespace Inv
         public int ImageCount { get; private set; }
 
         public void DrawText(string Text, string FontName, int FontSize, Colour Colour, Point Point, HorizontalPosition Horizontal, VerticalPosition Vertical) => Texts.Add(Text);
-        public void DrawRectangle(Colour FillColour, Colour StrokeColour, int StrokeThickness, Rect Rect) => RectangleCount++;
-        public void DrawImage(Image Image, Rect Rect, float Opacity = 1.0F, Colour Tint = null) => ImageCount++;
+        public void DrawRectangle(Colour FillColour, Colour StrokeColour, int StrokeThickness, Rect Rect)
+        {
+            RectangleCount++;
+            CellDictionary[Rect] = "#";
+        }
+        public void DrawImage(Image Image, Rect Rect, float Opacity = 1.0F, Colour Tint = null)
+        {
+            ImageCount++;
+            CellDictionary[Rect] = Image?.Name ?? "";
+        }
+        // What was drawn last at each rectangle as a grid of the first rectangle's size, one line per row:
+        // '#' a filled rectangle, otherwise a letter per image name; the last line gives the size and origin and names the letters.
+        public IEnumerable<string> Grid()
+        {
+            if (CellDictionary.Count == 0)
+                yield break;
+
+            var Unit = CellDictionary.Keys.First();
+            var Left = CellDictionary.Keys.Min(R => R.Left);
+            var Top = CellDictionary.Keys.Min(R => R.Top);
+            var MarkDictionary = new Dictionary<string, char> { { "#", '#' } };
+            foreach (var Name in CellDictionary.Values.Where(N => !MarkDictionary.ContainsKey(N)).Distinct().Order())
+                MarkDictionary[Name] = (Name + Name.ToUpperInvariant() + "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789").First(C => char.IsLetterOrDigit(C) && !MarkDictionary.ContainsValue(C));
+
+            foreach (var Row in CellDictionary.GroupBy(C => (C.Key.Top - Top) / Unit.Height).OrderBy(G => G.Key))
+            {
+                var Line = new char[Row.Max(C => (C.Key.Left - Left) / Unit.Width) + 1];
+                Array.Fill(Line, ' ');
+                foreach (var Cell in Row)
+                    Line[(Cell.Key.Left - Left) / Unit.Width] = MarkDictionary[Cell.Value];
+                yield return new string(Line).TrimEnd();
+            }
+            yield return Unit.Width + "x" + Unit.Height + " from " + Left + "," + Top + ": " + string.Join(", ", MarkDictionary.Where(M => M.Key != "#").Select(M => M.Value + " " + M.Key));
+        }
+
+        private readonly Dictionary<Rect, string> CellDictionary = new Dictionary<Rect, string>();
     }
 }

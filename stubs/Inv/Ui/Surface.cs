@@ -76,6 +76,11 @@ namespace Inv
                 Builder.Append(' ', Depth * 2).AppendLine(Line);
                 Depth++;
             }
+            if (Control is Render Drawing)
+            {
+                foreach (var Row in Drawing.Contract.Grid())
+                    Builder.Append(' ', Depth * 2).AppendLine(Row);
+            }
             if (Control is not Button)
             {
                 foreach (var Child in Control.Children)

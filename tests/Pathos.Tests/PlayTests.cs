@@ -1,0 +1,111 @@
+using Xunit;
+
+namespace Pathos.Tests
+{
+    /// <summary>
+    /// A new game from the launch surface's quest chooser, then turns in the arena: the player's
+    /// taps, presses and keys become the decision that the next frame runs through the Director.
+    /// </summary>
+    [Collection("Shell")]
+    public class PlayTests
+    {
+        private Inv.Application Application;
+        private Shell Shell;
+        private Inv.Surface Surface => Application.Window.ActiveSurface;
+        private Character Character => Shell.ArenaSurface.StagePanel.Player.Prime.Character;
+        private int Turns => Shell.Engine.Adventure.Clock.GetTurns();
+
+        private void Launch()
+        {
+            var Folder = Path.Combine(Path.GetTempPath(), "pathos-play-" + Environment.ProcessId);
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            this.Application = new Inv.Application();
+            this.Shell = new Game(Folder).NewShell(Application);
+            Application.Start();
+            Application.Window.Process();
+        }
+        private void Tap(string Caption)
+        {
+            var Button = Surface.FindButton(Caption);
+            Assert.True(Button != null, Caption + " is not offered:" + Environment.NewLine + Surface.Outline());
+            Button.SingleTap();
+            Application.Window.Process();
+        }
+        private void Key(Inv.Key Key)
+        {
+            Surface.Keystroke(new Inv.Keystroke(Key));
+            Application.Window.Process();
+        }
+        // A seeded new game of the opus module with its introduction closed.
+        private void Play()
+        {
+            Launch();
+            Shell.NewAdventure(Shell.GetGenerations().First(), "play");
+            Tap("CLOSE");
+        }
+
+        [Fact]
+        public void ChooserStartsTheOpusModuleAndThePlayerArrives()
+        {
+            Launch();
+            // Without a chosen quest, PLAY opens the chooser.
+            Tap("PLAY");
+            var Opus = Assert.Single(Shell.GetGenerations());
+            Tap(Opus.Name + " " + Opus.Description);
+            Assert.Equal("opus", Shell.Game.Settings.QuestHandle);
+            Assert.Equal("opus", new Game(Shell.Game.DataFolder).Settings.QuestHandle);
+
+            Tap("PLAY");
+            Assert.True(Application.Window.IsActiveSurface(Shell.ArenaSurface));
+            Assert.Equal(Shell.Engine.Adventure.World.Start, Character.Square);
+            Assert.Contains(Character.Glyph.Name, Surface.Outline());
+            Assert.Contains("Turn 0", Surface.Outline());
+        }
+
+        [Fact]
+        public void MoveWaitAndAttackEachTakeATurn()
+        {
+            Play();
+            var Board = Shell.ArenaSurface.BoardPanel;
+            var Direction = new[] { Pathos.Direction.North, Pathos.Direction.East, Pathos.Direction.South, Pathos.Direction.West }.First(D => Shell.Engine.CanMove(Character.Square.Adjacent(D), Character));
+            var Target = Character.Square.Adjacent(Direction);
+
+            // A press on the square next to the player is a step there.
+            var Turn = Turns;
+            Surface.Outline();
+            Surface.Targets.OfType<Inv.Render>().Single().Press(new Inv.Point(Board.DrawX + (Target.X - Board.ViewRegion.Left) * Board.SquareSize + 1, Board.DrawY + (Target.Y - Board.ViewRegion.Top) * Board.SquareSize + 1));
+            Application.Window.Process();
+            Assert.Equal(Target, Character.Square);
+            Assert.True(Turns > Turn);
+            Assert.Contains("Moving", Surface.Outline());
+
+            Turn = Turns;
+            Key(Inv.Key.Space);
+            Assert.Equal(Target, Character.Square);
+            Assert.True(Turns > Turn);
+            Assert.Contains("Operating", Surface.Outline());
+
+            var Back = Direction.Reverse();
+            Shell.Engine.Generator.PlaceCharacter(Character.Square.Adjacent(Back), Shell.Manifest.Entities.List.First(E => E.Name == "wolf"));
+            Turn = Turns;
+            Character.Decision.Attack(Back);
+            Application.Window.Process();
+            Assert.True(Turns > Turn);
+            Assert.Contains("Attacking", Surface.Outline());
+        }
+
+        [Fact]
+        public void MoveIntoAWallSpendsTheTurnInPlace()
+        {
+            Play();
+            var Square = Character.Square.Map.GetSquares().First(S => Shell.Engine.CanEnter(S, Character, null) && S.Adjacent(Pathos.Direction.North)?.Wall != null);
+            Shell.Engine.MoveCharacter(Character, Square);
+
+            var Turn = Turns;
+            Key(Inv.Key.Up);
+            Assert.Equal(Square, Character.Square);
+            Assert.True(Turns > Turn);
+        }
+    }
+}

@@ -261,7 +261,7 @@ namespace Pathos
                 Shell.Engine.Process();
 
             BoardPanel.View(Player.Prime.Square);
-            if (Turns > 0 || JournalLabel.Text == null)
+            if (Turns > 0 || Shell.Engine.Story.Beats.Count > 0 || JournalLabel.Text == null)
                 WriteJournal();
 
             if (PersonalQuery.IsVisible)

@@ -3,9 +3,9 @@ namespace Pathos
     public readonly partial struct Dice
     {
         /// <summary>
-        /// The one random source that every draw in the game takes from.
+        /// The one random source that every draw in the game takes from; an adventure's seed reseeds it.
         /// </summary>
-        internal static readonly System.Random Source = new System.Random();
+        internal static System.Random Source = new System.Random();
 
         /// <summary>
         /// Rolls Number dice of Base sides and adds Bonus; a negated formula rolls negative.

@@ -61,8 +61,10 @@ namespace Pathos.Tests
         public void PersonalActionsRunTheirCommands()
         {
             Play();
+            // A tap on the hero opens the personal actions, as Enter does.
             var Turn = Shell.Engine.Adventure.Clock.GetTurns();
-            Personal("WAIT");
+            Press(Character.Square);
+            Tap("WAIT");
             Assert.True(Shell.Engine.Adventure.Clock.GetTurns() > Turn);
 
             Personal("KICK", "NORTH");
@@ -305,7 +307,7 @@ namespace Pathos.Tests
             var Square = Talker(false);
             Press(Square);
             Assert.DoesNotContain("Well met.", Surface.Outline());
-            Assert.Contains(Shell.Engine.Story.Beats, B => B.Name == "Caption" && B.Parts.Contains((string)Literal.NOT_NOW));
+            Assert.Contains(Literal.NOT_NOW, Surface.Outline());
         }
 
         [Fact]

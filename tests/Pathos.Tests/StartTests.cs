@@ -2,6 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 
+// The game draws from one random source, as a single-threaded program does.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Pathos.Tests
 {
     [Collection("Shell")]

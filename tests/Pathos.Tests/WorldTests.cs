@@ -26,5 +26,20 @@ namespace Pathos.Tests
             Assert.Contains(Underground.Areas, A => A.Name == "_Rebirth_");
             Assert.Contains(Underground.Areas, A => A.Name == "_Sewers_");
         }
+
+        [Fact]
+        public void TheSameSeedBuildsTheSameWorld()
+        {
+            string Build(int Code)
+            {
+                var Codex = new Codex();
+                var Engine = new Engine(Codex.Manifest);
+                Engine.Adventure.SetSeed(Seed.FromCode(Code));
+                new OpusModule(Codex).Execute(Engine.Generator);
+                return string.Join(",", Engine.Adventure.World.Maps.Select(M => M.Name)) + Engine.Adventure.World.Start.ToString();
+            }
+            Assert.Equal(Build(42), Build(42));
+            Assert.NotEqual(Build(42), Build(43));
+        }
     }
 }

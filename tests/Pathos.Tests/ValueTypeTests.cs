@@ -46,6 +46,31 @@ namespace Pathos.Tests
         }
     }
 
+    public class RollTests
+    {
+        [Fact]
+        public void RollsStayWithinTheirPotential()
+        {
+            var Rolls = Enumerable.Range(0, 2000).Select(I => (2.d6() + 1).Roll()).ToArray();
+            Assert.Equal(3, Rolls.Min());
+            Assert.Equal(13, Rolls.Max());
+            var Negated = Enumerable.Range(0, 2000).Select(I => (-(2.d6() + 1)).Roll()).ToArray();
+            Assert.Equal(-13, Negated.Min());
+            Assert.Equal(-3, Negated.Max());
+            Assert.Equal(3, Dice.Fixed(3).Roll());
+            Assert.Equal(0, Dice.Zero.Roll());
+        }
+
+        [Fact]
+        public void HitsKeepTheirBoundaries()
+        {
+            Assert.DoesNotContain(true, Enumerable.Range(0, 1000).Select(I => Chance.Never.Hit()));
+            Assert.DoesNotContain(false, Enumerable.Range(0, 1000).Select(I => Chance.Always.Hit()));
+            var Hits = Enumerable.Range(0, 4000).Count(I => Chance.ThreeIn4.Hit());
+            Assert.InRange(Hits, 2800, 3200);
+        }
+    }
+
     public class ChanceTests
     {
         [Fact]

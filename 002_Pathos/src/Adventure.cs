@@ -213,7 +213,7 @@ namespace Pathos
       if (Text.StartsWith("#", true, System.Globalization.CultureInfo.InvariantCulture) && int.TryParse(Text.Substring(1), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out Code))
         return new Seed(Text, Code);
       else
-        return new Seed(Text, Text.GetHashCode());
+        return new Seed(Text, Text.Aggregate(17, (Hash, Character) => unchecked(Hash * 31 + Character)));
     }
     internal static Seed FromCode(int? Code)
     {

@@ -40,6 +40,9 @@ namespace Pathos.Tests
             }
             Assert.Equal(Build(42), Build(42));
             Assert.NotEqual(Build(42), Build(43));
+            // A seed typed as text gives the same code in every run of the program.
+            Assert.Equal(17 * 31 * 31 + 'a' * 31 + 'b', Seed.FromText("ab").Code);
+            Assert.Equal(255, Seed.FromText("#ff").Code);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Pathos
         public Game(string DataFolder)
         {
             this.DataFolder = DataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Pathos");
-            this.Version = typeof(Game).Assembly.GetName().Version.ToString(3);
+            this.Version = EngineVersion.Text;
             this.Settings = Load<Settings>("settings.json");
         }
 

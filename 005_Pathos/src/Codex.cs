@@ -89,16 +89,7 @@ namespace Pathos
         /// <summary>
         /// The glyph of that name, added on first use.
         /// </summary>
-        internal Glyph GetGlyph(string Name)
-        {
-            if (!GlyphDictionary.TryGetValue(Name, out var Result))
-            {
-                Result = Manifest.Glyphs.Editor.Add(Name);
-                GlyphDictionary.Add(Name, Result);
-            }
-
-            return Result;
-        }
+        internal Glyph GetGlyph(string Name) => GlyphDictionary.GetOrAdd(Name, Key => Manifest.Glyphs.Editor.Add(Key));
         /// <summary>
         /// The display name of a code name: "cave_floor" is "cave floor".
         /// </summary>

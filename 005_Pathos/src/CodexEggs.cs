@@ -14,7 +14,7 @@ namespace Pathos
             Add(E.giant_spider);
             Add(E.snake);
             Add(E.python);
-            foreach (var Dragon in new[] { E.baby_black_dragon, E.baby_blue_dragon, E.baby_deep_dragon, E.baby_green_dragon, E.baby_orange_dragon, E.baby_red_dragon, E.baby_shimmering_dragon, E.baby_white_dragon, E.baby_yellow_dragon })
+            foreach (var Dragon in E.DragonFamilies.Select(F => F.Ages[0]))
             {
                 foreach (var Layer in Dragon.Evolution.Entities)
                     Add(Layer, Dragon);

@@ -129,6 +129,7 @@ namespace Pathos
             tigerwere = Add(nameof(tigerwere), K.lycanthrope, 10, 1, Size.Large, 300, 2.d6(), T.claw);
 
             // dragons, four ages of each colour.
+            var DragonFamilyList = new List<(string Colour, Entity[] Ages)>();
             Entity[] Dragons(string Colour)
             {
                 var Result = new[]
@@ -139,6 +140,7 @@ namespace Pathos
                     Add("ancient_" + Colour + "_dragon", K.dragon, 18, 1, Size.Gigantic, 4500, 5.d6()),
                 };
                 Evolve(Result);
+                DragonFamilyList.Add((Colour, Result));
                 return Result;
             }
             (baby_black_dragon, young_black_dragon, adult_black_dragon, ancient_black_dragon) = Four(Dragons("black"));
@@ -150,6 +152,7 @@ namespace Pathos
             (baby_shimmering_dragon, young_shimmering_dragon, adult_shimmering_dragon, ancient_shimmering_dragon) = Four(Dragons("shimmering"));
             (baby_white_dragon, young_white_dragon, adult_white_dragon, ancient_white_dragon) = Four(Dragons("white"));
             (baby_yellow_dragon, young_yellow_dragon, adult_yellow_dragon, ancient_yellow_dragon) = Four(Dragons("yellow"));
+            DragonFamilies = DragonFamilyList;
             Ixoth = Unique(Add(nameof(Ixoth), K.dragon, 20, 0, Size.Gigantic, 4500, 6.d6(), T.claw));
 
             // demons.
@@ -177,6 +180,10 @@ namespace Pathos
         private static (Entity, Entity, Entity, Entity) Four(Entity[] Array) => (Array[0], Array[1], Array[2], Array[3]);
 
         public readonly IReadOnlyList<Entity> List;
+        /// <summary>
+        /// Each dragon colour with its four ages, baby to ancient, in the order they were added.
+        /// </summary>
+        public readonly IReadOnlyList<(string Colour, Entity[] Ages)> DragonFamilies;
         public readonly Entity human, mayor, shopkeeper, priest, sellsword, musketeer, grenadier, proudfoot, Oracle, Assassin_Mortimer;
         public readonly Entity chicken, sheep, lamb, goat, pig, cow, bull, seal, pony, horse, warhorse;
         public readonly Entity sewer_rat, giant_rat, rat_king, jackal, wolf, panther, tiger, snake, python, cave_spider, giant_spider;

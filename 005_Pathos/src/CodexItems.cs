@@ -66,10 +66,10 @@ namespace Pathos
             leather_armour = Armour(nameof(leather_armour), ItemType.Suit, M.leather, S.light_armour, 2, 3);
             chain_mail = Armour(nameof(chain_mail), ItemType.Suit, M.iron, S.heavy_armour, 4, 1);
 
-            DragonScales = new[] { "black", "blue", "deep", "green", "orange", "red", "shimmering", "white", "yellow" }.Select(Colour =>
+            DragonScales = Codex.Entities.DragonFamilies.Select(Family =>
             {
-                var Result = Armour(Colour + "_dragon_scales", ItemType.Suit, M.dragon_scale, S.heavy_armour, 6, 0);
-                Result.DerivativeEntities = Codex.Entities.List.Where(E => E.Kind == Codex.Kinds.dragon && E.Name.EndsWith(" " + Colour + " dragon")).ToArray();
+                var Result = Armour(Family.Colour + "_dragon_scales", ItemType.Suit, M.dragon_scale, S.heavy_armour, 6, 0);
+                Result.DerivativeEntities = Family.Ages;
                 return Result;
             }).ToList();
 

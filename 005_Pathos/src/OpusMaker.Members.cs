@@ -248,7 +248,7 @@ namespace Pathos
                 }
             }
 
-            FinaleSection = SectionList.OrderBy(S => S.Distance).Last();
+            FinaleSection = SectionList.LastByOrder(S => S.Distance);
 
             var CriticalSection = FinaleSection;
             CriticalSection.Critical = true;
@@ -302,7 +302,7 @@ namespace Pathos
                 // Each clearing is linked to the nearest one before it, so all are connected.
                 foreach (var Clearing in Section.Clearings.Skip(1))
                 {
-                    var LinkClearing = Section.Clearings.TakeWhile(C => C != Clearing).OrderBy(C => C.Circle.Origin.ManhattanDistance(Clearing.Circle.Origin)).First();
+                    var LinkClearing = Section.Clearings.TakeWhile(C => C != Clearing).FirstByOrder(C => C.Circle.Origin.ManhattanDistance(Clearing.Circle.Origin));
 
                     Carve(DeviatingPath(CentreSquare(Clearing), CentreSquare(LinkClearing), Section.Region.Reduce(1)));
                 }
@@ -313,7 +313,7 @@ namespace Pathos
                     Carve(OverlandMap.GetSquares(Join.Region));
 
                     var JoinSquare = OverlandMap[Join.Region.Midpoint()];
-                    var JoinClearing = Section.Clearings.OrderBy(C => C.Circle.Origin.ManhattanDistance(JoinSquare.Point)).First();
+                    var JoinClearing = Section.Clearings.FirstByOrder(C => C.Circle.Origin.ManhattanDistance(JoinSquare.Point));
 
                     Carve(DeviatingPath(JoinSquare, CentreSquare(JoinClearing), Section.Region.Reduce(1)));
                 }
@@ -323,23 +323,16 @@ namespace Pathos
         }
 
         /// <summary>
-        /// Gathers the section's squares not yet in a zone into one zone, and that zone and the
-        /// builders' zones inside the section into an area at the section's difficulty.
+        /// Gathers the zones inside the section that have no area yet into an area at the
+        /// section's difficulty. RepairMap has already put every square that is not void in a zone.
         /// </summary>
         private void AddSectionArea(Map Map, OpusSection Section, string Name)
         {
-            var SectionZone = Map.AddZone();
-            foreach (var Square in Map.GetSquares(Section.Region).Where(S => !S.IsVoid()))
-                SectionZone.AddSquare(Square);
-
             var SectionArea = Map.AddArea(Generator.EscapedModuleTerm(Name));
             SectionArea.SetDifficulty(Section.MaximumDifficulty);
 
             foreach (var Zone in Map.Zones.Where(Z => Z.Area == null && Z.Squares.Count > 0 && Z.Squares[0].IsRegion(Section.Region)).ToArray())
                 SectionArea.AddZone(Zone);
-
-            if (SectionZone.Squares.Count == 0)
-                Map.RemoveZone(SectionZone);
         }
 
         /// <summary>
@@ -447,11 +440,11 @@ namespace Pathos
         /// </summary>
         private void PlaceMimics(OpusSection Section, IEnumerable<Square> SquareSet, int Amount)
         {
-            var MimicArray = Codex.Entities.List.Where(E => E.Concealment != null && E.Concealment.Mimicry && E.Difficulty <= Section.MaximumDifficulty).ToArray();
+            var MimicArray = Codex.Entities.List.Where(E => E.IsMimicking() && E.Difficulty <= Section.MaximumDifficulty).ToArray();
 
             if (MimicArray.Length > 0)
             {
-                foreach (var MimicSquare in RandomSupport.EnumerateRandom(SquareSet.Where(Generator.CanPlaceCharacter).ToArray()).Take(Amount))
+                foreach (var MimicSquare in RandomSupport.EnumerateRandom(SquareSet.Where(Generator.CanPlaceCharacter)).Take(Amount))
                     Generator.PlaceCharacter(MimicSquare, MimicArray.GetRandom());
             }
         }

@@ -78,11 +78,10 @@ namespace Pathos
 
                 // In random order: the town hall, two shops, a shrine, and houses for the rest.
                 var BuildingIndex = 0;
-                foreach (var Building in RandomSupport.EnumerateRandom(BuildingList).ToArray())
+                foreach (var Building in RandomSupport.EnumerateRandom(BuildingList))
                 {
                     var BuildingZone = TownMap.AddZone();
-                    foreach (var Square in TownMap.GetSquares(Building.Region))
-                        BuildingZone.ForceSquare(Square);
+                    BuildingZone.ForceRegion(Building.Region);
                     BuildingZone.SetSpawnRestricted(true);
 
                     var MiddleSquare = TownMap[Building.Region.Midpoint()];

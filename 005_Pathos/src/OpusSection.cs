@@ -27,8 +27,8 @@ namespace Pathos
         public int MinimumDifficulty => MaximumDifficulty / 6;
         public string OverlandAreaName { get; set; }
         public string UndergroundAreaName { get; set; }
-        public OpusClearing LargestClearing => Clearings.OrderBy(C => C.Circle.Radius).Last();
-        public OpusClearing SmallestClearing => Clearings.OrderBy(C => C.Circle.Radius).First();
+        public OpusClearing LargestClearing => Clearings.LastByOrder(C => C.Circle.Radius);
+        public OpusClearing SmallestClearing => Clearings.FirstByOrder(C => C.Circle.Radius);
 
         public override string ToString() => $"{Region} d{Distance} {OverlandAreaName}";
     }

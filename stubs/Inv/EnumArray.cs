@@ -1,5 +1,6 @@
 // Stands in for Inv.EnumArray<TEnum, TValue> of the Inv framework: one value slot for each member of an enumeration.
 using System.Collections;
+using Inv.Support;
 
 namespace Inv
 {
@@ -29,7 +30,7 @@ namespace Inv
 
         private readonly TValue[] ValueArray;
 
-        private static readonly TEnum[] KeyArray = Enum.GetValues<TEnum>().Distinct().ToArray();
+        private static readonly TEnum[] KeyArray = EnumHelper.GetEnumerable<TEnum>().ToArray();
         private static readonly Dictionary<TEnum, int> IndexDictionary = KeyArray.Select((Key, Index) => (Key, Index)).ToDictionary(P => P.Key, P => P.Index);
     }
 }

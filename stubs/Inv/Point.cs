@@ -38,8 +38,6 @@ namespace Inv
         public int Top { get; }
         public int Width { get; }
         public int Height { get; }
-        public int Right => Left + Width - 1;
-        public int Bottom => Top + Height - 1;
 
         public bool Equals(Rect Other) => Left == Other.Left && Top == Other.Top && Width == Other.Width && Height == Other.Height;
         public override bool Equals(object Obj) => Obj is Rect Other && Equals(Other);

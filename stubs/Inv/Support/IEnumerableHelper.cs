@@ -5,11 +5,6 @@ namespace Inv.Support
     {
         public static T Find<T>(this IEnumerable<T> Source, Func<T, bool> Predicate) => Source.FirstOrDefault(Predicate);
         public static TimeSpan Sum<T>(IEnumerable<T> Source, Func<T, TimeSpan> Selector) => Source.Aggregate(TimeSpan.Zero, (Total, Item) => Total + Selector(Item));
-        public static void ForEach<T>(this IEnumerable<T> Source, Action<T> Action)
-        {
-            foreach (var Item in Source)
-                Action(Item);
-        }
         // The items in their natural order.
         public static IOrderedEnumerable<T> OrderBy<T>(this IEnumerable<T> Source) => Source.OrderBy(Item => Item);
         // The first item for each distinct key.
@@ -20,7 +15,6 @@ namespace Inv.Support
         public static IEnumerable<T> Except<T>(this IEnumerable<T> Source, T Item) => Source.Where(Other => !EqualityComparer<T>.Default.Equals(Other, Item));
         public static IEnumerable<T> ExceptNull<T>(this IEnumerable<T> Source) where T : class => Source.Where(Item => Item != null);
         public static bool ContainsAny<T>(this IEnumerable<T> Source, IEnumerable<T> Items) => Items.Any(Source.Contains);
-        public static bool In<T>(this T Value, params T[] Values) => Values.Contains(Value);
         // Each item that occurs more than once, given once.
         public static IEnumerable<T> Duplicates<T>(this IEnumerable<T> Source) => Source.GroupBy(Item => Item).Where(G => G.Skip(1).Any()).Select(G => G.Key);
         // The item with the lowest key (the first of equals), and the item with the highest key (the last of equals).

@@ -1,4 +1,6 @@
 // Stands in for the Inv container panels: Dock, Stack, Wrap, Overlay, Scroll, Frame, Board and Table.
+using Inv.Support;
+
 namespace Inv
 {
     public sealed class Dock : Control
@@ -161,15 +163,7 @@ namespace Inv
             RowList.Add(Result);
             return Result;
         }
-        public TableCell GetCell(TableColumn Column, TableRow Row)
-        {
-            if (!CellDictionary.TryGetValue((Column, Row), out var Result))
-            {
-                Result = new TableCell();
-                CellDictionary.Add((Column, Row), Result);
-            }
-            return Result;
-        }
+        public TableCell GetCell(TableColumn Column, TableRow Row) => CellDictionary.GetOrAdd((Column, Row), Key => new TableCell());
 
         internal override IEnumerable<Panel> Children => from R in RowList from C in Columns select CellDictionary.GetValueOrDefault((C, R))?.Content;
 

@@ -31,20 +31,10 @@ namespace Inv
     public sealed class RenderContract
     {
         public List<string> Texts { get; } = new List<string>();
-        public int RectangleCount { get; private set; }
-        public int ImageCount { get; private set; }
 
         public void DrawText(string Text, string FontName, int FontSize, Colour Colour, Point Point, HorizontalPosition Horizontal, VerticalPosition Vertical) => Texts.Add(Text);
-        public void DrawRectangle(Colour FillColour, Colour StrokeColour, int StrokeThickness, Rect Rect)
-        {
-            RectangleCount++;
-            CellDictionary[Rect] = "#";
-        }
-        public void DrawImage(Image Image, Rect Rect, float Opacity = 1.0F, Colour Tint = null)
-        {
-            ImageCount++;
-            CellDictionary[Rect] = Image?.Name ?? "";
-        }
+        public void DrawRectangle(Colour FillColour, Colour StrokeColour, int StrokeThickness, Rect Rect) => CellDictionary[Rect] = "#";
+        public void DrawImage(Image Image, Rect Rect, float Opacity = 1.0F, Colour Tint = null) => CellDictionary[Rect] = Image?.Name ?? "";
         // What was drawn last at each rectangle as a grid of the first rectangle's size, one line per row:
         // '#' a filled rectangle, otherwise a letter per image name; the last line gives the size and origin and names the letters.
         public IEnumerable<string> Grid()

@@ -4,7 +4,7 @@ using Inv;
 
 namespace Pathos
 {
-  public sealed partial class Actor
+  public sealed class Actor
   {
     private Actor() { }
     internal Actor(Player Player)

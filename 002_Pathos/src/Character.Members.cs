@@ -2,7 +2,7 @@ namespace Pathos
 {
     public sealed partial class Character
     {
-        public Slayer Slayer { get; private set; }
+        public Slayer Slayer { get; }
         /// <summary>
         /// Compared between characters to tell the same sex.
         /// </summary>
@@ -21,8 +21,5 @@ namespace Pathos
         /// Everything the character owns, worn or carried.
         /// </summary>
         internal IEnumerable<Asset> GetHordeAssets() => Inventory.GetOwnedAssets();
-        internal IEnumerable<Competency> GetCompetencies() => CompetencyList;
-
-        internal void SetSlayer(Slayer Slayer) => this.Slayer = Slayer;
     }
 }

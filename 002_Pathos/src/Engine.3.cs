@@ -333,7 +333,7 @@ namespace Pathos
       {
         IfActor(Character, (Actor) =>
         {
-          LocalCharacterResolvedPropertySet = Actor.GetResolvedProperties();
+          LocalCharacterResolvedPropertySet = new ResolvedPropertySet(GetPropertySet(Character));
           ApplyResolvedProperties(LocalCharacterResolvedPropertySet, ToSquare.Stash);
         });
       }

@@ -55,10 +55,10 @@ namespace Pathos
             var Trap = ToSquare?.Trap;
             if (Trap != null && (Trap.Device.BoulderRemoval || Trap.Device.CrushedByBoulder))
             {
-                ToSquare.SetTrap(null);
+                Generator.RemoveTrap(ToSquare);
 
                 if (Trap.Device.BoulderRemoval)
-                    ToSquare.SetBoulder(null);
+                    Generator.RemoveBoulder(ToSquare);
 
                 if (Character != null)
                 {
@@ -79,7 +79,7 @@ namespace Pathos
             if (Boulder == null)
                 return;
 
-            Square.SetBoulder(null);
+            Generator.RemoveBoulder(Square);
 
             Story.Emitting(Square, Boulder.GetSonic(), 10, false, false);
             Story.Revealing(Delay.HalfSecond, Square, Boulder.GetGlyph(), Colour.Black);
@@ -241,7 +241,7 @@ namespace Pathos
         /// </summary>
         internal bool CheckEjection(Character Character, PropertySet PropertySet)
         {
-            if (Character.Square == null || !Character.Square.RequiresPhasing() || PropertyLookup.Passthrough.Found(PropertySet))
+            if (!Character.IsPassthrough() || PropertyLookup.Passthrough.Found(PropertySet))
                 return false;
 
             var EjectSquare = ConcentricFindSquare(Character.Square, 10, S => CanEnter(S, Character, PropertySet));
@@ -392,7 +392,7 @@ namespace Pathos
 
                 if (Device.Descent && Square.Map.Level != null)
                 {
-                    var DescentLevel = Square.Map.Level.Site.Levels.FirstOrDefault(L => L.Index == Square.Map.Level.Index + 1);
+                    var DescentLevel = Square.Map.Level.Site.GetLevel(Square.Map.Level.Index + 1);
                     var DescentSquare = DescentLevel != null ? RandomTeleportCharacterSquare(DescentLevel.Map, null, Victim) : null;
                     if (DescentSquare != null)
                         TeleportCharacter(Victim, DescentSquare);

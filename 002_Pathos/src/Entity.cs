@@ -115,7 +115,7 @@ namespace Pathos
             if (Evolution == null)
                 return null;
 
-            var Position = Array.IndexOf(Evolution.Entities.ToArray(), this) + Step;
+            var Position = Evolution.EntityList.IndexOf(this) + Step;
 
             return Position >= 0 && Position < Evolution.Entities.Count ? Evolution.Entities[Position] : null;
         }

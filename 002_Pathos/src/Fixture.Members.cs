@@ -5,8 +5,6 @@ namespace Pathos
         /// <summary>
         /// The creature an effigy fixture is made in the likeness of.
         /// </summary>
-        public Entity Effigy { get; private set; }
-
-        internal void SetEffigy(Entity Effigy) => this.Effigy = Effigy;
+        public Entity Effigy { get; }
     }
 }

@@ -138,8 +138,7 @@ namespace Pathos
 
 			if (Effect.Element != null && Engine.CheckResistance(TargetCharacter, Effect.Element))
 			{
-				Engine.Story.Caption(TargetCharacter.Square, Inv.Colour.White, Literal.RESISTS);
-				Engine.Story.Emitting(TargetCharacter.Square, Engine.Manifest.Sonics.Fizzle, 5);
+				Engine.ResistSquare(TargetCharacter.Square);
 				return;
 			}
 
@@ -257,8 +256,7 @@ namespace Pathos
 			// As with pacifying, revenants and uniques always resist.
 			if (TargetCharacter.Revenant || TargetCharacter.GetEntity().IsUnique || (Effect.Element != null && Engine.CheckResistance(TargetCharacter, Effect.Element)))
 			{
-				Engine.Story.Caption(TargetCharacter.Square, Inv.Colour.White, Literal.RESISTS);
-				Engine.Story.Emitting(TargetCharacter.Square, Engine.Manifest.Sonics.Fizzle, 5);
+				Engine.ResistSquare(TargetCharacter.Square);
 			}
 			else
 			{
@@ -323,7 +321,7 @@ namespace Pathos
 			if (SourceSquare == null || TargetSquare == null)
 				return;
 
-			var PortalSquare = SourceSquare.Passage != null || IsPortalSquare(SourceSquare) ? SourceSquare : Engine.ConcentricFindSquare(SourceSquare, 10, IsPortalSquare);
+			var PortalSquare = SourceSquare.Passage != null || IsBareFloor(SourceSquare) ? SourceSquare : Engine.ConcentricFindSquare(SourceSquare, 10, IsBareFloor);
 			if (PortalSquare == null)
 			{
 				Engine.FizzleSquare(SourceSquare);
@@ -343,8 +341,6 @@ namespace Pathos
 			Engine.Story.Revealing(Delay.HalfSecond, PortalSquare, Effect.Portal.Glyph, Inv.Colour.Gold);
 			if (Effect.Portal.Sonic != null)
 				Engine.Story.Emitting(PortalSquare, Effect.Portal.Sonic, 10);
-
-			bool IsPortalSquare(Square Square) => Square.Floor != null && Square.Wall == null && Square.Door == null && Square.Fixture == null && Square.Passage == null;
 		}
 		private void ConvertBarrier(Interaction Interaction, ConvertBarrierEffect Effect)
 		{
@@ -487,7 +483,7 @@ namespace Pathos
 
 			// The target square first, then the squares around it; a boulder landing on a character
 			// strikes it.
-			bool CanDrop(Square Square) => Square.Floor != null && Square.Wall == null && Square.Door == null && Square.Passage == null && Square.Fixture == null && Square.Boulder == null;
+			bool CanDrop(Square Square) => IsBareFloor(Square) && Square.Boulder == null;
 
 			for (var Count = RandomSupport.Roll(Effect.Count); Count > 0; Count--)
 			{
@@ -511,7 +507,7 @@ namespace Pathos
 			if (TargetSquare == null)
 				return;
 
-			if (TargetSquare.Floor == null || TargetSquare.Wall != null || TargetSquare.Door != null || TargetSquare.Passage != null || TargetSquare.Fixture != null || TargetSquare.Boulder != null || (TargetSquare.Trap != null && !Effect.Demolition))
+			if (!IsBareFloor(TargetSquare) || TargetSquare.Boulder != null || (TargetSquare.Trap != null && !Effect.Demolition))
 			{
 				Engine.FizzleSquare(TargetSquare);
 				return;
@@ -549,11 +545,7 @@ namespace Pathos
 
 				var SpawnCharacter = Spawn.Character;
 				if (SpawnCharacter != null)
-				{
-					var MoveDelay = Engine.GetMoveDelay(SpawnCharacter);
-					Engine.SetBusy(SpawnCharacter, MoveDelay);
-					Engine.Story.FadingIn(MoveDelay, SpawnCharacter);
-				}
+					FadeInCharacter(SpawnCharacter);
 			}
 		}
 		private void CreateFeature(Interaction Interaction, CreateFeatureEffect Effect)
@@ -562,7 +554,7 @@ namespace Pathos
 			if (TargetSquare == null)
 				return;
 
-			if (TargetSquare.Floor == null || TargetSquare.Wall != null || TargetSquare.Door != null || TargetSquare.Passage != null || TargetSquare.Fixture != null || TargetSquare.Trap != null || TargetSquare.Boulder != null)
+			if (!IsBareFloor(TargetSquare) || TargetSquare.Trap != null || TargetSquare.Boulder != null)
 			{
 				Engine.FizzleSquare(TargetSquare);
 				return;
@@ -605,9 +597,7 @@ namespace Pathos
 			var GolemCharacter = GolemSquare.Character;
 			if (GolemCharacter != null)
 			{
-				var MoveDelay = Engine.GetMoveDelay(GolemCharacter);
-				Engine.SetBusy(GolemCharacter, MoveDelay);
-				Engine.Story.FadingIn(MoveDelay, GolemCharacter);
+				FadeInCharacter(GolemCharacter);
 
 				if (SourceCharacter != null)
 					Engine.CharmCharacter(SourceCharacter, GolemCharacter, Clock.Zero, Delay.Zero);
@@ -690,8 +680,7 @@ namespace Pathos
 
 			if (Effect.Element != null && Engine.CheckResistance(TargetCharacter, Effect.Element))
 			{
-				Engine.Story.Caption(TargetCharacter.Square, Inv.Colour.White, Literal.RESISTS);
-				Engine.Story.Emitting(TargetCharacter.Square, Engine.Manifest.Sonics.Fizzle, 5);
+				Engine.ResistSquare(TargetCharacter.Square);
 				return;
 			}
 
@@ -957,14 +946,8 @@ namespace Pathos
 					}
 
 					var Character = Gathering.Character;
-					if (Effect.Entities && Character != null && !Character.Entity.IsUnique && !Character.IsWormTail() && !Character.IsResident() && !Engine.PropertyLookup.SpatialAnchoring.Found(Engine.GetPropertySet(Character)) && Engine.CanMove(Entry, Character))
-					{
-						var MoveDelay = Engine.GetMoveDelay(Character);
-						Engine.SetBusy(Character, MoveDelay);
-						Character.Decision.Cancel();
-						Engine.Story.Cancel(Character);
-						Engine.FlingingCharacter(Character, Entry, MoveDelay);
-					}
+					if (Effect.Entities && Character != null)
+						ShoveCharacter(Character, Entry);
 				}
 			}
 		}
@@ -1038,8 +1021,7 @@ namespace Pathos
 
 			if (TargetCharacter.GetEntity().IsUnique || (Effect.Element != null && Engine.CheckResistance(TargetCharacter, Effect.Element)))
 			{
-				Engine.Story.Caption(TargetSquare, Inv.Colour.White, Literal.RESISTS);
-				Engine.Story.Emitting(TargetSquare, Engine.Manifest.Sonics.Fizzle, 5);
+				Engine.ResistSquare(TargetSquare);
 				return;
 			}
 
@@ -1133,9 +1115,7 @@ namespace Pathos
 			Prisoner.SetSquare(null);
 			Engine.MoveCharacter(Prisoner, LiberateSquare);
 
-			var MoveDelay = Engine.GetMoveDelay(Prisoner);
-			Engine.SetBusy(Prisoner, MoveDelay);
-			Engine.Story.FadingIn(MoveDelay, Prisoner);
+			FadeInCharacter(Prisoner);
 			Engine.Journal.LiberateCharacter(Prisoner, Boulder.Block);
 		}
 
@@ -1149,5 +1129,18 @@ namespace Pathos
 
 			return Interaction.TargetCharacter?.Inventory.GetOwnedAssets().ToArray() ?? Array.Empty<Asset>();
 		}
+		/// <summary>
+		/// The character arrives: busy for one move while it fades in.
+		/// </summary>
+		private void FadeInCharacter(Character Character)
+		{
+			var MoveDelay = Engine.GetMoveDelay(Character);
+			Engine.SetBusy(Character, MoveDelay);
+			Engine.Story.FadingIn(MoveDelay, Character);
+		}
+		/// <summary>
+		/// A floor with no wall, door, passage or fixture on it.
+		/// </summary>
+		private static bool IsBareFloor(Square Square) => Square.Floor != null && Square.Wall == null && Square.Door == null && Square.Passage == null && Square.Fixture == null;
 	}
 }

@@ -1,23 +1,16 @@
-using System.Reflection;
-
 namespace Pathos
 {
     /// <summary>
-    /// Applies effects: each effect goes to the private handler whose second parameter is its type.
+    /// Applies effects: each effect goes to the private handler whose second parameter is its type,
+    /// found by the typeswitch compiled over this instance.
     /// </summary>
     internal sealed partial class Reactor
     {
         internal Reactor(Engine Engine)
         {
             this.Engine = Engine;
-            this.HandlerDictionary = new Dictionary<Type, MethodInfo>();
-
-            foreach (var Method in typeof(Reactor).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
-            {
-                var ParameterArray = Method.GetParameters();
-                if (ParameterArray.Length == 2 && ParameterArray[0].ParameterType == typeof(Interaction) && ParameterArray[1].ParameterType.IsSubclassOf(typeof(Effect)))
-                    HandlerDictionary.Add(ParameterArray[1].ParameterType, Method);
-            }
+            this.Base = new Inv.Typeswitch<Interaction, Effect>();
+            this.Base.Compile(this);
         }
 
         internal Engine Engine { get; }
@@ -28,7 +21,7 @@ namespace Pathos
         internal void Execute(Interaction Interaction, IEnumerable<Effect> Effects)
         {
             foreach (var Effect in Effects)
-                HandlerDictionary[Effect.GetType()].Invoke(this, BindingFlags.DoNotWrapExceptions, null, new object[] { Interaction, Effect }, null);
+                Base.Execute(Interaction, Effect);
         }
 
         private void Nothing(Interaction Interaction, NothingEffect Effect)
@@ -46,11 +39,28 @@ namespace Pathos
             }
         }
         /// <summary>
+        /// Repel and gather fling the character onto the square. Unique entities, worm tails, shop
+        /// residents and anchored characters stay put, as does anyone who cannot move onto it.
+        /// </summary>
+        private void ShoveCharacter(Character Character, Square Square)
+        {
+            if (Character.Entity.IsUnique || Character.IsWormTail() || Character.IsResident() || Engine.PropertyLookup.SpatialAnchoring.Found(Engine.GetPropertySet(Character)) || !Engine.CanMove(Square, Character))
+                return;
+
+            var MoveDelay = Engine.GetMoveDelay(Character);
+            Engine.SetBusy(Character, MoveDelay);
+            // The pending decision and story are cancelled because the character is moved
+            // involuntarily and any planned action would start from the wrong square.
+            Character.Decision.Cancel();
+            Engine.Story.Cancel(Character);
+            Engine.FlingingCharacter(Character, Square, MoveDelay);
+        }
+        /// <summary>
         /// Assets that an animation can consume.
         /// </summary>
         private bool DestructAsset(Asset Asset) => Asset.HasCapacity(AssetCapacity.Animate);
 
-        private readonly Dictionary<Type, MethodInfo> HandlerDictionary;
+        private readonly Inv.Typeswitch<Interaction, Effect> Base;
     }
 
     /// <summary>

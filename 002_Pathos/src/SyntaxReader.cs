@@ -465,18 +465,7 @@ namespace Pathos
                 {
                     var AreaName = Base.NextIsIdentifier() && !new[] { DifficultyKeyword, RestrictedKeyword, AtmosphereKeyword, TriggerKeyword }.Any(K => Base.NextIsKeyword(K)) ? Base.ReadIdentifier() : null;
                     var Area = Map.AddArea(AreaName);
-                    if (Base.TryReadKeyword(DifficultyKeyword))
-                    {
-                        Area.SetDifficulty(Base.ReadInteger());
-                        Base.ReadSymbol(';');
-                    }
-                    if (Base.TryReadKeyword(RestrictedKeyword))
-                    {
-                        Area.SetAccessRestricted(Base.TryReadKeyword(AccessKeyword));
-                        Area.SetSpawnRestricted(Base.TryReadKeyword(SpawnKeyword));
-                    }
-                    Area.SetAtmosphere(ReadOptionalAtmosphere());
-                    ReadOptionalTrigger(Map, Area.InsertTrigger);
+                    ReadHeader(Area.SetDifficulty, Area.SetAccessRestricted, Area.SetSpawnRestricted, Area.SetAtmosphere, Area.InsertTrigger);
 
                     Base.ReadSymbol('{');
                     while (Base.TryReadKeyword(ZoneKeyword))
@@ -496,18 +485,7 @@ namespace Pathos
             Zone ReadZone()
             {
                 var Zone = Map.AddZone();
-                if (Base.TryReadKeyword(DifficultyKeyword))
-                {
-                    Zone.SetDifficulty(Base.ReadInteger());
-                    Base.ReadSymbol(';');
-                }
-                if (Base.TryReadKeyword(RestrictedKeyword))
-                {
-                    Zone.SetAccessRestricted(Base.TryReadKeyword(AccessKeyword));
-                    Zone.SetSpawnRestricted(Base.TryReadKeyword(SpawnKeyword));
-                }
-                Zone.SetAtmosphere(ReadOptionalAtmosphere());
-                ReadOptionalTrigger(Map, Zone.InsertTrigger);
+                ReadHeader(Zone.SetDifficulty, Zone.SetAccessRestricted, Zone.SetSpawnRestricted, Zone.SetAtmosphere, Zone.InsertTrigger);
 
                 var Left = Base.ReadInteger();
                 Base.ReadSymbol(',');
@@ -523,6 +501,22 @@ namespace Pathos
                 Base.ReadSymbol(';');
 
                 return Zone;
+            }
+            // an area's or a zone's difficulty, restrictions, atmosphere and trigger.
+            void ReadHeader(Action<int> SetDifficulty, Action<bool> SetAccessRestricted, Action<bool> SetSpawnRestricted, Action<Atmosphere> SetAtmosphere, Func<Trigger> InsertTrigger)
+            {
+                if (Base.TryReadKeyword(DifficultyKeyword))
+                {
+                    SetDifficulty(Base.ReadInteger());
+                    Base.ReadSymbol(';');
+                }
+                if (Base.TryReadKeyword(RestrictedKeyword))
+                {
+                    SetAccessRestricted(Base.TryReadKeyword(AccessKeyword));
+                    SetSpawnRestricted(Base.TryReadKeyword(SpawnKeyword));
+                }
+                SetAtmosphere(ReadOptionalAtmosphere());
+                ReadOptionalTrigger(Map, InsertTrigger);
             }
         }
         private Character ReadCharacterReference()
@@ -593,13 +587,7 @@ namespace Pathos
             var Replicated = Base.TryReadKeyword(ReplicatedKeyword);
 
             // a sanctity name comes before the item only when it is not mundane.
-            var Position = Base.Position;
-            var Sanctity = Base.NextIsIdentifier() ? TryFind(Manifest.Sanctities.List, S => S.Name, Base.ReadIdentifier()) : null;
-            if (Sanctity == null || !(Base.NextIsIdentifier() || Base.NextIsSymbol('+') || Base.NextIsSymbol('-')))
-            {
-                Base.Position = Position;
-                Sanctity = Manifest.Sanctities.Mundane;
-            }
+            var Sanctity = ReadOptionalSanctity(true);
 
             Modifier? Enchantment = null;
             if (Base.NextIsSymbol('+') || Base.NextIsSymbol('-'))
@@ -627,12 +615,12 @@ namespace Pathos
                 Result.SetInscription(Base.ReadString());
             if (Base.TryReadKeyword(ChargesKeyword))
             {
-                var Remaining = Base.ReadInteger();
-                Result.Charges?.Set(Remaining, Base.TryReadSymbol('/') ? Base.ReadInteger() : Remaining);
+                var (Remaining, Capacity) = ReadIntegerPair();
+                Result.Charges?.Set(Remaining, Capacity);
             }
 
             // "character" followed by the ~ token starts the next character definition instead.
-            Position = Base.Position;
+            var Position = Base.Position;
             if (Base.TryReadKeyword(CharacterKeyword) && !Base.NextIsToken(TokenType.Character))
             {
                 // the asset's weight comes from its character, so a character defined further on is set once it is read.
@@ -699,13 +687,7 @@ namespace Pathos
         {
             var Feature = Read(Manifest.Features.List, F => F.Name);
             var Broken = Base.TryReadKeyword(BrokenKeyword);
-            var Position = Base.Position;
-            var Sanctity = Base.NextIsIdentifier() ? TryFind(Manifest.Sanctities.List, S => S.Name, Base.ReadIdentifier()) : null;
-            if (Sanctity == null)
-            {
-                Base.Position = Position;
-                Sanctity = Manifest.Sanctities.Mundane;
-            }
+            var Sanctity = ReadOptionalSanctity(false);
             var Result = new Fixture(Feature, Sanctity, Base.TryReadKeyword(DivinedKeyword), Broken);
 
             if (Base.TryReadKeyword(ContainerKeyword))
@@ -799,23 +781,21 @@ namespace Pathos
 
             if (Base.TryReadKeyword(ResistancesKeyword))
             {
-                while (Base.NextIsIdentifier() && TryPeekName(Manifest.Elements.List, E => E.Name) != null)
+                while (TryReadName(Manifest.Elements.List, E => E.Name) is { } Element)
                 {
-                    var Element = Read(Manifest.Elements.List, E => E.Name);
                     Base.ReadSymbol(':');
                     Character.SetResistance(Element, Base.ReadInteger());
                 }
             }
             if (Base.TryReadKeyword(TalentsKeyword))
             {
-                while (TryPeekName(Manifest.Properties.List, P => P.Name) != null)
-                    Character.AcquiredTalentSet.Add(Read(Manifest.Properties.List, P => P.Name));
+                while (TryReadName(Manifest.Properties.List, P => P.Name) is { } Talent)
+                    Character.AcquiredTalentSet.Add(Talent);
             }
             if (Base.TryReadKeyword(SkillsKeyword))
             {
-                while (TryPeekName(Manifest.Skills.List, S => S.Name) != null)
+                while (TryReadName(Manifest.Skills.List, S => S.Name) is { } Skill)
                 {
-                    var Skill = Read(Manifest.Skills.List, S => S.Name);
                     var Rating = Base.TryReadSymbol(':') ? Base.ReadInteger() : 0;
                     Character.ForceCompetency(Skill).Set(Manifest.Qualifications.GetQualification(Rating), Rating);
                 }
@@ -824,28 +804,26 @@ namespace Pathos
             {
                 if (Base.TryReadKeyword(ItemsKeyword))
                 {
-                    while (TryPeekName(Manifest.Items.List, I => I.Name) != null)
-                        Character.Knowledge.DiscoverItem(ReadItem());
+                    while (TryReadName(Manifest.Items.List, I => I.Name) is { } Item)
+                        Character.Knowledge.DiscoverItem(Item);
                 }
                 if (Base.TryReadKeyword(EntitiesKeyword))
                 {
-                    while (TryPeekName(Manifest.Entities.List, E => E.Name) != null)
-                        Character.Knowledge.EncounterEntity(ReadEntity());
+                    while (TryReadName(Manifest.Entities.List, E => E.Name) is { } KnownEntity)
+                        Character.Knowledge.EncounterEntity(KnownEntity);
                 }
                 if (Base.TryReadKeyword(MasteriesKeyword))
                 {
-                    while (TryPeekName(Manifest.Spells.List, S => S.Name) != null)
+                    while (TryReadName(Manifest.Spells.List, S => S.Name) is { } Spell)
                     {
-                        var Spell = ReadSpell();
                         Character.Knowledge.LearnSpell(Spell, Base.TryReadSymbol(':') ? Base.ReadInteger() : 1);
                     }
                 }
             }
             if (Base.TryReadKeyword(TransientsKeyword))
             {
-                while (TryPeekName(Manifest.Properties.List, P => P.Name) != null)
+                while (TryReadName(Manifest.Properties.List, P => P.Name) is { } Property)
                 {
-                    var Property = Read(Manifest.Properties.List, P => P.Name);
                     Base.ReadSymbol(':');
                     Character.AddTransient(Property, ReadClock());
                 }
@@ -973,19 +951,15 @@ namespace Pathos
         /// </summary>
         private void ReadSequence(Sequence Sequence)
         {
-            if (TryPeekName(Manifest.Tricks.List, T => T.Name) != null)
+            var Trick = TryReadName(Manifest.Tricks.List, T => T.Name);
+            while (Trick != null)
             {
-                while (true)
-                {
-                    ReadRoutine(null, Sequence.Add(Read(Manifest.Tricks.List, T => T.Name)));
+                ReadRoutine(null, Sequence.Add(Trick));
 
-                    var Position = Base.Position;
-                    if (!Base.TryReadSymbol(';') || TryPeekName(Manifest.Tricks.List, T => T.Name) == null)
-                    {
-                        Base.Position = Position;
-                        break;
-                    }
-                }
+                var Position = Base.Position;
+                Trick = Base.TryReadSymbol(';') ? TryReadName(Manifest.Tricks.List, T => T.Name) : null;
+                if (Trick == null)
+                    Base.Position = Position;
             }
             if (Base.TryReadSymbol('|'))
             {
@@ -1012,9 +986,9 @@ namespace Pathos
             {
                 if (Base.TryReadKeyword(Attribute.Code.ToLowerInvariant()))
                 {
-                    var Score = Base.ReadInteger();
+                    var (Score, MaximumScore) = ReadIntegerPair();
                     CurrentForm[Attribute].Score = Score;
-                    MaximumForm[Attribute].Score = Base.TryReadSymbol('/') ? Base.ReadInteger() : Score;
+                    MaximumForm[Attribute].Score = MaximumScore;
                 }
             }
         }
@@ -1035,8 +1009,8 @@ namespace Pathos
         {
             if (Base.TryReadKeyword(Keyword))
             {
-                var Points = Base.ReadInteger();
-                Meter.Set(Points, Base.TryReadSymbol('/') ? Base.ReadInteger() : Points);
+                var (Points, MaximumPoints) = ReadIntegerPair();
+                Meter.Set(Points, MaximumPoints);
             }
             else
             {
@@ -1100,17 +1074,40 @@ namespace Pathos
             return Lookup.GetValueOrDefault(Name) as T;
         }
         /// <summary>
-        /// The record named next, without reading it; null when the text goes on with a keyword or anything else.
+        /// The record named next, read; null, with nothing read, when the text goes on with a keyword or anything else.
         /// </summary>
-        private T TryPeekName<T>(IReadOnlyList<T> List, Func<T, string> NameFunc) where T : class
+        private T TryReadName<T>(IReadOnlyList<T> List, Func<T, string> NameFunc) where T : class
         {
             if (!Base.NextIsIdentifier() || ListFollowArray.Any(K => Base.NextIsKeyword(K)))
                 return null;
 
             var Position = Base.Position;
             var Result = TryFind(List, NameFunc, Base.ReadIdentifier());
-            Base.Position = Position;
+            if (Result == null)
+                Base.Position = Position;
             return Result;
+        }
+        /// <summary>
+        /// A sanctity name, or mundane when none is named. Before an item the name must be followed by the item's name or its enchantment.
+        /// </summary>
+        private Sanctity ReadOptionalSanctity(bool BeforeItem)
+        {
+            var Position = Base.Position;
+            var Result = Base.NextIsIdentifier() ? TryFind(Manifest.Sanctities.List, S => S.Name, Base.ReadIdentifier()) : null;
+            if (Result == null || (BeforeItem && !(Base.NextIsIdentifier() || Base.NextIsSymbol('+') || Base.NextIsSymbol('-'))))
+            {
+                Base.Position = Position;
+                Result = Manifest.Sanctities.Mundane;
+            }
+            return Result;
+        }
+        /// <summary>
+        /// "n/m", or "n" alone when both are the same.
+        /// </summary>
+        private (int First, int Second) ReadIntegerPair()
+        {
+            var First = Base.ReadInteger();
+            return (First, Base.TryReadSymbol('/') ? Base.ReadInteger() : First);
         }
 
         // keywords that end a list of names in a character.

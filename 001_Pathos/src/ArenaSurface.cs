@@ -34,8 +34,10 @@ namespace Pathos
         /// </summary>
         public void QuickLoad()
         {
-            if (HasSave())
-                Shell.LoadAdventure(File.ReadAllText(Path.Combine(Shell.Game.DataFolder, QuickSaveName)));
+            var Text = Shell.Game.LoadText(QuickSaveName);
+
+            if (Text != null)
+                Shell.LoadAdventure(Text);
             else
                 ShowMessage("QUICK LOAD", "There is no quick save.");
         }
@@ -56,8 +58,7 @@ namespace Pathos
             var Writer = new StringWriter();
             new SyntaxWriter(new Inv.Syntax.Writer(Writer), Shell.Manifest).WriteAdventure(Shell.Engine.Adventure);
 
-            Directory.CreateDirectory(Shell.Game.DataFolder);
-            File.WriteAllText(Path.Combine(Shell.Game.DataFolder, QuickSaveName), Writer.ToString());
+            Shell.Game.SaveText(QuickSaveName, Writer.ToString());
         }
         protected override void Keystroke(Inv.Keystroke Keystroke)
         {

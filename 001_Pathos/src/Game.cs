@@ -37,14 +37,32 @@ namespace Pathos
 
         internal T Load<T>(string Name) where T : new()
         {
-            var FilePath = Path.Combine(DataFolder, Name);
+            var Text = LoadText(Name);
 
-            return File.Exists(FilePath) ? JsonSerializer.Deserialize<T>(File.ReadAllText(FilePath)) : new T();
+            return Text != null ? JsonSerializer.Deserialize<T>(Text) : new T();
         }
         internal void Save(string Name, object Value)
         {
-            Directory.CreateDirectory(DataFolder);
-            File.WriteAllText(Path.Combine(DataFolder, Name), JsonSerializer.Serialize(Value, Value.GetType(), new JsonSerializerOptions { WriteIndented = true }));
+            SaveText(Name, JsonSerializer.Serialize(Value, Value.GetType(), JsonOptions));
         }
+        /// <summary>
+        /// The text of the file Name in the data folder; null when there is no such file.
+        /// </summary>
+        internal string LoadText(string Name)
+        {
+            var FilePath = Path.Combine(DataFolder, Name);
+
+            return File.Exists(FilePath) ? File.ReadAllText(FilePath) : null;
+        }
+        /// <summary>
+        /// Writes Text to the file Name in the data folder, creating the folder when it is missing.
+        /// </summary>
+        internal void SaveText(string Name, string Text)
+        {
+            Directory.CreateDirectory(DataFolder);
+            File.WriteAllText(Path.Combine(DataFolder, Name), Text);
+        }
+
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { WriteIndented = true };
     }
 }

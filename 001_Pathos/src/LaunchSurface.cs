@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace Pathos
 {
@@ -81,7 +80,7 @@ namespace Pathos
             UpdateButton.Visibility.Show();
         }
 
-        private Generation SelectedGeneration() => Shell.GetGenerations().FirstOrDefault(G => G.Handle == Shell.Game.Settings.QuestHandle);
+        private Generation SelectedGeneration() => Shell.FindGeneration(Shell.Game.Settings.QuestHandle);
         private void Refresh()
         {
             QuestButton.Text = SelectedGeneration()?.Name ?? "CHOOSE A QUEST";

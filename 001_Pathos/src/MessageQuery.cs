@@ -7,15 +7,15 @@ namespace Pathos
     /// </summary>
     internal sealed class MessageQuery : Inv.Panel<CustomQuery>
     {
-        public MessageQuery(Shell Shell, Inv.Surface Surface)
+        public MessageQuery(ShellSurface ShellSurface)
         {
-            this.Shell = Shell;
-            this.Surface = Surface;
+            this.ShellSurface = ShellSurface;
+            this.Surface = ShellSurface.Surface;
 
             this.Base = new CustomQuery(Surface);
             Base.IsShaded = true;
 
-            this.Panel = new CustomPanel(Shell, Surface);
+            this.Panel = new CustomPanel(ShellSurface.Shell, Surface);
             Base.Content = Panel;
             Panel.Alignment.Center();
             Panel.Background.In(Theme.SettingsColour);
@@ -84,15 +84,13 @@ namespace Pathos
 
         private CaptionButton NewButton(string Text, Inv.Colour Colour)
         {
-            var Result = new CaptionButton(Shell, Surface);
-            Result.Text = Text;
-            Result.Colour = Colour;
-            Result.IsFocusable = true;
+            // The caller subscribes to the tap.
+            var Result = ShellSurface.NewCaptionButton(Text, Colour, null);
             Result.Margin.Set(5, 0, 5, 0);
             return Result;
         }
 
-        private readonly Shell Shell;
+        private readonly ShellSurface ShellSurface;
         private readonly Inv.Surface Surface;
         private readonly CustomPanel Panel;
         private readonly Inv.Label Label;

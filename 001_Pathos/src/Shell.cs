@@ -10,6 +10,11 @@ namespace Pathos
     /// </summary>
     internal sealed class Shell
     {
+        /// <summary>
+        /// The ending of a quest's file name in the data folder, after the quest's name.
+        /// </summary>
+        public const string QuestExtension = ".quest.txt";
+
         internal Shell(Game Game, Inv.Application Application)
         {
             this.Game = Game;
@@ -84,6 +89,25 @@ namespace Pathos
         {
             return GenerationList.Concat(GetQuestGenerations());
         }
+        public IEnumerable<Generation> GetModules() => GenerationList;
+        /// <summary>
+        /// The generation with that handle, as GetGenerations has it; of the quests only the handle's own file is read.
+        /// </summary>
+        public Generation FindGeneration(string Handle)
+        {
+            var Result = GenerationList.FirstOrDefault(G => G.Handle == Handle);
+
+            if (Result == null && Handle != null && Handle.StartsWith(QuestHandlePrefix, StringComparison.Ordinal))
+            {
+                var FileName = Handle[QuestHandlePrefix.Length..] + QuestExtension;
+                var FilePath = Path.Combine(Game.DataFolder, FileName);
+
+                if (Path.GetFileName(FilePath) == FileName && File.Exists(FilePath))
+                    Result = NewQuestGeneration(FilePath);
+            }
+
+            return Result;
+        }
         public AtlasType DefaultAtlasType() => AtlasTypeList[0];
         public Inv.Image GetAtlasTypeImage(AtlasType AtlasType) => Theme.GetBlankImage("atlas " + AtlasType.Name);
         /// <summary>
@@ -139,7 +163,7 @@ namespace Pathos
             var Player = Adventure.PlayerList.First();
             Player.Profile = Profile;
 
-            ArenaSurface.Start(Player, GetGenerations().FirstOrDefault(G => G.Handle == Adventure.ModuleHandle)?.Name + Environment.NewLine + "Turn " + Adventure.Clock.GetTurns());
+            ArenaSurface.Start(Player, FindGeneration(Adventure.ModuleHandle)?.Name + Environment.NewLine + "Turn " + Adventure.Clock.GetTurns());
         }
         internal void CheckForUpdates()
         {
@@ -159,16 +183,18 @@ namespace Pathos
                 yield break;
 
             foreach (var FilePath in Directory.GetFiles(Game.DataFolder, "*" + QuestExtension).Order())
-            {
-                var Name = Path.GetFileName(FilePath)[..^QuestExtension.Length];
-                var IsPlayable = File.ReadLines(FilePath).Any(L => L.StartsWith(SyntaxGrammar.StartKeyword + " "));
+                yield return NewQuestGeneration(FilePath);
+        }
+        private Generation NewQuestGeneration(string FilePath)
+        {
+            var Name = Path.GetFileName(FilePath)[..^QuestExtension.Length];
+            var IsPlayable = File.ReadLines(FilePath).Any(L => L.StartsWith(SyntaxGrammar.StartKeyword + " "));
 
-                yield return new Generation(GenerationType.Quest, "quest:" + Name, Name, "A quest made in the studio.", Inv.Colour.Purple, false, IsPlayable ? G => G.Adventure.SetWorld(G.ImportQuest(File.ReadAllBytes(FilePath)).World) : null);
-            }
+            return new Generation(GenerationType.Quest, QuestHandlePrefix + Name, Name, "A quest made in the studio.", Inv.Colour.Purple, false, IsPlayable ? G => G.Adventure.SetWorld(G.ImportQuest(File.ReadAllBytes(FilePath)).World) : null);
         }
         private ShellSurface ActiveShellSurface() => new ShellSurface[] { ArenaSurface, StudioSurface }.FirstOrDefault(S => Window.IsActiveSurface(S)) ?? LaunchSurface;
 
         private readonly Inv.DistinctList<Generation> GenerationList = new Inv.DistinctList<Generation>();
-        private const string QuestExtension = ".quest.txt";
+        private const string QuestHandlePrefix = "quest:";
     }
 }

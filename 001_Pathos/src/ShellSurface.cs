@@ -23,7 +23,7 @@ namespace Pathos
 
             this.AtlasTypeQuery = new AtlasTypeQuery(Shell, Surface);
             Overlay.AddPanel(AtlasTypeQuery);
-            this.MessageQuery = new MessageQuery(Shell, Surface);
+            this.MessageQuery = new MessageQuery(this);
             Overlay.AddPanel(MessageQuery);
             this.SubjectQuery = new HelpQuery(Shell, Surface);
             Overlay.AddPanel(SubjectQuery);
@@ -98,7 +98,7 @@ namespace Pathos
         protected virtual void Keystroke(Inv.Keystroke Keystroke)
         {
         }
-        protected CaptionButton NewCaptionButton(string Text, Inv.Colour Colour, Action Action)
+        protected internal CaptionButton NewCaptionButton(string Text, Inv.Colour Colour, Action Action)
         {
             var Result = new CaptionButton(Shell, Surface);
             Result.Text = Text;

@@ -64,7 +64,7 @@ namespace Pathos
             BoardPanel.View(Player.Prime.Square);
 
             // The adventure's module is presented with a way to contact its author.
-            var Generation = Shell.GetGenerations().FirstOrDefault(G => G.Handle == Player.Adventure.ModuleHandle && G.Email != null);
+            var Generation = Shell.GetModules().FirstOrDefault(G => G.Handle == Player.Adventure.ModuleHandle && G.Email != null);
             PresentQuery.FeedbackType = Generation != null ? Translation.GetName(Generation.Type) : null;
             PresentQuery.FeedbackName = Generation?.Name;
             PresentQuery.FeedbackEmail = Generation?.Email;
@@ -257,7 +257,7 @@ namespace Pathos
             // carrying one out, so the world waits for the player's input.
             var Character = Player.Prime.Character;
             var Turns = 0;
-            for (; Turns < 1000 && (Character.Decision.ToString() != "" || Shell.Engine.IsBusy(Character)); Turns++)
+            for (; Turns < 1000 && (Character.Decision.HasCommand || Shell.Engine.IsBusy(Character)); Turns++)
                 Shell.Engine.Process();
 
             BoardPanel.View(Player.Prime.Square);

@@ -51,7 +51,9 @@ namespace Pathos
         public void Start()
         {
             var Engine = new Engine(Manifest);
-            Shell.GetGenerations().FirstOrDefault(G => G.Handle == Shell.Game.Settings.QuestHandle && G.IsGenerate())?.Execute(Engine.Generator);
+            var Generation = Shell.FindGeneration(Shell.Game.Settings.QuestHandle);
+            if (Generation != null && Generation.IsGenerate())
+                Generation.Execute(Engine.Generator);
             this.Quest = new Quest() { Name = "quest", World = Engine.Adventure.World };
             this.PropertyArray = new Property[0];
             VolatilePalette.Caption = "VOLATILES";
@@ -75,8 +77,7 @@ namespace Pathos
             var Writer = new StringWriter();
             new SyntaxWriter(new Inv.Syntax.Writer(Writer), Manifest).WriteQuest(Quest);
 
-            Directory.CreateDirectory(Shell.Game.DataFolder);
-            File.WriteAllText(Path.Combine(Shell.Game.DataFolder, Quest.Name + ".quest.txt"), Writer.ToString());
+            Shell.Game.SaveText(Quest.Name + Shell.QuestExtension, Writer.ToString());
         }
 
         private readonly BoardPanel Board;

@@ -10,6 +10,11 @@ namespace Pathos
         {
         }
 
+        /// <summary>
+        /// True while a chosen command waits to be carried out.
+        /// </summary>
+        public bool HasCommand => Command != null;
+
         public void Cancel() => Command = null;
         internal void Set(Command Command) => this.Command = Command;
         public void Attack(Direction Direction) => Command = new AttackCommand(Direction);

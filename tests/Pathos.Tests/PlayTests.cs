@@ -9,8 +9,8 @@ namespace Pathos.Tests
     [Collection("Shell")]
     public class PlayTests
     {
-        private Inv.Application Application;
         private Shell Shell;
+        private Inv.Application Application => Shell.Application;
         private Inv.Surface Surface => Application.Window.ActiveSurface;
         private Character Character => Shell.ArenaSurface.StagePanel.Player.Prime.Character;
         private int Turns => Shell.Engine.Adventure.Clock.GetTurns();
@@ -20,23 +20,10 @@ namespace Pathos.Tests
             var Folder = Path.Combine(Path.GetTempPath(), "pathos-play-" + Environment.ProcessId);
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
-            this.Application = new Inv.Application();
-            this.Shell = new Game(Folder).NewShell(Application);
-            Application.Start();
-            Application.Window.Process();
+            this.Shell = TestHost.Launch(Folder);
         }
-        private void Tap(string Caption)
-        {
-            var Button = Surface.FindButton(Caption);
-            Assert.True(Button != null, Caption + " is not offered:" + Environment.NewLine + Surface.Outline());
-            Button.SingleTap();
-            Application.Window.Process();
-        }
-        private void Key(Inv.Key Key)
-        {
-            Surface.Keystroke(new Inv.Keystroke(Key));
-            Application.Window.Process();
-        }
+        private void Tap(string Caption) => TestHost.Tap(Shell, Caption);
+        private void Key(Inv.Key Key) => TestHost.Keys(Shell, Key);
         // A seeded new game of the opus module with its introduction closed.
         private void Play()
         {

@@ -10,36 +10,17 @@ namespace Pathos.Tests
     public class SaveLoadTests
     {
         private readonly string Folder = Path.Combine(Path.GetTempPath(), "pathos-load-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N"));
-        private Inv.Application Application;
         private Shell Shell;
+        private Inv.Application Application => Shell.Application;
         private Inv.Surface Surface => Application.Window.ActiveSurface;
         private Character Character => Shell.ArenaSurface.StagePanel.Player.Prime.Character;
 
         private void Start()
         {
-            this.Application = new Inv.Application();
-            this.Shell = new Game(Folder).NewShell(Application);
-            Application.Start();
-            Application.Window.Process();
+            this.Shell = TestHost.Launch(Folder);
         }
-        private void Tap(params string[] Captions)
-        {
-            foreach (var Caption in Captions)
-            {
-                var Button = Surface.FindButton(Caption);
-                Assert.True(Button != null, Caption + " is not offered:" + Environment.NewLine + Surface.Outline());
-                Button.SingleTap();
-                Application.Window.Process();
-            }
-        }
-        private void Keys(params Inv.Key[] Keys)
-        {
-            foreach (var Key in Keys)
-            {
-                Surface.Keystroke(new Inv.Keystroke(Key, false, false, false));
-                Application.Window.Process();
-            }
-        }
+        private void Tap(params string[] Captions) => TestHost.Tap(Shell, Captions);
+        private void Keys(params Inv.Key[] Keys) => TestHost.Keys(Shell, Keys);
         private void Settings(string Caption)
         {
             Keys(Inv.Key.Escape);

@@ -9,8 +9,8 @@ namespace Pathos.Tests
     [Collection("Shell")]
     public class ScreensTests
     {
-        private Inv.Application Application;
         private Shell Shell;
+        private Inv.Application Application => Shell.Application;
         private Actor Actor;
         private Character Character => Actor.Character;
         private Inv.Surface Surface => Application.Window.ActiveSurface;
@@ -19,30 +19,15 @@ namespace Pathos.Tests
         // manifest first, where the Codex lacks what an action needs.
         private void Play(Action<Manifest> Prepare = null, bool Close = true)
         {
-            this.Application = new Inv.Application();
-            this.Shell = new Game(Path.Combine(Path.GetTempPath(), "pathos-screens-" + Environment.ProcessId)).NewShell(Application);
-            Application.Start();
+            this.Shell = TestHost.Launch(Path.Combine(Path.GetTempPath(), "pathos-screens-" + Environment.ProcessId));
             Prepare?.Invoke(Shell.Manifest);
             Shell.NewAdventure(Shell.GetGenerations().First(), "screens");
             this.Actor = Shell.ArenaSurface.StagePanel.Player.Prime;
             if (Close)
                 Tap("CLOSE");
         }
-        private void Tap(params string[] Captions)
-        {
-            foreach (var Caption in Captions)
-            {
-                var Button = Surface.FindButton(Caption);
-                Assert.True(Button != null, Caption + " is not offered:" + Environment.NewLine + Surface.Outline());
-                Button.SingleTap();
-                Application.Window.Process();
-            }
-        }
-        private void Key(Inv.Key Key)
-        {
-            Surface.Keystroke(new Inv.Keystroke(Key, false, false, false));
-            Application.Window.Process();
-        }
+        private void Tap(params string[] Captions) => TestHost.Tap(Shell, Captions);
+        private void Key(Inv.Key Key) => TestHost.Keys(Shell, Key);
         private void Personal(params string[] Captions)
         {
             Key(Inv.Key.Enter);

@@ -5,14 +5,6 @@ namespace Pathos.Tests
     [Collection("Shell")]
     public class SettingsTests
     {
-        private static Shell Launch(string Folder)
-        {
-            var Application = new Inv.Application();
-            var Shell = new Game(Folder).NewShell(Application);
-            Application.Start();
-            Application.Window.Process();
-            return Shell;
-        }
         private static string NewFolder() => Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid());
         private static Inv.Surface Surface(Shell Shell) => Shell.Window.ActiveSurface;
         // Taps the button with that caption, or the one Offset places after it in the outline.
@@ -26,7 +18,7 @@ namespace Pathos.Tests
         }
         private static Shell OpenSettings(string Folder)
         {
-            var Shell = Launch(Folder);
+            var Shell = TestHost.Launch(Folder);
             Tap(Shell, "SETTINGS");
             return Shell;
         }
@@ -154,11 +146,10 @@ namespace Pathos.Tests
         [Fact]
         public void MasterModeAsksBeforeItIsEnabledAndThenToggles()
         {
-            var Shell = Launch(NewFolder());
+            var Shell = TestHost.Launch(NewFolder());
             Shell.NewAdventure(Shell.GetGenerations().First(), "settings");
             Shell.Window.Process();
-            Surface(Shell).Keystroke(new Inv.Keystroke(Inv.Key.Escape, false, false, false));
-            Shell.Window.Process();
+            TestHost.Keys(Shell, Inv.Key.Escape);
             Tap(Shell, "MASTER MODE OFF");
             Assert.Contains("Enable master mode", Surface(Shell).Outline());
             Assert.False(Shell.IsMasterMode);
@@ -168,12 +159,10 @@ namespace Pathos.Tests
             Tap(Shell, "MASTER MODE");
             Assert.True(Shell.IsMasterMode);
 
-            Surface(Shell).Keystroke(new Inv.Keystroke(Inv.Key.Escape, false, false, false));
-            Shell.Window.Process();
+            TestHost.Keys(Shell, Inv.Key.Escape);
             Tap(Shell, "MASTER MODE ON");
             Assert.False(Shell.IsMasterMode);
-            Surface(Shell).Keystroke(new Inv.Keystroke(Inv.Key.Escape, false, false, false));
-            Shell.Window.Process();
+            TestHost.Keys(Shell, Inv.Key.Escape);
             Tap(Shell, "MASTER MODE SUPPRESSED");
             Assert.True(Shell.IsMasterMode);
         }

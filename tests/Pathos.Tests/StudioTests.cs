@@ -25,12 +25,9 @@ namespace Pathos.Tests
 
         static Inv.Surface OpenStudio(string Folder, out Shell Shell)
         {
-            var Application = new Inv.Application();
-            Shell = new Game(Folder).NewShell(Application);
-            Application.Start();
-            Application.Window.Process();
-            Tap(Application.Window.ActiveSurface, "STUDIO");
-            return Application.Window.ActiveSurface;
+            Shell = TestHost.Launch(Folder);
+            Tap(Shell.Window.ActiveSurface, "STUDIO");
+            return Shell.Window.ActiveSurface;
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace Pathos
 
             Base.Draw();
         }
-        public Glyph PerceiveCharacterGlyph(Character Character) => Character.Glyph;
+        public Glyph PerceiveCharacterGlyph(Character Character) => Character.GetGlyph();
         public void DrawGlyph(Inv.RenderContract DC, Glyph Glyph, Inv.Rect Rect, float Opacity)
         {
             if (Glyph != null)

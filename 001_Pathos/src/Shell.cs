@@ -139,6 +139,7 @@ namespace Pathos
             Adventure.SetModule(Generation.Handle);
             Adventure.SetAbolition(Game.Settings.AbolitionOfFirearms);
             Adventure.SetSeed(Seed.FromText(SeedText) ?? Seed.FromCode(Environment.TickCount));
+            Dice.Source = new Random(Adventure.Seed.Code);
 
             Generation.Execute(Engine.Generator);
 

@@ -21,8 +21,8 @@ namespace Pathos
             this.Layers = Surface.NewOverlay();
             Overlay.AddPanel(Layers);
 
-            this.AtlasTypeQuery = new AtlasTypeQuery(Shell, Surface);
-            Overlay.AddPanel(AtlasTypeQuery);
+            this.AtlasTypeFrame = Surface.NewFrame();
+            Overlay.AddPanel(AtlasTypeFrame);
             this.MessageQuery = new MessageQuery(this);
             Overlay.AddPanel(MessageQuery);
             this.SubjectQuery = new HelpQuery(Shell, Surface);
@@ -32,7 +32,7 @@ namespace Pathos
 
             Surface.ArrangeEvent += () =>
             {
-                AtlasTypeQuery.Arrange();
+                AtlasTypeQuery?.Arrange();
                 MessageQuery.Arrange();
             };
             Surface.KeystrokeEvent += (Stroke) =>
@@ -51,8 +51,18 @@ namespace Pathos
         {
             Shell.Window.Transition(Surface);
         }
+        /// <summary>
+        /// The chooser is built for each showing, so it starts from the current setting, and dropped when it hides.
+        /// </summary>
         public void ChangeTileset()
         {
+            this.AtlasTypeQuery = new AtlasTypeQuery(Shell, Surface);
+            AtlasTypeQuery.HideEvent += () =>
+            {
+                AtlasTypeFrame.Content = null;
+                this.AtlasTypeQuery = null;
+            };
+            AtlasTypeFrame.Content = AtlasTypeQuery;
             AtlasTypeQuery.Show();
         }
         /// <summary>
@@ -110,7 +120,8 @@ namespace Pathos
 
         protected readonly Inv.Overlay Layers;
         protected readonly SettingsQuery SettingsQuery;
-        private readonly AtlasTypeQuery AtlasTypeQuery;
+        private readonly Inv.Frame AtlasTypeFrame;
+        private AtlasTypeQuery AtlasTypeQuery;
         private readonly MessageQuery MessageQuery;
         private readonly HelpQuery SubjectQuery;
     }

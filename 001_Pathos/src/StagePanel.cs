@@ -226,8 +226,8 @@ namespace Pathos
             return new Examine((Asset)null);
         }
         /// <summary>
-        /// A press on the player opens the personal actions; on a neighbour with something to say, the
-        /// talk; anywhere else, a step that way.
+        /// A press on the player takes the passage there, or else opens the personal actions; on a
+        /// neighbour with something to say, the talk; anywhere else, a step that way.
         /// </summary>
         private void Select(Square Square)
         {
@@ -241,6 +241,8 @@ namespace Pathos
                 PressAction = null;
                 Action(Square);
             }
+            else if (Square == PlayerSquare && Square.Passage != null)
+                Decide(Player.Prime.Character, new TraversePassageCommand(Square.Passage.Portal.Traversal));
             else if (Square == PlayerSquare)
                 PersonalQuery.Show();
             else if (Square.Character?.Dialogue != null && PlayerSquare.IsAdjacent(Square))

@@ -45,8 +45,6 @@ namespace Pathos
     internal void SetSeed(Seed Seed)
     {
       this.Seed = Seed;
-      if (Seed != null)
-        Dice.Source = new Random(Seed.Code);
     }
     internal void SetModule(string Handle)
     {

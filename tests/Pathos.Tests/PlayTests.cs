@@ -24,6 +24,14 @@ namespace Pathos.Tests
         }
         private void Tap(string Caption) => TestHost.Tap(Shell, Caption);
         private void Key(Inv.Key Key) => TestHost.Keys(Shell, Key);
+        // A press on the board at the square, as a tap there.
+        private void Press(Square Square)
+        {
+            var Board = Shell.ArenaSurface.BoardPanel;
+            Surface.Outline();
+            Surface.Targets.OfType<Inv.Render>().Single().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize + 1, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize + 1));
+            Application.Window.Process();
+        }
         // A seeded new game of the opus module with its introduction closed.
         private void Play()
         {
@@ -54,15 +62,12 @@ namespace Pathos.Tests
         public void MoveWaitAndAttackEachTakeATurn()
         {
             Play();
-            var Board = Shell.ArenaSurface.BoardPanel;
             var Direction = new[] { Pathos.Direction.North, Pathos.Direction.East, Pathos.Direction.South, Pathos.Direction.West }.First(D => Shell.Engine.CanMove(Character.Square.Adjacent(D), Character));
             var Target = Character.Square.Adjacent(Direction);
 
             // A press on the square next to the player is a step there.
             var Turn = Turns;
-            Surface.Outline();
-            Surface.Targets.OfType<Inv.Render>().Single().Press(new Inv.Point(Board.DrawX + (Target.X - Board.ViewRegion.Left) * Board.SquareSize + 1, Board.DrawY + (Target.Y - Board.ViewRegion.Top) * Board.SquareSize + 1));
-            Application.Window.Process();
+            Press(Target);
             Assert.Equal(Target, Character.Square);
             Assert.True(Turns > Turn);
             Assert.Contains("Moving", Surface.Outline());
@@ -93,6 +98,20 @@ namespace Pathos.Tests
             Key(Inv.Key.Up);
             Assert.Equal(Square, Character.Square);
             Assert.True(Turns > Turn);
+        }
+
+        [Fact]
+        public void PressOnThePlayerOnALadderTakesIt()
+        {
+            Play();
+            // The ladder up from the start cave is beside the sarcophagus the player rises from.
+            var Ladder = Character.Square.GetNeighbourSquares().Single(S => S.Passage != null);
+            Shell.Engine.MoveCharacter(Character, Ladder);
+
+            Press(Ladder);
+            Assert.Contains("render: Overland", Surface.Outline());
+            Press(Character.Square);
+            Assert.Equal(Ladder, Character.Square);
         }
     }
 }

@@ -234,6 +234,11 @@ namespace Pathos.Tests
             Personal("MASTER POLYMORPH");
             PressForm();
             Assert.Equal("wolf", Character.GetEntity().Name);
+            // The board and the personal panel show the form.
+            var Board = Shell.ArenaSurface.BoardPanel;
+            Assert.Equal(Character.GetEntity().Glyph, Board.PerceiveCharacterGlyph(Character));
+            Key(Inv.Key.Enter);
+            Assert.Contains(Character.GetEntity().Glyph.Name, Surface.Outline());
         }
 
         [Fact]

@@ -144,6 +144,22 @@ namespace Pathos.Tests
         }
 
         [Fact]
+        public void ClosingTheTilesetInPlayKeepsTheTileChosenAtLaunch()
+        {
+            var Shell = OpenSettings(NewFolder());
+            Tap(Shell, "DEFAULT");
+            Tap(Shell, "CLASSIC atlas Classic");
+            Tap(Shell, "CLASSIC atlas Classic");
+
+            Shell.NewAdventure(Shell.GetGenerations().First(), "tileset");
+            Tap(Shell, "CLOSE");
+            TestHost.Keys(Shell, Inv.Key.Escape);
+            Tap(Shell, "CLASSIC");
+            Tap(Shell, "CLOSE");
+            Assert.Equal("Classic", Shell.Game.Settings.TileAtlas);
+        }
+
+        [Fact]
         public void MasterModeAsksBeforeItIsEnabledAndThenToggles()
         {
             var Shell = TestHost.Launch(NewFolder());

@@ -30,16 +30,15 @@ namespace Pathos.Tests
         [Fact]
         public void TheSameSeedBuildsTheSameWorld()
         {
-            string Build(int Code)
+            // A new adventure as the shell begins it, from the seed typed for it.
+            string Build(string SeedText)
             {
-                var Codex = new Codex();
-                var Engine = new Engine(Codex.Manifest);
-                Engine.Adventure.SetSeed(Seed.FromCode(Code));
-                new OpusModule(Codex).Execute(Engine.Generator);
-                return string.Join(",", Engine.Adventure.World.Maps.Select(M => M.Name)) + Engine.Adventure.World.Start.ToString();
+                var Shell = TestHost.Launch(Path.Combine(Path.GetTempPath(), "pathos-seed-" + Environment.ProcessId));
+                Shell.NewAdventure(Shell.GetGenerations().First(), SeedText);
+                return string.Join(",", Shell.Engine.Adventure.World.Maps.Select(M => M.Name)) + Shell.Engine.Adventure.World.Start.ToString();
             }
-            Assert.Equal(Build(42), Build(42));
-            Assert.NotEqual(Build(42), Build(43));
+            Assert.Equal(Build("#2a"), Build("#2a"));
+            Assert.NotEqual(Build("#2a"), Build("#2b"));
             // A seed typed as text gives the same code in every run of the program.
             Assert.Equal(17 * 31 * 31 + 'a' * 31 + 'b', Seed.FromText("ab").Code);
             Assert.Equal(255, Seed.FromText("#ff").Code);

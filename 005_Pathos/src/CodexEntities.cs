@@ -11,13 +11,16 @@ namespace Pathos
             var A = Codex.Anatomies;
             var Attributes = Codex.Manifest.Attributes.List;
             var AnimalGenders = new[] { T.male, T.female };
+            var KindRaces = new Dictionary<Kind, Race>();
 
             // Every entity has eyes, ears, a mind, limbs and a voice, ten in each attribute (at
-            // most eighteen), one attack and life of ten plus a d8 a level.
+            // most eighteen), one attack and life of ten plus a d8 a level. The people are human;
+            // every other entity is of its kind's race, named after the kind.
             Entity Add(string Name, Kind Kind, int Difficulty, int Frequency, Size Size, int Pounds, Dice Damage, AttackType AttackType = null, bool Hands = false)
             {
                 var Result = Codex.Manifest.Entities.Editor.Add(Codex.Title(Name), Codex.Describe(Name), Codex.GetGlyph(Name.ToLowerInvariant()), Difficulty, Difficulty, Size, Weight.FromPounds(Pounds));
                 Result.Kind = Kind;
+                Result.Race = Kind == K.person ? T.human : KindRaces.GetOrAdd(Kind, Key => Codex.Manifest.Races.Editor.Add(Key.Name, Codex.GetGlyph(Key.Name)));
                 Result.Frequency = Frequency;
                 Result.IsEncounter = Frequency > 0;
                 Result.Challenge = Difficulty;
@@ -56,7 +59,6 @@ namespace Pathos
 
             // people.
             human = Person(nameof(human), 1, 0, 1.d6());
-            human.Race = T.human;
             mayor = Person(nameof(mayor), 5, 0, 1.d6());
             shopkeeper = Person(nameof(shopkeeper), 12, 0, 2.d8());
             priest = Person(nameof(priest), 10, 0, 2.d6());

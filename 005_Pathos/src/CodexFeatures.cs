@@ -25,11 +25,19 @@ namespace Pathos
             counter = Add(nameof(counter), Codex.Materials.wood, Chance.Never);
             counter.Storage = new Storage();
             shrine = Add(nameof(shrine), Codex.Materials.stone, Chance.Never);
+            workbench = Add(nameof(workbench), Codex.Materials.wood, Chance.OneIn10);
+            workbench.Workbench = new Workbench()
+            {
+                CraftSkill = Codex.Skills.crafting,
+                CraftSonic = Codex.Sonics.craft,
+                ScrapSkill = Codex.Skills.crafting,
+                ScrapSonic = Codex.Sonics.scrap
+            };
 
             List = Codex.Manifest.Features.List;
         }
 
         public readonly IReadOnlyList<Feature> List;
-        public readonly Feature altar, bed, pentagram, sarcophagus, throne, counter, shrine;
+        public readonly Feature altar, bed, pentagram, sarcophagus, throne, counter, shrine, workbench;
     }
 }

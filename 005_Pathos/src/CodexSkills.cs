@@ -27,8 +27,9 @@ namespace Pathos
             searching = Add(nameof(searching), SkillCategory.Utility);
             bartering = Add(nameof(bartering), SkillCategory.Utility);
             literacy = Add(nameof(literacy), SkillCategory.Utility);
+            crafting = Add(nameof(crafting), SkillCategory.Utility);
         }
 
-        public readonly Skill light_blade, heavy_blade, bludgeon, bow, firearms, unarmed_combat, dual_wielding, light_armour, heavy_armour, music, riding, swimming, searching, bartering, literacy;
+        public readonly Skill light_blade, heavy_blade, bludgeon, bow, firearms, unarmed_combat, dual_wielding, light_armour, heavy_armour, music, riding, swimming, searching, bartering, literacy, crafting;
     }
 }

@@ -30,8 +30,10 @@ namespace Pathos
             door_break = Add(nameof(door_break));
             splash = Add(nameof(splash));
             fire = Add(nameof(fire));
+            craft = Add(nameof(craft));
+            scrap = Add(nameof(scrap));
         }
 
-        public readonly Sonic introduction, conclusion, death, fizzle, hit, low_health, miss, polymorph, teleport, warp, blink, jump, kick, slide, gain_level, lose_level, gain_karma, lose_karma, door_open, door_close, door_break, splash, fire;
+        public readonly Sonic introduction, conclusion, death, fizzle, hit, low_health, miss, polymorph, teleport, warp, blink, jump, kick, slide, gain_level, lose_level, gain_karma, lose_karma, door_open, door_close, door_break, splash, fire, craft, scrap;
     }
 }

@@ -175,17 +175,14 @@ namespace Pathos.Tests
         [Fact]
         public void PolymorphAsksTheFormAndRevertAsksToConfirm()
         {
-            // The Codex has no polymorph at will nor another entity with a race: regeneration is given
-            // the rule, and the wolf is a human the hero has met.
-            Entity Wolf = null;
+            // The Codex has no polymorph at will: regeneration is given the rule; the wolf is met later.
             Play(M =>
             {
                 var Shifting = M.Properties.List.First(P => P.Name == "life regeneration");
                 Shifting.PolymorphChance = Chance.OneIn2;
                 Shifting.CorporealShifting = true;
-                Wolf = M.Entities.List.First(E => E.Name == "wolf");
-                Wolf.Race = M.Races.List.First();
             });
+            var Wolf = Shell.Manifest.Entities.List.First(E => E.Name == "wolf");
             Shell.Engine.GainTalent(null, Character, Shell.Manifest.Properties.List.First(P => P.Name == "life regeneration"));
             Personal("POLYMORPH");
             Assert.Contains(Literal.There_are_no_known_polymorphs, Surface.Outline());
@@ -209,7 +206,7 @@ namespace Pathos.Tests
             Surface.Targets.OfType<Inv.Render>().First().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize));
             Application.Window.Process();
         }
-        // The race query's one form: its cell is the middle of the 720 square render, above the 48 reserved.
+        // The race query's middle cell: the middle of the 720 square render, above the 48 reserved.
         private void PressForm()
         {
             Surface.Outline();
@@ -222,7 +219,7 @@ namespace Pathos.Tests
         [Fact]
         public void MasterModeTeleportsAndPolymorphs()
         {
-            Play(M => M.Entities.List.First(E => E.Name == "wolf").Race = M.Races.List.First());
+            Play();
             Key(Inv.Key.Escape);
             Tap("MASTER MODE OFF", "MASTER MODE");
 
@@ -231,9 +228,14 @@ namespace Pathos.Tests
             Press(Square);
             Assert.Equal(Square, Character.Square);
 
+            // Every form in the manifest is offered, a race a cell; the middle one is taken.
             Personal("MASTER POLYMORPH");
+            Assert.Contains("canine", Surface.Outline());
+            Assert.Contains("dragon", Surface.Outline());
+            var Hero = Character.GetEntity();
             PressForm();
-            Assert.Equal("wolf", Character.GetEntity().Name);
+            Assert.NotEqual(Hero, Character.GetEntity());
+            Assert.Contains("polymorphed into " + Character.GetEntity().Name, Journal);
             // The board and the personal panel show the form.
             var Board = Shell.ArenaSurface.BoardPanel;
             Assert.Equal(Character.GetEntity().Glyph, Board.PerceiveCharacterGlyph(Character));
@@ -244,19 +246,22 @@ namespace Pathos.Tests
         [Fact]
         public void CraftListsWhatTheWorkbenchCanMakeAndCraftsIt()
         {
-            // The Codex has no workbench: the bed is given one.
-            Play(M => M.Features.List.First(F => F.Name == "bed").Workbench = new Workbench() { CraftSkill = M.Skills.List.First() });
+            // Away from a workbench nothing is listed.
+            Play();
             Key(Inv.Key.C);
-            Assert.Null(Surface.FindButton("dagger dagger"));
+            Assert.Null(Surface.FindButton("apple apple"));
 
-            var Fixture = Shell.Engine.Generator.PlaceFixture(Character.Square, Shell.Manifest.Features.List.First(F => F.Name == "bed"));
-            var Dagger = Shell.Manifest.Items.List.First(I => I.Name == "dagger");
-            Fixture.Surplus.Increase(Dagger.Material, Weight.FromUnits(10000));
-            Fixture.Surplus.Essence = Essence.FromUnits(1000);
+            // The buildings of the "screens" world hold workbenches, each with a random surplus; one
+            // holds enough for an unskilled hero's apple (half as much again as the apple weighs).
+            var Apple = Shell.Manifest.Items.List.First(I => I.Name == "apple");
+            var Workbench = Shell.Engine.Adventure.World.Maps.SelectMany(M => M.GetSquares()).First(S => S.Fixture?.Feature.Workbench != null && S.Character == null && S.Fixture.Surplus.GetWeight(Apple.Material).GetUnits() >= Apple.Weight.GetUnits() * 3 / 2);
+            var Surplus = Workbench.Fixture.Surplus.GetWeight(Apple.Material);
+            Shell.Engine.MoveCharacter(Character, Workbench);
             Key(Inv.Key.C);
-            Tap("dagger dagger");
-            Assert.Equal(1, Actor.Conduct.Crafts.Value);
-            Assert.Contains(Character.Square.GetAssets().Concat(Character.Inventory.GetPossessedAssets()), A => A.Item == Dagger);
+            Tap("apple apple");
+            Assert.True(Workbench.Fixture.Surplus.GetWeight(Apple.Material) < Surplus);
+            Assert.Contains(Workbench.GetAssets().Concat(Character.Inventory.GetPossessedAssets()), A => A.Item == Apple);
+            Assert.Contains("apple", Journal);
         }
 
         // The opus world has no dialogue: one is added to it, as the studio does, for a human beside

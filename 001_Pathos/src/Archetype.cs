@@ -19,7 +19,7 @@ namespace Pathos
         public Inv.DistinctList<Skill> InitialSkillList { get; private set; }
 
         /// <summary>
-        /// The kit is also returned to the caller.
+        /// The kit is returned so the caller can set more on it after adding it.
         /// </summary>
         internal Kit AddStartingKit(Chance IssueChance, params Item[] ItemArray)
         {

@@ -38,7 +38,6 @@ namespace Pathos
             }
         }
 
-        public bool IsVisible => Base.IsVisible;
 
         /// <summary>
         /// The range shows under the title; the action gets the chosen direction once the query hides.

@@ -32,7 +32,6 @@ namespace Pathos
             CloseButton.SingleTapEvent += Hide;
         }
 
-        public bool IsVisible => Base.IsVisible;
 
         public void Show(Guide Guide) => Show(Guide.Title, null, Guide.Text);
         public void ShowItem(Item Item) => Show(Translation.GetName(Item), Item.Glyph, Translation.GetName(Item.Type));

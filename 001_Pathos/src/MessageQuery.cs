@@ -53,7 +53,6 @@ namespace Pathos
                 Edit.Visibility.Set(value != null);
             }
         }
-        public bool IsVisible => Base.IsVisible;
 
         public CaptionButton AddLeftButton(string Text, Inv.Colour Colour)
         {

@@ -9,7 +9,5 @@ namespace Pathos
         {
             this.Base = Surface.NewHorizontalStack();
         }
-
-        public void AddPanel(Inv.Panel Panel) => Base.AddPanel(Panel);
     }
 }

@@ -51,13 +51,11 @@ namespace Pathos
         public HelpQuery HelpQuery { get; }
         public HelpQuery SubjectQuery => HelpQuery;
         public int ViewWidth => Surface.Window.Width;
-        public LastPersonalAction? LastPersonalAction { get; private set; }
 
         public int EdgeWidth() => Shell.EdgeWidth;
         public void Start(Player Player, string Introduction)
         {
             this.Player = Player;
-            this.LastPersonalAction = null;
             this.LastEvent = null;
             JournalLabel.Text = null;
             HideBlockingPanels();
@@ -71,9 +69,11 @@ namespace Pathos
             PresentQuery.Text = Introduction;
             PresentQuery.Show();
         }
+        /// <summary>
+        /// Nothing in this version repeats the last personal action, so it is not kept.
+        /// </summary>
         public void SetLastPersonalAction(LastPersonalAction Action)
         {
-            this.LastPersonalAction = Action;
         }
         public void HideBlockingPanels()
         {

@@ -47,6 +47,10 @@ namespace Pathos
     internal IReadOnlyList<QuickSelect> QuickSelects { get; }
     internal QuickSelect GetSelect(QuickOrientation Orientation) => QuickSelectArray[Orientation];
 
+    /// <summary>
+    /// The character's properties as the engine resolves them from all their sources.
+    /// </summary>
+    internal ResolvedPropertySet GetResolvedProperties() => new ResolvedPropertySet(Player.Adventure.Engine.GetPropertySet(Character));
     internal bool IsPrime()
     {
       return this.Player.Prime == this;

@@ -27,6 +27,7 @@ namespace Pathos
     public Inv.DistinctList<Player> PlayerList { get; }
     public Inv.DistinctList<Chapter> ChapterList { get; }
     public DateTimeOffset CommencementTime { get; internal set; }
+    internal Engine Engine { get; set; }
 
     internal Inv.DistinctList<Shuffle> ShuffleList { get; }
 

@@ -45,7 +45,6 @@ namespace Pathos
 
         public Appetite Appetite { get; private set; }
         public int Score { get; private set; }
-        public bool IsInitial => Score == Rules.InitialNutritionScore;
 
         internal void Set(Appetite Appetite, int Score)
         {

@@ -2,6 +2,5 @@ namespace Pathos
 {
     public sealed class CompanionEditor : ManifestEditor<Companion>
     {
-        public Companion Add(string Name) => New(R => R.Name = Name);
     }
 }

@@ -5,11 +5,6 @@ namespace Pathos
     /// </summary>
     public sealed class CustomPortrait
     {
-        internal CustomPortrait(Glyph Glyph)
-        {
-            this.Glyph = Glyph;
-        }
-
         public Glyph Glyph { get; }
 
         public override string ToString() => $"{Glyph}";

@@ -28,7 +28,6 @@ namespace Pathos
         public override string ToString() => Turns.ToString();
 
         public static Delay operator +(Delay A, Delay B) => new Delay(A.Turns + B.Turns);
-        public static Delay operator -(Delay A, Delay B) => new Delay(A.Turns - B.Turns);
         public static Delay operator +(Delay A, int Turns) => new Delay(A.Turns + Turns);
         public static Delay operator -(Delay A, int Turns) => new Delay(A.Turns - Turns);
         public static Delay operator *(Delay A, int Factor) => new Delay(A.Turns * Factor);
@@ -37,8 +36,6 @@ namespace Pathos
         public static bool operator !=(Delay A, Delay B) => A.Turns != B.Turns;
         public static bool operator <(Delay A, Delay B) => A.Turns < B.Turns;
         public static bool operator >(Delay A, Delay B) => A.Turns > B.Turns;
-        public static bool operator <=(Delay A, Delay B) => A.Turns <= B.Turns;
-        public static bool operator >=(Delay A, Delay B) => A.Turns >= B.Turns;
 
         private readonly int Turns;
     }

@@ -333,7 +333,7 @@ namespace Pathos
       {
         IfActor(Character, (Actor) =>
         {
-          LocalCharacterResolvedPropertySet = new ResolvedPropertySet(GetPropertySet(Character));
+          LocalCharacterResolvedPropertySet = Actor.GetResolvedProperties();
           ApplyResolvedProperties(LocalCharacterResolvedPropertySet, ToSquare.Stash);
         });
       }

@@ -17,6 +17,7 @@ namespace Pathos
       this.Director = new Director(this);
       this.Reactor = new Reactor(this);
       this.Adventure = new Adventure(Manifest);
+      Adventure.Engine = this;
       this.IsRealtime = false;
       this.PropertyLookup = new PropertyLookup(Manifest.Properties);
       this.EncounterCount = Manifest.Entities.List.Count(E => E.IsEncounter);

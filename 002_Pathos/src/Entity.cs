@@ -144,12 +144,6 @@ namespace Pathos
     /// </summary>
     public sealed class Tail
     {
-        internal Tail(Entity Entity, Dice Length)
-        {
-            this.Entity = Entity;
-            this.Length = Length;
-        }
-
         public Entity Entity { get; }
         public Dice Length { get; }
     }
@@ -177,13 +171,6 @@ namespace Pathos
     /// </summary>
     public sealed class Engulf
     {
-        internal Engulf(Engulfment Engulfment, Strike Strike)
-        {
-            this.Engulfment = Engulfment;
-            this.Strike = Strike;
-            this.Apply = new Apply();
-        }
-
         public Engulfment Engulfment { get; }
         public Strike Strike { get; }
         public Apply Apply { get; }

@@ -140,12 +140,6 @@ namespace Pathos
 
     public sealed class Detonation
     {
-        internal Detonation(Explosion Explosion)
-        {
-            this.Explosion = Explosion;
-            this.Apply = new Apply();
-        }
-
         public Explosion Explosion { get; }
         public Apply Apply { get; }
     }
@@ -188,11 +182,6 @@ namespace Pathos
 
     public sealed class Illumination
     {
-        internal Illumination(int Range)
-        {
-            this.Range = Range;
-        }
-
         public int Range { get; }
     }
 
@@ -201,12 +190,6 @@ namespace Pathos
     /// </summary>
     public sealed class Impact
     {
-        internal Impact(Sonic Sonic)
-        {
-            this.Sonic = Sonic;
-            this.Apply = new Apply();
-        }
-
         public Sonic Sonic { get; }
         public Apply Apply { get; }
     }
@@ -216,14 +199,6 @@ namespace Pathos
     /// </summary>
     public sealed class Appearance
     {
-        internal Appearance(string Name, string Description, Glyph Glyph, Gold? Price = null)
-        {
-            this.Name = Name;
-            this.Description = Description;
-            this.Glyph = Glyph;
-            this.Price = Price;
-        }
-
         public string Name { get; }
         public string Description { get; }
         public Glyph Glyph { get; }
@@ -241,12 +216,6 @@ namespace Pathos
     /// </summary>
     public sealed class AbolitionReplacement
     {
-        internal AbolitionReplacement(Item AbolitionItem, Item ReplacementItem)
-        {
-            this.AbolitionItem = AbolitionItem;
-            this.ReplacementItem = ReplacementItem;
-        }
-
         public Item AbolitionItem { get; }
         public Item ReplacementItem { get; }
     }

@@ -12,7 +12,6 @@ namespace Pathos
 
         public int Score { get; private set; }
         public Standing Standing { get; private set; }
-        public bool IsInitial => Score == Rules.InitialKarmaScore;
 
         internal void Set(Standing Standing, int Score)
         {

@@ -17,13 +17,6 @@ namespace Pathos
         /// </summary>
         public IReadOnlyList<AbolitionReplacement> AbolitionReplacements => AbolitionReplacementList;
 
-        public void AddAbolitionReplacement(Item AbolitionItem, Item ReplacementItem)
-        {
-            Manifest.CheckFinal();
-
-            AbolitionReplacementList.Add(new AbolitionReplacement(AbolitionItem, ReplacementItem));
-        }
-
         private readonly Inv.DistinctList<AbolitionReplacement> AbolitionReplacementList = new Inv.DistinctList<AbolitionReplacement>();
     }
 }

@@ -16,7 +16,6 @@ namespace Pathos
         public string Name { get; internal set; }
         public Element Element { get; internal set; }
         public IReadOnlyList<Element> Weaknesses { get; internal set; } = Array.Empty<Element>();
-        public string Identifier => Inv.Support.StringHelper.ConvertToCSharpIdentifier(Name);
 
         public override string ToString() => Name;
     }

@@ -1,7 +1,7 @@
 namespace Pathos
 {
     /// <summary>
-    /// What a use is for (its purpose) and the property, element or items it bears on.
+    /// What a use is for (its purpose) and the property or element it bears on.
     /// </summary>
     public sealed class Precept
     {
@@ -10,16 +10,12 @@ namespace Pathos
             this.Purpose = Purpose;
             this.Property = Property;
             this.Element = Element;
-            this.ItemArray = ItemArray ?? Array.Empty<Item>();
         }
 
         public Purpose Purpose { get; }
         public Property Property { get; }
         public Element Element { get; }
-        public IReadOnlyList<Item> Items => ItemArray;
 
         public override string ToString() => $"{Purpose} {Property?.Name ?? Element?.Name}".Trim();
-
-        private readonly Item[] ItemArray;
     }
 }

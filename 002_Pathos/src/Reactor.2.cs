@@ -97,8 +97,18 @@ namespace Pathos
               if (Effect.Entities)
               {
                 var ContractingCharacter = Contracting.Character;
-                if (ContractingCharacter != null && HitCharacters.Add(ContractingCharacter))
-                  ShoveCharacter(ContractingCharacter, Exit);
+                // Unique entities, worm tails, shop residents and anchored characters stay put, as
+                // does anyone who cannot move onto the exit.
+                if (ContractingCharacter != null && HitCharacters.Add(ContractingCharacter) && !ContractingCharacter.Entity.IsUnique && !ContractingCharacter.IsWormTail() && !ContractingCharacter.IsResident() && !this.Engine.PropertyLookup.SpatialAnchoring.Found(this.Engine.GetPropertySet(ContractingCharacter)) && this.Engine.CanMove(Exit, ContractingCharacter))
+                {
+                  var MoveDelay = this.Engine.GetMoveDelay(ContractingCharacter);
+                  this.Engine.SetBusy(ContractingCharacter, MoveDelay);
+                  // The pending decision and story are cancelled because the character is moved
+                  // involuntarily and any planned action would start from the wrong square.
+                  ContractingCharacter.Decision.Cancel();
+                  this.Engine.Story.Cancel(ContractingCharacter);
+                  this.Engine.FlingingCharacter(ContractingCharacter, Exit, MoveDelay);
+                }
               }
             }
           }

@@ -39,8 +39,8 @@ namespace Pathos
             }
         }
         /// <summary>
-        /// Repel and gather fling the character onto the square. Unique entities, worm tails, shop
-        /// residents and anchored characters stay put, as does anyone who cannot move onto it.
+        /// Gather flings the character onto the square as repel does: unique entities, worm tails,
+        /// shop residents and anchored characters stay put, as does anyone who cannot move onto it.
         /// </summary>
         private void ShoveCharacter(Character Character, Square Square)
         {

@@ -13,8 +13,6 @@ namespace Pathos
 
         public PropertySet PropertySet { get; }
 
-        public bool Contains(Property Property) => PropertySet.Contains(Property);
-
         public static implicit operator PropertySet(ResolvedPropertySet Resolved) => Resolved?.PropertySet;
     }
 

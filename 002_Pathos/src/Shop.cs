@@ -26,7 +26,7 @@ namespace Pathos
     }
 
     /// <summary>
-    /// A shrine kind: its keeper and altar, and the boons it grants for karma.
+    /// A shrine kind: its keeper and altar.
     /// </summary>
     public sealed class Shrine : ManifestRecord
     {
@@ -44,11 +44,8 @@ namespace Pathos
         public Feature KeeperFeature { get; internal set; }
         public int Rarity { get; internal set; }
         public IReadOnlyList<string> KeeperNames { get; internal set; } = Array.Empty<string>();
-        public IReadOnlyList<Boon> Boons => BoonList;
 
         public override string ToString() => Name;
-
-        internal Inv.DistinctList<Boon> BoonList { get; } = new Inv.DistinctList<Boon>();
     }
 
     /// <summary>
@@ -56,15 +53,6 @@ namespace Pathos
     /// </summary>
     public sealed class Boon
     {
-        internal Boon(string Name, string Description, int Cost, Cast Cast)
-        {
-            this.Name = Name;
-            this.Description = Description;
-            this.Cost = Cost;
-            this.Cast = Cast;
-            this.Apply = new Apply();
-        }
-
         public string Name { get; }
         public string Description { get; }
         public int Cost { get; }

@@ -5,11 +5,6 @@ namespace Pathos
     /// </summary>
     public sealed class Slayer
     {
-        internal Slayer(Asset Favourite)
-        {
-            this.Favourite = Favourite;
-        }
-
         public Asset Favourite { get; }
 
         public override string ToString() => $"{Favourite}";

@@ -18,7 +18,6 @@ namespace Pathos
         public School School { get; internal set; }
         public int Level { get; internal set; }
         public int Mana { get; internal set; }
-        public IReadOnlyList<Adept> Adepts => AdeptList;
 
         /// <summary>
         /// The adept of the highest qualification reached; an adept without a qualification
@@ -35,13 +34,6 @@ namespace Pathos
     /// </summary>
     public sealed class Adept
     {
-        internal Adept(Qualification Qualification, Cast Cast)
-        {
-            this.Qualification = Qualification;
-            this.Cast = Cast;
-            this.Apply = new Apply();
-        }
-
         public Qualification Qualification { get; }
         public Cast Cast { get; }
         public Apply Apply { get; }

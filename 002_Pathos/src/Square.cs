@@ -52,7 +52,7 @@ namespace Pathos
         /// <summary>
         /// Something on the square would keep a door from shutting.
         /// </summary>
-        public bool IsBlocked(bool ignoreCharacter) => HasAssets() || Boulder != null || (!ignoreCharacter && Character != null);
+        public bool IsBlocked(bool IgnoreCharacter) => HasAssets() || Boulder != null || (!IgnoreCharacter && Character != null);
         public bool IsVisited() => Character != null;
         /// <summary>
         /// A missile cannot pass: a physical wall, a shut door or a boulder. Penetrating missiles

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Pathos
 {
     internal sealed class CodexDevices
@@ -22,11 +20,8 @@ namespace Pathos
             pit = Add(nameof(pit), Codex.Materials.clay, 0);
             arrow_trap = Add(nameof(arrow_trap), Codex.Materials.wood, 1);
             web = Add(nameof(web), Codex.Materials.cloth, 1);
-
-            List = Codex.Manifest.Devices.List;
         }
 
-        public readonly IReadOnlyList<Device> List;
         public readonly Device needle_trap, pit, arrow_trap, web;
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Pathos
 {
     internal sealed class CodexFeatures
@@ -33,11 +31,8 @@ namespace Pathos
                 ScrapSkill = Codex.Skills.crafting,
                 ScrapSonic = Codex.Sonics.scrap
             };
-
-            List = Codex.Manifest.Features.List;
         }
 
-        public readonly IReadOnlyList<Feature> List;
         public readonly Feature altar, bed, pentagram, sarcophagus, throne, counter, shrine, workbench;
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Pathos
 {
     internal sealed class CodexGrounds
@@ -37,10 +35,8 @@ namespace Pathos
             stone_path = Add(nameof(stone_path), M.stone);
             water = Sunken(Add(nameof(water), M.water));
             wooden_floor = Add(nameof(wooden_floor), M.wood);
-            List = Codex.Manifest.Grounds.List;
         }
 
-        public readonly IReadOnlyList<Ground> List;
         public readonly Ground cave_floor, chasm, dirt, dirt_floor, gold_floor, granite_floor, grass, ice, lava, marble_floor, metal_floor, moss, obsidian_floor, sand, sewer_floor, snow, stone_corridor, stone_floor, stone_path, water, wooden_floor;
     }
 }

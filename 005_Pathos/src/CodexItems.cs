@@ -9,23 +9,18 @@ namespace Pathos
         {
             var M = Codex.Materials;
             var S = Codex.Skills;
+            var St = Codex.Stocks;
             var Manifest = Codex.Manifest;
 
-            var common = Manifest.Grades.Editor.Add("common");
-            var unique = Manifest.Grades.Editor.Add("unique");
-            unique.Unique = true;
-            unique.Indestructible = true;
-
-            var weapon = Codex.Stocks.weapon;
-            var armour = Codex.Stocks.armour;
-            var food = Codex.Stocks.food;
-            var tool = Codex.Stocks.tool;
-            var jewellery = Codex.Stocks.jewellery;
+            var Common = Manifest.Grades.Editor.Add("common");
+            var Unique = Manifest.Grades.Editor.Add("unique");
+            Unique.Unique = true;
+            Unique.Indestructible = true;
 
             // The stock lists the item when it has one; a rarity of zero keeps it out of random draws.
             Item Add(string Name, ItemType Type, Material Material, int Pounds, int Coins, Stock Stock = null, int Rarity = 0, Grade Grade = null)
             {
-                var Result = Manifest.Items.Editor.Add(Codex.Title(Name), Codex.Describe(Name), Type, Codex.GetGlyph(Name), Material, Grade ?? common, Weight.FromPounds(Pounds), Gold.FromCoins(Coins));
+                var Result = Manifest.Items.Editor.Add(Codex.Title(Name), Codex.Describe(Name), Type, Codex.GetGlyph(Name), Material, Grade ?? Common, Weight.FromPounds(Pounds), Gold.FromCoins(Coins));
                 Result.Rarity = Rarity;
                 Result.Stock = Stock;
                 Stock?.ItemList.Add(Result);
@@ -33,13 +28,13 @@ namespace Pathos
             }
             Item Weapon(string Name, Skill Skill, Dice Damage, DamageType DamageType, int Rarity, Grade Grade = null)
             {
-                var Result = Add(Name, ItemType.MeleeWeapon, M.iron, 4, 10, Grade == null ? weapon : null, Rarity, Grade);
+                var Result = Add(Name, ItemType.MeleeWeapon, M.iron, 4, 10, Grade == null ? St.weapon : null, Rarity, Grade);
                 Result.Weapon = new Weapon() { Skill = Skill, DamageDice = Damage, DamageElement = Codex.Elements.physical, DamageType = DamageType };
                 return Result;
             }
             Item Armour(string Name, ItemType Type, Material Material, Skill Skill, int Defence, int Rarity, Grade Grade = null)
             {
-                var Result = Add(Name, Type, Material, 15, 20, Grade == null ? armour : null, Rarity, Grade);
+                var Result = Add(Name, Type, Material, 15, 20, Grade == null ? St.armour : null, Rarity, Grade);
                 Result.Armour = new Armour(Skill, new Defence(Defence));
                 return Result;
             }
@@ -51,7 +46,7 @@ namespace Pathos
             }
             Item Instrument(string Name, Material Material)
             {
-                var Result = Add(Name, ItemType.Instrument, Material, 2, 10, tool, 1);
+                var Result = Add(Name, ItemType.Instrument, Material, 2, 10, St.tool, 1);
                 Result.UtilitySkill = S.music;
                 return Result;
             }
@@ -73,9 +68,9 @@ namespace Pathos
                 return Result;
             }).ToList();
 
-            cheese = Add(nameof(cheese), ItemType.Food, M.animal, 1, 2, food, 3);
+            cheese = Add(nameof(cheese), ItemType.Food, M.animal, 1, 2, St.food, 3);
             cheese.Nutrition = 200;
-            apple = Add(nameof(apple), ItemType.Food, M.vegetable, 1, 1, food, 3);
+            apple = Add(nameof(apple), ItemType.Food, M.vegetable, 1, 1, St.food, 3);
             apple.Nutrition = 100;
             corpse = Add(nameof(corpse), ItemType.Corpse, M.animal, 50, 0);
             corpse.Nutrition = 300;
@@ -85,7 +80,7 @@ namespace Pathos
             egg = Add(nameof(egg), ItemType.Egg, M.animal, 1, 1);
             egg.Nutrition = 80;
 
-            sack = Container(nameof(sack), ItemType.Bag, M.cloth, 2, false, tool, 2);
+            sack = Container(nameof(sack), ItemType.Bag, M.cloth, 2, false, St.tool, 2);
             chest = Container(nameof(chest), ItemType.Chest, M.wood, 300, true);
             large_box = Container(nameof(large_box), ItemType.Chest, M.wood, 350, true);
             ruby_key = Add(nameof(ruby_key), ItemType.SpecificKey, M.crystal, 1, 50);
@@ -98,18 +93,18 @@ namespace Pathos
             wooden_flute = Instrument(nameof(wooden_flute), M.wood);
             wooden_harp = Instrument(nameof(wooden_harp), M.wood);
 
-            ring_of_invisibility = Add(nameof(ring_of_invisibility), ItemType.Ring, M.gold, 0, 150, jewellery, 1);
+            ring_of_invisibility = Add(nameof(ring_of_invisibility), ItemType.Ring, M.gold, 0, 150, St.jewellery, 1);
             ring_of_invisibility.Equip = new Equip();
-            silver_ring = Add(nameof(silver_ring), ItemType.Ring, M.silver, 0, 50, jewellery, 2);
+            silver_ring = Add(nameof(silver_ring), ItemType.Ring, M.silver, 0, 50, St.jewellery, 2);
             silver_ring.Equip = new Equip();
 
             // The uniques handed to bosses and hoards, kept out of the stocks so random loot leaves them.
             foreach (var UniqueName in new[] { "Sunblade", "Moonblade", "Stormhammer" })
-                Weapon(UniqueName.ToLowerInvariant(), S.heavy_blade, 2.d8(), DamageType.Slash, 1, unique);
+                Weapon(UniqueName.ToLowerInvariant(), S.heavy_blade, 2.d8(), DamageType.Slash, 1, Unique);
             foreach (var UniqueName in new[] { "Aegis", "Dawnplate", "Nightmail" })
-                Armour(UniqueName.ToLowerInvariant(), ItemType.Suit, M.silver, S.heavy_armour, 8, 1, unique);
+                Armour(UniqueName.ToLowerInvariant(), ItemType.Suit, M.silver, S.heavy_armour, 8, 1, Unique);
             foreach (var UniqueName in new[] { "Crown of Ages", "Orb of Dusk" })
-                Add(UniqueName.ToLowerInvariant().Replace(' ', '_'), ItemType.Amulet, M.gold, 2, 500, null, 1, unique).Equip = new Equip();
+                Add(UniqueName.ToLowerInvariant().Replace(' ', '_'), ItemType.Amulet, M.gold, 2, 500, null, 1, Unique).Equip = new Equip();
 
             List = Manifest.Items.List;
         }

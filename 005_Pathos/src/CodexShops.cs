@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 
 namespace Pathos
@@ -30,11 +29,8 @@ namespace Pathos
             deli = Add(nameof(deli), I.cheese, I.apple);
             shrine_of_light = AddShrine(nameof(shrine_of_light));
             shrine_of_dusk = AddShrine(nameof(shrine_of_dusk));
-
-            List = Manifest.Shops.List;
         }
 
-        public readonly IReadOnlyList<Shop> List;
         public readonly Shop general_store, armoury, deli;
         public readonly Shrine shrine_of_light, shrine_of_dusk;
     }

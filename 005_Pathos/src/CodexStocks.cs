@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Pathos
 {
     internal sealed class CodexStocks
@@ -13,11 +11,8 @@ namespace Pathos
             food = Add(nameof(food), 3);
             tool = Add(nameof(tool), 2);
             jewellery = Add(nameof(jewellery), 1);
-
-            List = Codex.Manifest.Stocks.List;
         }
 
-        public readonly IReadOnlyList<Stock> List;
         public readonly Stock weapon, armour, food, tool, jewellery;
     }
 }

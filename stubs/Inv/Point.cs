@@ -84,8 +84,5 @@ namespace Inv
         public override bool Equals(object Obj) => Obj is Circle Other && Equals(Other);
         public override int GetHashCode() => HashCode.Combine(Origin, Radius);
         public override string ToString() => Origin + " r" + Radius;
-
-        public static bool operator ==(Circle A, Circle B) => A.Equals(B);
-        public static bool operator !=(Circle A, Circle B) => !A.Equals(B);
     }
 }

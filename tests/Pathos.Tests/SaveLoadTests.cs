@@ -132,20 +132,6 @@ namespace Pathos.Tests
         }
 
         [Fact]
-        public void QuestWrittenAndImportedIsTheSame()
-        {
-            var Codex = new Codex();
-            var Engine = new Engine(Codex.Manifest);
-            new OpusModule(Codex).Execute(Engine.Generator);
-            var Text = Write(Codex.Manifest, W => W.WriteQuest(new Quest() { Name = "opus", World = Engine.Adventure.World }));
-
-            var Quest = Engine.Generator.ImportQuest(System.Text.Encoding.UTF8.GetBytes(Text));
-
-            Assert.Equal("opus", Quest.Name);
-            Assert.Equal(Text, Write(Codex.Manifest, W => W.WriteQuest(Quest)));
-        }
-
-        [Fact]
         public void ForwardReferencesAndRunTogetherPartsReadBack()
         {
             var Manifest = new Codex().Manifest;

@@ -54,9 +54,6 @@ namespace Pathos.Tests
             var Rolls = Enumerable.Range(0, 2000).Select(I => (2.d6() + 1).Roll()).ToArray();
             Assert.Equal(3, Rolls.Min());
             Assert.Equal(13, Rolls.Max());
-            var Negated = Enumerable.Range(0, 2000).Select(I => (-(2.d6() + 1)).Roll()).ToArray();
-            Assert.Equal(-13, Negated.Min());
-            Assert.Equal(-3, Negated.Max());
             Assert.Equal(3, Dice.Fixed(3).Roll());
             Assert.Equal(0, Dice.Zero.Roll());
         }
@@ -147,12 +144,6 @@ namespace Pathos.Tests
             Assert.Equal("Modifier.FromRank(-6)", Modifier.Minus6.ToCode());
             Assert.Equal("+0", Modifier.Zero.ToString());
             Assert.Equal("-2", (Modifier.Plus1 - Modifier.Plus3).ToString());
-        }
-
-        [Fact]
-        public void ProbabilityCheckShowsFactorAndCandidate()
-        {
-            Assert.Equal("3 = sword", new ProbabilityCheck<string>(3, "sword").ToString());
         }
     }
 }

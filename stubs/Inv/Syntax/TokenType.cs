@@ -1,8 +1,7 @@
 // Stands in for Inv.Syntax.TokenType and Inv.Syntax.Grammar of the Inv framework: the one-character tokens of the keyword text.
 namespace Inv.Syntax
 {
-    // The numbers are fixed (SyntaxGrammar names some of them by number). The *Rune names are the
-    // older names of the same tokens: the rune is the character the token is written as.
+    // The numbers are fixed (SyntaxGrammar names some of them by number).
     public enum TokenType
     {
         Floor = 18,
@@ -16,18 +15,7 @@ namespace Inv.Syntax
         Bridge = 40,
         Prison = 41,
         Boulder = 43,
-        Fixture = 46,
-
-        EqualsRune = Floor,
-        GrilleRune = Door,
-        DotRune = Trap,
-        CommaRune = Stash,
-        AtRune = Wall,
-        TildeRune = Character,
-        BackslashRune = Passage,
-        PercentRune = Bridge,
-        PlusRune = Boulder,
-        CaretRune = Fixture
+        Fixture = 46
     }
 
     // What the writer (and a reader of its text) agree on: the character each token is written as.

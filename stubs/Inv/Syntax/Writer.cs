@@ -1,4 +1,4 @@
-// Stands in for Inv.Syntax.Writer and Inv.Syntax.Formatter of the Inv framework: write the keyword text of saved quests and adventures.
+// Stands in for Inv.Syntax.Writer of the Inv framework: write the keyword text of saved quests and adventures.
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -12,10 +12,6 @@ namespace Inv.Syntax
     // round-trip ISO 8601 (yyyy-MM-ddTHH:mm:ss.fffffffzzz). Lines end with \n; one indent is two spaces.
     public class Writer
     {
-        public Writer()
-            : this(new StringWriter(CultureInfo.InvariantCulture))
-        {
-        }
         public Writer(TextWriter TextWriter, Grammar Grammar = null)
         {
             this.TextWriter = TextWriter;
@@ -108,20 +104,5 @@ namespace Inv.Syntax
             Builder.Append(Quote);
             TextWriter.Write(Builder.ToString());
         }
-    }
-
-    // The older name of the writer, with its older names for two of the writes.
-    public sealed class Formatter : Writer
-    {
-        public Formatter()
-        {
-        }
-        public Formatter(TextWriter TextWriter, Grammar Grammar = null)
-            : base(TextWriter, Grammar)
-        {
-        }
-
-        public void WriteDateTimeOffset(DateTimeOffset Timestamp) => WriteTimestamp(Timestamp);
-        public void WriteReal(float Real) => WriteNumber(Real.ToString("R", CultureInfo.InvariantCulture));
     }
 }

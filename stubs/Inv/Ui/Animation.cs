@@ -3,7 +3,10 @@ namespace Inv
 {
     public sealed class Animation
     {
-        internal Animation(Window Window) => this.Window = Window;
+        internal Animation(Window Window)
+        {
+            this.Window = Window;
+        }
 
         public bool IsActive { get; private set; }
         public event Action CommenceEvent;
@@ -33,7 +36,10 @@ namespace Inv
 
     public sealed class AnimationTarget
     {
-        internal AnimationTarget(Panel Panel) => this.Panel = Panel;
+        internal AnimationTarget(Panel Panel)
+        {
+            this.Panel = Panel;
+        }
 
         public Panel Panel { get; }
         public TimeSpan Duration { get; private set; }

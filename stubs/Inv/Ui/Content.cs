@@ -42,7 +42,10 @@ namespace Inv
 
     public sealed class BlockSpan
     {
-        internal BlockSpan(string Text) => this.Text = Text;
+        internal BlockSpan(string Text)
+        {
+            this.Text = Text;
+        }
 
         public string Text { get; }
         public Font Font { get; } = new Font();
@@ -122,7 +125,10 @@ namespace Inv
 
     public sealed class Focus
     {
-        internal Focus(Control Control) => this.Control = Control;
+        internal Focus(Control Control)
+        {
+            this.Control = Control;
+        }
 
         public event Action GotEvent;
         public event Action LostEvent;
@@ -138,7 +144,10 @@ namespace Inv
     // Missing art stays blank; the name (if any) only shows in the outline.
     public sealed class Image
     {
-        public Image(string Name = null) => this.Name = Name;
+        public Image(string Name = null)
+        {
+            this.Name = Name;
+        }
 
         public string Name { get; }
 

@@ -173,14 +173,20 @@ namespace Inv
 
     public sealed class TableColumn
     {
-        internal TableColumn(int Star) => this.Star = Star;
+        internal TableColumn(int Star)
+        {
+            this.Star = Star;
+        }
 
         public int Star { get; }
     }
 
     public sealed class TableRow
     {
-        internal TableRow(int Star) => this.Star = Star;
+        internal TableRow(int Star)
+        {
+            this.Star = Star;
+        }
 
         public int Star { get; }
     }

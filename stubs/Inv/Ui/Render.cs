@@ -1,4 +1,4 @@
-// Stands in for Inv.Render and Inv.RenderContract: drawing is recorded, not rendered; the host raises presses with Press, Move and Release.
+// Stands in for Inv.Render and Inv.RenderContract: drawing is recorded, not rendered; the host raises presses with Press and Release.
 namespace Inv
 {
     public sealed class Render : Control
@@ -22,7 +22,6 @@ namespace Inv
             this.Contract = Result;
         }
         public void Press(Point Point) => PressEvent?.Invoke(Point);
-        public void Move(Point Point) => MoveEvent?.Invoke(Point);
         public void Release(Point Point) => ReleaseEvent?.Invoke(Point);
 
         internal override string Caption => string.Join(" | ", Contract.Texts);

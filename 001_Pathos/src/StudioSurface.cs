@@ -5,6 +5,8 @@ namespace Pathos
 {
     /// <summary>
     /// The quest studio: the quest's world on the board, its dialogues, a property set and a palette of volatiles to choose from.
+    /// A press on the board selects a square: a picked volatile is spilled there, and its character is given the picked
+    /// dialogue and properties.
     /// </summary>
     internal sealed class StudioSurface : ActionSurface
     {
@@ -16,17 +18,28 @@ namespace Pathos
 
             var Toolbar = Surface.NewHorizontalStack();
             Dock.AddHeader(Toolbar);
-            Toolbar.AddPanel(NewCaptionButton(Literal.DIALOGUE, Inv.Colour.DarkSlateBlue, () => DialoguePicker.Show(DialogueQuery.Edit)));
-            Toolbar.AddPanel(NewCaptionButton(Literal.PROPERTIES, Inv.Colour.DarkSlateBlue, () => PropertyPicker.Show(PropertyArray, P => PropertyArray = P)));
+            Toolbar.AddPanel(NewCaptionButton(Literal.DIALOGUE, Inv.Colour.DarkSlateBlue, () => DialoguePicker.Show(Dialogue =>
+            {
+                if (SelectSquare?.Character != null)
+                    Generator.AssignDialogue(SelectSquare.Character, Dialogue);
+                DialogueQuery.Edit(Dialogue);
+            })));
+            Toolbar.AddPanel(NewCaptionButton(Literal.PROPERTIES, Inv.Colour.DarkSlateBlue, PickProperties));
 
             this.VolatilePalette = new VolatilePalette(Shell, Surface);
             Dock.AddFooter(VolatilePalette);
             VolatilePalette.Size.SetHeight(120);
-            VolatilePalette.SelectEvent += (Volatile) => VolatilePalette.Caption = "VOLATILES: " + Translation.GetName(Volatile);
+            VolatilePalette.SelectEvent += (Volatile) =>
+            {
+                VolatilePalette.Caption = "VOLATILES: " + Translation.GetName(Volatile);
+                if (SelectSquare != null && Generator.CanPlaceSpill(SelectSquare))
+                    Generator.PlaceSpill(SelectSquare, Volatile, Clock.Forever);
+            };
             VolatilePalette.ContextEvent += (Volatile) => ShowMessage(Translation.GetName(Volatile), Volatile.Name);
 
             this.Board = new BoardPanel(Shell, Surface);
             Dock.AddClient(Board);
+            Board.SelectEvent += (Square) => this.SelectSquare = Square;
 
             this.DialoguePicker = new DialoguePicker(this, Surface);
             Layers.AddPanel(DialoguePicker);
@@ -51,14 +64,16 @@ namespace Pathos
         public void Start()
         {
             var Engine = new Engine(Manifest);
+            this.Generator = Engine.Generator;
             var Generation = Shell.FindGeneration(Shell.Game.Settings.QuestHandle);
             if (Generation != null && Generation.IsGenerate())
                 Generation.Execute(Engine.Generator);
             this.Quest = new Quest() { Name = "quest", World = Engine.Adventure.World };
             this.PropertyArray = new Property[0];
+            this.SelectSquare = null;
             VolatilePalette.Caption = "VOLATILES";
             VolatilePalette.Compose(Manifest.Volatiles.List);
-            Board.View(Quest.World.Maps.FirstOrDefault()?[0, 0]);
+            Board.View(Quest.World.Start ?? Quest.World.Maps.FirstOrDefault()?[0, 0]);
             Show();
         }
         /// <summary>
@@ -80,11 +95,34 @@ namespace Pathos
             Shell.Game.SaveText(Quest.Name + Shell.QuestExtension, Writer.ToString());
         }
 
+        /// <summary>
+        /// With a character on the selected square, the picker starts from its talents and the picked set becomes them.
+        /// </summary>
+        private void PickProperties()
+        {
+            var Character = SelectSquare?.Character;
+            if (Character == null)
+            {
+                PropertyPicker.Show(PropertyArray, P => PropertyArray = P);
+                return;
+            }
+
+            Property[] Talents() => Manifest.Properties.List.Where(Character.AcquiredTalentSet.Contains).ToArray();
+            PropertyPicker.Show(Talents(), P =>
+            {
+                foreach (var Property in Talents().Except(P))
+                    Generator.ReleaseTalent(Character, Property);
+                Generator.AcquireTalent(Character, P);
+            });
+        }
+
         private readonly BoardPanel Board;
         private readonly VolatilePalette VolatilePalette;
         private readonly DialoguePicker DialoguePicker;
         private readonly DialogueQuery DialogueQuery;
         private readonly PropertyPicker PropertyPicker;
         private Property[] PropertyArray;
+        private Generator Generator;
+        private Square SelectSquare;
     }
 }

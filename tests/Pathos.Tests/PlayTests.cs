@@ -24,14 +24,7 @@ namespace Pathos.Tests
         }
         private void Tap(string Caption) => TestHost.Tap(Shell, Caption);
         private void Key(Inv.Key Key) => TestHost.Keys(Shell, Key);
-        // A press on the board at the square, as a tap there.
-        private void Press(Square Square)
-        {
-            var Board = Shell.ArenaSurface.BoardPanel;
-            Surface.Outline();
-            Surface.Targets.OfType<Inv.Render>().Single().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize + 1, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize + 1));
-            Application.Window.Process();
-        }
+        private void Press(Square Square) => TestHost.Press(Shell, Shell.ArenaSurface.BoardPanel, Square);
         // A seeded new game of the opus module with its introduction closed.
         private void Play()
         {

@@ -77,28 +77,6 @@ namespace Pathos.Tests
         }
 
         [Fact]
-        public void QuestSavedInTheStudioIsChosenAndPlayed()
-        {
-            Start();
-            var Opus = Shell.GetGenerations().First();
-            // the studio's quest starts from the chosen module's world; a dialogue is added to it.
-            Tap("CHOOSE A QUEST", Opus.Name + " " + Opus.Description, "STUDIO", Literal.DIALOGUE);
-            var StartAddress = Shell.StudioSurface.Quest.World.Start.GetAddress();
-            Surface.Outline();
-            Surface.Targets.OfType<Inv.Edit>().First().Text = "intro";
-            Tap("Check96x96");
-            Settings("SAVE & QUIT");
-            Tap("CONFIRM");
-
-            Tap(Opus.Name, "quest A quest made in the studio.", "PLAY", "CLOSE");
-            Assert.Equal("quest:quest", Shell.Engine.Adventure.ModuleHandle);
-            Assert.Equal(StartAddress, Character.Square.GetAddress());
-            Assert.Equal("intro", Assert.Single(Shell.Engine.Adventure.World.Dialogues).Tag);
-            Keys(Inv.Key.Right);
-            Assert.True(Shell.Engine.Adventure.Clock.GetTurns() > 0);
-        }
-
-        [Fact]
         public void StudioQuestWithoutAStartCannotBeChosen()
         {
             Directory.CreateDirectory(Folder);

@@ -198,14 +198,7 @@ namespace Pathos.Tests
             Tap("CONFIRM REVERT");
             Assert.False(Character.IsPolymorphed());
         }
-        // A press on the board at the square, as a tap there.
-        private void Press(Square Square)
-        {
-            var Board = Shell.ArenaSurface.StagePanel.BoardPanel;
-            Surface.Outline();
-            Surface.Targets.OfType<Inv.Render>().First().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize));
-            Application.Window.Process();
-        }
+        private void Press(Square Square) => TestHost.Press(Shell, Shell.ArenaSurface.BoardPanel, Square);
         // The race query's middle cell: the middle of the 720 square render, above the 48 reserved.
         private void PressForm()
         {

@@ -91,6 +91,54 @@ namespace Pathos.Tests
         }
 
         [Fact]
+        public void StudioEditsOfASquareAreSavedAndItsCharacterTalksInPlay()
+        {
+            var Shell = TestHost.Launch(Path.Combine(Path.GetTempPath(), "studio-play-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N")));
+            var Opus = Shell.GetGenerations().First();
+            TestHost.Tap(Shell, "CHOOSE A QUEST", Opus.Name + " " + Opus.Description, "STUDIO");
+            var S = Shell.Window.ActiveSurface;
+            // The studio opens on the start, the oracle in view across the ladder.
+            var Start = Shell.StudioSurface.Quest.World.Start;
+            Square Oracle(Square Start) => Start.Map.GetCharacters().Single(C => C.Entity.Name == "Oracle").Square;
+            var Floor = Start.GetNeighbourSquares().First(Q => Q.Character == null && Q.Passage == null && Q.Spill == null);
+
+            // The oracle is given a dialogue of a line and a branch, and two talents; the floor a blaze.
+            TestHost.Press(Shell, Shell.StudioSurface.BoardPanel, Oracle(Start));
+            Tap(S, Literal.DIALOGUE);
+            Type(S, 0, "greeting");
+            Tap(S, "Check96x96");
+            Tap(S, "", 1);
+            Type(S, 1, "Well met.");
+            Tap(S, "Check96x96");
+            Tap(S, "DialoguePoint128x128");
+            Type(S, 1, "Farewell.");
+            Tap(S, "Check96x96");
+            Tap(S, "");
+            Tap(S, Literal.PROPERTIES);
+            Tap(S, "flight flight");
+            Tap(S, "jumping jumping");
+            Tap(S, "");
+            TestHost.Press(Shell, Shell.StudioSurface.BoardPanel, Floor);
+            Tap(S, "blaze blaze");
+            S.Keystroke(new Inv.Keystroke(Inv.Key.Escape));
+            TestHost.Tap(Shell, "SAVE & QUIT", "CONFIRM");
+
+            TestHost.Tap(Shell, Opus.Name, "quest A quest made in the studio.", "PLAY", "CLOSE");
+            var Character = Shell.ArenaSurface.StagePanel.Player.Prime.Character;
+            var World = Shell.Engine.Adventure.World;
+            Assert.Equal(Start.GetAddress(), World.Start.GetAddress());
+            Assert.True(World.Start.Map[Floor.X, Floor.Y].Spill.IsForever());
+            var Talker = Oracle(World.Start).Character;
+            Assert.Equal("greeting", Talker.Dialogue.Tag);
+            Assert.Equal(["flight", "jumping"], Shell.Manifest.Properties.List.Where(Talker.AcquiredTalentSet.Contains).Select(P => P.Name).Order());
+
+            Shell.Engine.MoveCharacter(Character, World.Start.GetNeighbourSquares().Single(Q => Q.Passage != null));
+            TestHost.Press(Shell, Shell.ArenaSurface.BoardPanel, Talker.Square);
+            Assert.Contains("Well met.", Shell.Window.ActiveSurface.Outline());
+            Assert.Contains("Farewell.", Shell.Window.ActiveSurface.Outline());
+        }
+
+        [Fact]
         public void DialogueTagIsRequiredAndMatchedIgnoringCase()
         {
             var World = new World();

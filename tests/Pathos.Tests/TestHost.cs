@@ -30,6 +30,14 @@ namespace Pathos.Tests
                 Shell.Window.Process();
             }
         }
+        // A press on the board at the square, as a tap there.
+        public static void Press(Shell Shell, BoardPanel Board, Square Square)
+        {
+            var Surface = Shell.Window.ActiveSurface;
+            Surface.Outline();
+            Surface.Targets.OfType<Inv.Render>().First().Press(new Inv.Point(Board.DrawX + (Square.X - Board.ViewRegion.Left) * Board.SquareSize + 1, Board.DrawY + (Square.Y - Board.ViewRegion.Top) * Board.SquareSize + 1));
+            Shell.Window.Process();
+        }
         public static void Keys(Shell Shell, params Inv.Key[] Keys)
         {
             foreach (var Key in Keys)

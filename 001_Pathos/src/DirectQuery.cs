@@ -38,7 +38,6 @@ namespace Pathos
             }
         }
 
-
         /// <summary>
         /// The range shows under the title; the action gets the chosen direction once the query hides.
         /// </summary>

@@ -32,7 +32,6 @@ namespace Pathos
             CloseButton.SingleTapEvent += Hide;
         }
 
-
         public void Show(Guide Guide) => Show(Guide.Title, null, Guide.Text);
         public void ShowItem(Item Item) => Show(Translation.GetName(Item), Item.Glyph, Translation.GetName(Item.Type));
         public void ShowProperty(Property Property) => Show(Translation.GetName(Property), Property.Glyph, null);

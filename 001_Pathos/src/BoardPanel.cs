@@ -67,6 +67,7 @@ namespace Pathos
             if (Map == null)
                 return;
 
+            var Clock = Shell.Engine?.Adventure.Clock ?? Pathos.Clock.Zero;
             for (var Y = ViewRegion.Top; Y <= ViewRegion.Bottom; Y++)
             {
                 for (var X = ViewRegion.Left; X <= ViewRegion.Right; X++)
@@ -81,6 +82,15 @@ namespace Pathos
                         DC.DrawRectangle(Inv.Colour.DimGray, null, 0, Rect);
                     else if (Square.Floor != null)
                         DrawGlyph(DC, Square.Floor.Ground.Glyph, Rect, 1.0F);
+
+                    DrawGlyph(DC, Square.Bridge?.Glyph, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Door?.Glyph, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Fixture?.Glyph, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Passage?.Portal.Glyph, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Trap != null && Square.Trap.Revealed ? Square.Trap.Device.Glyph : null, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Spill?.GetGlyph(Clock), Rect, 1.0F);
+                    DrawGlyph(DC, Square.TopAsset()?.Glyph, Rect, 1.0F);
+                    DrawGlyph(DC, Square.Boulder?.GetGlyph(), Rect, 1.0F);
 
                     if (Square.Character != null)
                         DrawGlyph(DC, PerceiveCharacterGlyph(Square.Character), Rect, 1.0F);

@@ -182,7 +182,7 @@ namespace Pathos
                 return;
 
             if (KeyDirectionDictionary.TryGetValue(Keystroke.Key, out var Direction))
-                Decide(Player.Prime.Character, new MoveCommand(Direction));
+                Step(Direction);
             else if (Keystroke.Key == Inv.Key.Enter)
                 PersonalQuery.Show();
             else if (Keystroke.Key == Inv.Key.C)
@@ -194,6 +194,21 @@ namespace Pathos
         private void Decide(Character Character, Command Command)
         {
             Character.Decision.Set(Command);
+        }
+        /// <summary>
+        /// A step that way opens a closed door, pushes a boulder, or else moves.
+        /// </summary>
+        private void Step(Direction Direction)
+        {
+            var Character = Player.Prime.Character;
+            var Square = Character.Square.Adjacent(Direction, 1);
+
+            if (Square?.Door != null && Square.Door.IsClosed)
+                Decide(Character, new OperateDoorCommand(Direction, DoorOperation.Open, null));
+            else if (Square?.Boulder != null)
+                Decide(Character, new PushBoulderCommand(Direction));
+            else
+                Decide(Character, new MoveCommand(Direction));
         }
         private void AskDirection(string Title, Dice Range, Action<Direction> Action)
         {
@@ -248,7 +263,7 @@ namespace Pathos
             else if (Square.Character?.Dialogue != null && PlayerSquare.IsAdjacent(Square))
                 TalkQuery.Talk(Player.Prime.Character, Square.Character);
             else
-                Decide(Player.Prime.Character, new MoveCommand(PlayerSquare.AsDirection(Square)));
+                Step(PlayerSquare.AsDirection(Square));
         }
         private void Compose()
         {

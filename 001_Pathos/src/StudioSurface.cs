@@ -33,7 +33,10 @@ namespace Pathos
             {
                 VolatilePalette.Caption = "VOLATILES: " + Translation.GetName(Volatile);
                 if (SelectSquare != null && Generator.CanPlaceSpill(SelectSquare))
+                {
                     Generator.PlaceSpill(SelectSquare, Volatile, Clock.Forever);
+                    Board.View(Board.ViewSquare);
+                }
             };
             VolatilePalette.ContextEvent += (Volatile) => ShowMessage(Translation.GetName(Volatile), Volatile.Name);
 

@@ -99,12 +99,46 @@ namespace Pathos.Tests
             Play();
             // The ladder up from the start cave is beside the sarcophagus the player rises from.
             var Ladder = Character.Square.GetNeighbourSquares().Single(S => S.Passage != null);
+            Assert.Contains(Ladder.Passage.Portal.Glyph.Name, Surface.Outline());
             Shell.Engine.MoveCharacter(Character, Ladder);
 
             Press(Ladder);
             Assert.Contains("render: Overland", Surface.Outline());
             Press(Character.Square);
             Assert.Equal(Ladder, Character.Square);
+        }
+
+        [Fact]
+        public void StepOpensAClosedDoorPushesABoulderAndLeavesALockedDoorShut()
+        {
+            Play();
+            var Squares = Shell.Engine.Adventure.World.Maps.SelectMany(M => M.GetSquares()).ToList();
+            Square DoorBelowOpenGround(bool Locked) => Squares.First(S => S.Door != null && S.Door.IsClosed && S.Door.IsLocked == Locked && !S.Door.Secret && Shell.Engine.CanEnter(S.Adjacent(Pathos.Direction.North), Character));
+
+            // A key step into the closed door opens it; the next goes through.
+            var Door = DoorBelowOpenGround(false);
+            Shell.Engine.MoveCharacter(Character, Door.Adjacent(Pathos.Direction.North));
+            Key(Inv.Key.Down);
+            Assert.False(Door.Door.IsClosed);
+            Key(Inv.Key.Down);
+            Assert.Equal(Door, Character.Square);
+
+            // A step into a boulder rolls it on, the player into its place.
+            var Ground = Squares.First(S => Enumerable.Range(0, 3).All(D => Shell.Engine.CanEnter(S.Adjacent(Pathos.Direction.East, D), Character) && S.Adjacent(Pathos.Direction.East, D).IsInteractable(Pathos.Direction.East) && !S.Adjacent(Pathos.Direction.East, D).HasAssets()));
+            Shell.Engine.MoveCharacter(Character, Ground);
+            Shell.Engine.Generator.PlaceBoulder(Ground.Adjacent(Pathos.Direction.East), Shell.Manifest.Blocks.List.First());
+            Key(Inv.Key.Right);
+            Assert.Equal(Ground.Adjacent(Pathos.Direction.East), Character.Square);
+            Assert.NotNull(Ground.Adjacent(Pathos.Direction.East, 2).Boulder);
+
+            // A press on the locked door leaves it shut, with the engine's caption.
+            var Locked = DoorBelowOpenGround(true);
+            Shell.Engine.MoveCharacter(Character, Locked.Adjacent(Pathos.Direction.North));
+            Application.Window.Process();
+            Press(Locked);
+            Assert.True(Locked.Door.IsLocked);
+            Assert.Equal(Locked.Adjacent(Pathos.Direction.North), Character.Square);
+            Assert.Contains("LOCKED", Surface.Outline());
         }
     }
 }

@@ -120,6 +120,7 @@ namespace Pathos.Tests
             Tap(S, "");
             TestHost.Press(Shell, Shell.StudioSurface.BoardPanel, Floor);
             Tap(S, "blaze blaze");
+            Assert.Matches("[:,] . blaze", S.Outline());
             S.Keystroke(new Inv.Keystroke(Inv.Key.Escape));
             TestHost.Tap(Shell, "SAVE & QUIT", "CONFIRM");
 

@@ -46,11 +46,13 @@ namespace Inv
             var Top = CellDictionary.Keys.Min(R => R.Top);
             var MarkDictionary = new Dictionary<string, char> { { "#", '#' } };
             foreach (var Name in CellDictionary.Values.Where(N => !MarkDictionary.ContainsKey(N)).Distinct().Order())
-                MarkDictionary[Name] = (Name + Name.ToUpperInvariant() + "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789").First(C => char.IsLetterOrDigit(C) && !MarkDictionary.ContainsValue(C));
+                MarkDictionary[Name] = (Name + Name.ToUpperInvariant() + "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789").Concat(Enumerable.Range(0xC0, char.MaxValue - 0xC0).Select(C => (char)C)).First(C => char.IsLetterOrDigit(C) && !MarkDictionary.ContainsValue(C));
 
-            foreach (var Row in CellDictionary.GroupBy(C => (C.Key.Top - Top) / Unit.Height).OrderBy(G => G.Key))
+            var RowLookup = CellDictionary.ToLookup(C => (C.Key.Top - Top) / Unit.Height);
+            for (var Index = 0; Index <= RowLookup.Max(G => G.Key); Index++)
             {
-                var Line = new char[Row.Max(C => (C.Key.Left - Left) / Unit.Width) + 1];
+                var Row = RowLookup[Index];
+                var Line = new char[Row.Select(C => (C.Key.Left - Left) / Unit.Width + 1).DefaultIfEmpty(0).Max()];
                 Array.Fill(Line, ' ');
                 foreach (var Cell in Row)
                     Line[(Cell.Key.Left - Left) / Unit.Width] = MarkDictionary[Cell.Value];

@@ -637,7 +637,7 @@ namespace Cylavex
                     {
                         for (var X = 1; X < Width - 1; X++)
                         {
-                            if (Map.GetTile(X, Y) == Wall) continue;
+                            if (Map.GetTile(X, Y) == Wall || Grid[X, Y] < 0) continue;
 
                             var RID = Grid[X, Y];
 

@@ -73,7 +73,7 @@ namespace Pathos
 
                 // Nothing is raised when no dialogue is selected, e.g. a blank tag with no
                 // selection.
-                if (DialogueView.SelectedDialogue != null)
+                if (DialogueView.SelectedDialogue != null && World.Dialogues.Contains(DialogueView.SelectedDialogue))
                     SelectEvent?.Invoke(DialogueView.SelectedDialogue);
             };
 
@@ -98,6 +98,9 @@ namespace Pathos
             {
                 foreach (var Dialogue in World.Dialogues)
                     DialogueView.AddDialogue(Dialogue);
+
+                if (World.Dialogues.Contains(DialogueView.SelectedDialogue))
+                    DialogueView.SelectDialogue(DialogueView.SelectedDialogue);
             }
         }
 

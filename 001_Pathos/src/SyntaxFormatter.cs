@@ -500,7 +500,7 @@ namespace Pathos
                             Base.WriteSpace();
                             this.WriteCharacterReference(Party.Leader);
                         }
-                        foreach (var Ally in Party.GetAllies())
+                        foreach (var Ally in Party.GetAllies().Where(A => A.Character != null))
                         {
                             Base.WriteSpace();
                             this.WriteCharacterReference(Ally.Character);
@@ -1229,7 +1229,8 @@ namespace Pathos
 
             if (Character.Knowledge.GetDiscoveredItems().Any() ||
                 Character.Knowledge.GetEncounteredEntities().Any() ||
-                Character.Knowledge.GetLearnedSpells().Any())
+                Character.Knowledge.GetLearnedSpells().Any() ||
+                Character.GetTransients().Any())
             {
                 Base.WriteSpace();
                 Base.WriteKeyword("knowledge");
@@ -1274,8 +1275,8 @@ namespace Pathos
                     }
                 }
 
-                // Transients are written only inside the knowledge block, so they appear only when
-                // the character has some knowledge entry.
+                // Transients are written inside the knowledge block, which is also opened when the
+                // character has transients but no other knowledge entry.
                 if (Character.GetTransients().Any())
                 {
                     Base.WriteSpace();

@@ -2664,7 +2664,7 @@ namespace Pathos
       if (ActorControl != null && ActorControl.Target.RestTurns > 0)
       {
         ActorControl.Target.RestTurns--;
-        Interrupt = ActorControl.Target.RestTurns <= 0;
+        Interrupt |= ActorControl.Target.RestTurns <= 0;
       }
 
       if (Interrupt)

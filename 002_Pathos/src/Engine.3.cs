@@ -32,11 +32,12 @@ namespace Pathos
       var Sonics = new HashSet<Sonic>();
       var BreakChance = Chance.OneIn3;
 
-      foreach (var Asset in Container.Stash.GetAssets())
+      foreach (var Asset in Container.Stash.GetAssets().ToArray())
       {
         if (Asset.IsDestructible() && Asset.Item.HasWeakness(Element))
         {
-          for (var A = 0; A < Asset.Quantity; A++)
+          var BreakQuantity = Asset.Quantity;
+          for (var A = 0; A < BreakQuantity; A++)
           {
             if (RandomSupport.Hit(BreakChance))
             {

@@ -603,7 +603,7 @@ namespace Pathos
                         continue;
 
                     // Communication check.
-                    if (Retaliation.Type.IsVoice && (!CanVoice(TargetCharacter) || !CanHear(SourceCharacter)))
+                    if (Retaliation.Type.IsVoice && (!CanVoice(SourceCharacter) || !CanHear(TargetCharacter)))
                         continue;
 
                     // Vision check.

@@ -133,7 +133,7 @@ namespace Pathos
               {
                 DiscoverAsset(Attacker, MissileAsset);
 
-                if (MissileAsset.Item.Impact.Sonic != null)
+                if (MissileAsset.Item.Impact?.Sonic != null)
                   Story.Emitting(PathSquare, MissileAsset.Item.Impact.Sonic, 5, false);
 
                 ApplyEffects(new Interaction(Attacker, MissileAsset, PathBlock), ProjectImpact.Apply.Effects);

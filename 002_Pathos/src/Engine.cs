@@ -339,14 +339,16 @@ namespace Pathos
           {
             if (!MapCharacter.Dormant)
             {
-              // The dead character is taken off the map here but is still iterated below.
-              // Transients and recovery may still run on it for this pass.
+              // The dead character is taken off the map here and skipped for the rest of this
+              // pass.
               if (MapCharacter.Deceased)
               {
                 if (MapCharacter.Square != null && MapCharacter.Square.Character == MapCharacter)
                   MapCharacter.Move(null);
                 else
                   ActiveMap.RemoveCharacter(MapCharacter);
+
+                continue;
               }
 
               var MapCharacterActor = IsActor(MapCharacter);

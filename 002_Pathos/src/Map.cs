@@ -1104,7 +1104,7 @@ namespace Pathos
                     {
                         Zone.ExcludeSquare(Square);
 
-                        if (Zone.Squares.Count == 0)
+                        if (Zone.Squares.Count == 0 && Zone != this)
                             Map.RemoveZone(Zone);
                     }
 

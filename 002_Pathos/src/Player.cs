@@ -55,7 +55,11 @@ namespace Pathos
     }
     public void RemoveActor(Actor Actor)
     {
+      var ActorIndex = ActorList.IndexOf(Actor);
       ActorList.Remove(Actor);
+
+      if (Actor == Prime && ActorIndex >= 0 && ActorList.Count > 0)
+        Prime = ActorList[ActorIndex % ActorList.Count];
     }
     public IEnumerable<Actor> GetActors()
     {

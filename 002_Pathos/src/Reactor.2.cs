@@ -702,7 +702,7 @@ namespace Pathos
               if (AssetBundling == 0)
                 HordeList.Add(HordeAsset);
 
-              foreach (var Asset in HordeList)
+              foreach (var Asset in HordeList.Skip(HordeList.Count - 1))
               {
                 if (Effect.Equipment.HasValue)
                 {
@@ -893,7 +893,7 @@ namespace Pathos
             var RelinquishClock = IsLeader ? Clock.Zero : this.Engine.Adventure.Clock;
             // Non-leaders keep the ally for charisma times 1000 turns; a charisma of 12 gives
             // 12000.
-            var RelinquishDelay = IsLeader ? Delay.Zero : Delay.FromTurns(SourceCharacter.GetActiveForm()[this.Engine.Manifest.Attributes.charisma].Score * 1000);
+            var RelinquishDelay = IsLeader ? Delay.Zero : Delay.FromTurns((SourceCharacter ?? TargetCharacter).GetActiveForm()[this.Engine.Manifest.Attributes.charisma].Score * 1000);
 
             ContextCharacter.Party.AddAlly(SummonCharacter, RelinquishClock, RelinquishDelay, Tactic.Follow);
 

@@ -686,9 +686,8 @@ namespace Pathos
                             if (Party.Leader != null)
                                 ForceCharacterIdentifier(Party.Leader);
 
-                            // Allies without a character are skipped here, yet the "party" line
-                            // further down still passes each ally's character to
-                            // WriteCharacterReference.
+                            // Allies without a character are skipped here, and the "party" line
+                            // further down skips them as well.
                             foreach (var Ally in Party.GetAllies().Where(A => A.Character != null))
                                 ForceCharacterIdentifier(Ally.Character);
                         }
@@ -735,7 +734,7 @@ namespace Pathos
                             Base.WriteSpace();
                             WriteCharacterReference(Party.Leader);
                         }
-                        foreach (var Ally in Party.GetAllies())
+                        foreach (var Ally in Party.GetAllies().Where(A => A.Character != null))
                         {
                             Base.WriteSpace();
                             WriteCharacterReference(Ally.Character);

@@ -283,7 +283,7 @@ namespace Pathos
             SetSegment(WallSegment.TopRightCorner, (TilePiece)249);
             SetSegment(WallSegment.TopRightCorner, (TilePiece)223);
 
-            SetSegment(WallSegment.BottomRightCorner, (TilePiece)121);
+            SetSegment(WallSegment.TopRightCorner, (TilePiece)121);
 
             SetSegment(WallSegment.BottomLeftCorner, (TilePiece)6);
             SetSegment(WallSegment.BottomLeftCorner, (TilePiece)246);

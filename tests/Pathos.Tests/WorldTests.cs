@@ -25,6 +25,14 @@ namespace Pathos.Tests
             Assert.Equal(25, Overland.Areas.Count);
             Assert.Contains(Underground.Areas, A => A.Name == "_Rebirth_");
             Assert.Contains(Underground.Areas, A => A.Name == "_Sewers_");
+
+            // A repaired wall joins its neighbours: with walls to its left and below, and on three
+            // diagonals, it turns from the left down.
+            var Centre = Overland.GetSquares().First(S => S.X > 0 && S.Y > 0 && S.X < Overland.Region.Right && S.Y < Overland.Region.Bottom && Overland.GetSquares(new Region(S.X - 1, S.Y - 1, S.X + 1, S.Y + 1)).All(N => N.Wall == null && N.Door == null && N.Boulder == null));
+            foreach (var (X, Y) in new[] { (0, 0), (-1, 0), (0, 1), (-1, -1), (-1, 1), (1, -1) })
+                Engine.Generator.PlaceSolidWall(Overland[Centre.X + X, Centre.Y + Y], Codex.Barriers.stone_wall);
+            Engine.Generator.RepairMap(Overland, new Region(Centre.X, Centre.Y, Centre.X, Centre.Y));
+            Assert.Equal(WallSegment.TopRightCorner, Centre.Wall.Segment);
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace Pathos
                 return "Chance.Never";
             else if (this == Chance.Always)
                 return "Chance.Always";
-            else if (this.Base == 1)
+            else if (this.Base == 1 && typeof(Chance).GetField("OneIn" + this.Range.ToString()) != null)
                 return "Chance.OneIn" + this.Range.ToString();
             else
                 return "Chance.Of(" + this.Base.ToString() + ", " + this.Range.ToString() + ")";

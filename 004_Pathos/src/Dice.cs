@@ -73,7 +73,7 @@ namespace Pathos
             else if (this == Dice.One)
                 return "Dice.One";
             else if (this.Number == 0 && this.Base == 0)
-                return "Dice.Fixed(" + (this.Bonus < 0 ? this.Bonus.ToString() : "+" + this.Bonus.ToString()) + ")";
+                return this.Bonus < 0 ? "Dice.Zero - " + (-this.Bonus).ToString() : "Dice.Fixed(+" + this.Bonus.ToString() + ")";
             else if (this.Base == 1)
                 return "Dice.Fixed(" + (this.Number + this.Bonus < 0 ? (this.Number + this.Bonus).ToString() : "+" + (this.Number + this.Bonus).ToString()) + ")";
             else
@@ -96,7 +96,7 @@ namespace Pathos
         {
             // The mean of one die is (Base+1)/2, so 2d6+1 averages 2*3.5+1 = 8. A negated formula
             // also flips the sign of the dice term.
-            return this.IsZero() ? 0.0f : this.Number * ((this.Base + 1) / 2.0f) + this.Bonus;
+            return this.IsZero() ? 0.0f : this.Number * ((this.Base + (this.Base < 0 ? -1 : 1)) / 2.0f) + this.Bonus;
         }
 
         /// <summary>

@@ -176,8 +176,8 @@ partial class OpusMaker
                 RandomSupport.GetRandomOrNull(SpaceSet).FloodNeighbour(WalkTile);
 
                 // Because bridges are also added to PathSet, the count can exceed SpaceSet, so the
-                // loop tests >= rather than ==.
-                if (PathSet.Count >= SpaceSet.Count)
+                // loop tests that every SpaceSet square was reached.
+                if (SpaceSet.IsSubsetOf(PathSet))
                     break;
 
                 var LastRavineSquare = RandomSupport.GetRandomOrNull(RavineSet.Where(Min2x2));

@@ -180,6 +180,10 @@ namespace Pathos
                         BelowMap.AddArea(BelowModuleTerm).AddMapZones();
                     }
                 }
+                else
+                {
+                    this.Generator.PlacePassage(AboveEntranceSquare, Codex.Portals.stone_staircase_down, this.Generator.Adventure.World.GetSite(BelowModuleTerm).FirstLevel.UpSquare);
+                }
             }
         }
     }

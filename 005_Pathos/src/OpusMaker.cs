@@ -471,7 +471,7 @@ namespace Pathos
                         {
                             BoxRegionList.Remove(ScanRegion);
 
-                            foreach (var SelectRegion in BoxRegionList.Where(R => ScanRegion.Intersects(R)))
+                            foreach (var SelectRegion in BoxRegionList.Where(R => ScanRegion.Intersects(R)).ToArray())
                                 Scan(SelectRegion);
                         }
                     }

@@ -35,8 +35,8 @@ public sealed class Apply
 
             // With a sanctity, a lone sanctity branch is judged by the apply chosen for that
             // sanctity; GetApply may create an empty apply for it, which then reports false.
-            if (Sanctity != null && FirstEffect is WithSourceSanctityEffect WithExoticSourceEffect)
-                return WithExoticSourceEffect.GetApply(Sanctity).HasActualEffects(Sanctity);
+            if (Sanctity != null && FirstEffect is WithSourceSanctityEffect SanctityEffect)
+                return SanctityEffect.GetApply(Sanctity).HasActualEffects(Sanctity);
         }
 
         return true;

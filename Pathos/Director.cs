@@ -833,8 +833,8 @@ namespace Pathos
 
                 if (SecondaryCharacterDamage > 0)
                 {
-                  var CharacterOffHand = CharacterOffhandWield?.GetMaterial() ?? AttackMaterial;
-                  SecondaryCharacterDamage = Engine.DamageAdjustment(TargetCharacter, CharacterOffHand, SecondaryCharacterDamage);
+                  var CharacterOffhandMaterial = CharacterOffhandWield?.GetMaterial() ?? AttackMaterial;
+                  SecondaryCharacterDamage = Engine.DamageAdjustment(TargetCharacter, CharacterOffhandMaterial, SecondaryCharacterDamage);
                 }
 
                 Engine.StrikeCharacter(AttackCharacter, TargetCharacter, AttackDirection.Reverse(), PrimaryCharacterDamage + SecondaryCharacterDamage, AttackTime, null);
@@ -3629,9 +3629,9 @@ namespace Pathos
         }
         else
         {
-          var AssetBather = UsePracticing != null && PracticingQualification == null && RandomSupport.Hit(Chance.OneIn(20 + UseAsset.GetSanctity().Factor * 10));
+          var NothingHappened = UsePracticing != null && PracticingQualification == null && RandomSupport.Hit(Chance.OneIn(20 + UseAsset.GetSanctity().Factor * 10));
 
-          if (AssetBather)
+          if (NothingHappened)
           {
             Engine.Journal.UseAssetNothingHappened(UseAssetCharacter, UseAsset, UseUse, true);
           }
@@ -3643,7 +3643,7 @@ namespace Pathos
           var LandingUse = UseUse.Motion.Landing;
           if (UseUse.Consumed && (!AssetIlliterate || LandingUse))
           {
-            if (!AssetBather || !LandingUse)
+            if (!NothingHappened || !LandingUse)
             {
               UseAsset.Split(1);
               if (UseAsset.Quantity <= 0)
@@ -3651,7 +3651,7 @@ namespace Pathos
             }
           }
 
-          if (AssetBather)
+          if (NothingHappened)
             return;
         }
       }

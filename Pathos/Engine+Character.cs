@@ -77,9 +77,9 @@ namespace Pathos
                         {
                             // Plain destructible items survive two times in three. Lights and
                             // containers never take this random path.
-                            var HappyAsset = RandomSupport.Hit(Chance.OneIn3);
+                            var IsDestroyed = RandomSupport.Hit(Chance.OneIn3);
 
-                            if (HappyAsset)
+                            if (IsDestroyed)
                             {
                                 if (Square.StripAsset(Asset) || (SourceCharacter != null && StripAsset(null, SourceCharacter, Asset)))
                                 {

@@ -352,9 +352,9 @@ namespace Pathos
       // effects apply.
       if (DropCharacter != null && DropCharacter.IsEngulfed())
       {
-        var Miscarry = DropCharacter.GetStuck();
+        var Stuck = DropCharacter.GetStuck();
 
-        Miscarry.HoldingCharacter.Stomach.PlaceAsset(Asset);
+        Stuck.HoldingCharacter.Stomach.PlaceAsset(Asset);
       }
       else
       {

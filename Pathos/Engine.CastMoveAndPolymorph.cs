@@ -646,12 +646,12 @@ namespace Pathos
           Character.SetPolymorph(NewPolymorph);
 
           var AddConstitution = NewPolymorph.CurrentForm[Manifest.Attributes.constitution].GetModifier().GetRank();
-          var AddIntelligence = NewPolymorph.CurrentForm[Manifest.Attributes.wisdom].GetModifier().GetRank();
+          var AddWisdom = NewPolymorph.CurrentForm[Manifest.Attributes.wisdom].GetModifier().GetRank();
 
           if (Character.Level == 0)
           {
             NewPolymorph.Life.Advance(Math.Max(1, (Polymorph.LifeAdvancement.HardBase ?? RandomSupport.Roll(Polymorph.LifeAdvancement.LevelDice)) + AddConstitution));
-            NewPolymorph.Mana.Advance(Math.Max(0, (Polymorph.ManaAdvancement.HardBase ?? RandomSupport.Roll(Polymorph.ManaAdvancement.LevelDice)) + AddIntelligence));
+            NewPolymorph.Mana.Advance(Math.Max(0, (Polymorph.ManaAdvancement.HardBase ?? RandomSupport.Roll(Polymorph.ManaAdvancement.LevelDice)) + AddWisdom));
           }
           else
           {
@@ -662,10 +662,10 @@ namespace Pathos
               NewPolymorph.Life.Advance(Math.Max(1, RandomSupport.Roll(Polymorph.LifeAdvancement.LevelDice) + AddConstitution));
 
             if (Polymorph.ManaAdvancement.HardBase != null)
-              NewPolymorph.Mana.Advance(Math.Max(0, Polymorph.ManaAdvancement.HardBase.Value + AddIntelligence));
+              NewPolymorph.Mana.Advance(Math.Max(0, Polymorph.ManaAdvancement.HardBase.Value + AddWisdom));
 
             for (var Level = Polymorph.ManaAdvancement.HardBase != null ? 1 : 0; Level < Character.Level; Level++)
-              NewPolymorph.Mana.Advance(Math.Max(0, RandomSupport.Roll(Polymorph.ManaAdvancement.LevelDice) + AddIntelligence));
+              NewPolymorph.Mana.Advance(Math.Max(0, RandomSupport.Roll(Polymorph.ManaAdvancement.LevelDice) + AddWisdom));
           }
 
           NewPolymorph.Life.SetPercent(LifePercent, 1);

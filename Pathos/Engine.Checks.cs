@@ -40,8 +40,8 @@ namespace Pathos
                 // Gains over the starting life and mana use the total capped at the generator
                 // limit, so gains beyond that limit add no fame. If the capped total is below the
                 // start, the term is negative.
-                var LostLife = Math.Min(Generator.GetLifeLimit(Actor.Character, true), Actor.Character.Life.Total) - Actor.Conduct.StartingLife;
-                var LostMana = Math.Min(Generator.GetManaLimit(Actor.Character, true), Actor.Character.Mana.Total) - Actor.Conduct.StartingMana;
+                var GainedLife = Math.Min(Generator.GetLifeLimit(Actor.Character, true), Actor.Character.Life.Total) - Actor.Conduct.StartingLife;
+                var GainedMana = Math.Min(Generator.GetManaLimit(Actor.Character, true), Actor.Character.Mana.Total) - Actor.Conduct.StartingMana;
                 var BonusAttributes = Actor.Character.CurrentForm.Abilities.Sum(A => A.Score) - Actor.Conduct.StartingAttributes;
                 var BonusAcquisitions = Actor.Character.AcquiredTalentSet.Count() - Actor.Conduct.StartingAcquisitions;
                 var BonusResistances = Actor.Character.AcquiredResistances.Sum(R => R.Percent);
@@ -51,7 +51,7 @@ namespace Pathos
                 var ExplorationLevels = ExploredDepth * 2000L + ExploredMaps * 1000L + ExploredLocations / 100 * 100L;
                 var DiscoveredEntities = DiscoveredItems * 100L + EncounteredEntities * 100L + AcquiredPossessions * 20L;
                 var ExperienceLevels = ExperienceLevel * 1000L + ExperiencePoint + PractisedSkills * 5L + LearnedSpells * 100L;
-                var BonusLevels = LostLife * 100L + LostMana * 100L + BonusAttributes * 10000L + BonusAcquisitions * 10000L + BonusResistances * 200L;
+                var BonusLevels = GainedLife * 100L + GainedMana * 100L + BonusAttributes * 10000L + BonusAcquisitions * 10000L + BonusResistances * 200L;
 
                 Result = ExplorationLevels + DiscoveredEntities + ExperienceLevels + BonusLevels;
 
@@ -659,14 +659,14 @@ namespace Pathos
             // Unskilled, the offhand takes -4 and the main hand -2. Other assets are unaffected.
             if (IsDualWeapon(Character))
             {
-                var Skill = Character.GetQualification(Manifest.Skills.dual_wielding);
-                if (Skill != null)
+                var DualQualification = Character.GetQualification(Manifest.Skills.dual_wielding);
+                if (DualQualification != null)
                 {
                     // secondary/paired weapon is at offhand level, while the primary/unpaired weapon is at half-skilled level.
                     if (Character.Inventory.GetEquippedAsset(Manifest.Slots.offhand) == Asset)
-                        Result += (Skill.Index - 2);
+                        Result += (DualQualification.Index - 2);
                     else if (Character.Inventory.GetEquippedAsset(Manifest.Slots.main_hand) == Asset)
-                        Result += Skill.Index;
+                        Result += DualQualification.Index;
                 }
                 else
                 {

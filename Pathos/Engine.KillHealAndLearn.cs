@@ -364,16 +364,16 @@ namespace Pathos
           {
             ReplicateCharacter(Defender.Square, Worm.Head, WormSecondSquare);
 
-            var Tail = Defender.Square.Character;
-            if (Tail != null)
+            var NewHead = Defender.Square.Character;
+            if (NewHead != null)
             {
               // the other tails become the tail of this new head.
-              var NewWorm = new Worm(Tail);
-              Tail.Move(Defender.Square);
+              var NewWorm = new Worm(NewHead);
+              NewHead.Move(Defender.Square);
 
               foreach (var CutCharacter in CutCharacterArray.Skip(1))
               {
-                CutCharacter.SetNeutral(Tail.Neutral);
+                CutCharacter.SetNeutral(NewHead.Neutral);
 
                 NewWorm.AddTail(CutCharacter);
               }

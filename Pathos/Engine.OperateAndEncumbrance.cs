@@ -10,13 +10,13 @@ namespace Pathos
         internal void ApplyEnchantment(Character SourceCharacter, Character TargetCharacter, Asset EnchantAsset, Modifier Adjustment, bool Disenchant)
         {
             // All enchant and destruct visuals in this method share the half-second delay.
-            var t = Delay.HalfSecond;
+            var EnchantDelay = Delay.HalfSecond;
             // Captured before Adjustment is used up by the item conversions. A zero adjustment
             // counts as an imbue.
             var IsImbueEnchant = Adjustment >= Modifier.Zero;
             // Kept so the code can later tell whether the item was converted.
             var OldItem = EnchantAsset.Item;
-            var HasZeroAdjust = false;
+            var IsConverted = false;
 
             // Each positive rank is spent converting the asset to its upgrade item, one link of
             // the chain per rank, until the chain ends or the ranks run out.
@@ -28,7 +28,7 @@ namespace Pathos
 
                 // Marks that a conversion took place. Converted items are later spared from
                 // destruction at the enchantment limits.
-                HasZeroAdjust = true;
+                IsConverted = true;
 
                 Adjustment--;
 
@@ -42,7 +42,7 @@ namespace Pathos
             {
                 ConvertAsset(TargetCharacter.Square, TargetCharacter, EnchantAsset, DowngradeItem);
 
-                HasZeroAdjust = true;
+                IsConverted = true;
 
                 Adjustment++;
 
@@ -111,7 +111,7 @@ namespace Pathos
                 if (EnchantAsset.Charges != null || OldItem != EnchantAsset.Item) // if either charges or an item upgrade was successfully applied, then it's OK to report the recharge.
                 {
                     Journal.EnchantAsset(TargetCharacter, EnchantAsset, IsImbueEnchant, false);
-                    Story.Invoking(t, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Green : Inv.Colour.Black);
+                    Story.Invoking(EnchantDelay, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Green : Inv.Colour.Black);
                 }
             }
             else if (Adjustment != Modifier.Zero || OldItem != EnchantAsset.Item)
@@ -129,7 +129,7 @@ namespace Pathos
                     if ((EnchantAsset.Enchantment.Value == Minimum && NewAdjustment < Minimum) ||
                         (EnchantAsset.Enchantment.Value == Maximum && NewAdjustment > Maximum))
                     {
-                        if (!HasZeroAdjust) // converted items don't destruct.
+                        if (!IsConverted) // converted items don't destruct.
                         {
                             // Indestructible grades reset to zero instead of being destroyed. The
                             // journal and colour are reversed because the effect works against the
@@ -138,7 +138,7 @@ namespace Pathos
                             {
                                 EnchantAsset.SetEnchantment(Modifier.Zero);
                                 Journal.EnchantAsset(TargetCharacter, EnchantAsset, !IsImbueEnchant, false);
-                                Story.Invoking(t, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Black : Inv.Colour.Green);
+                                Story.Invoking(EnchantDelay, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Black : Inv.Colour.Green);
                             }
                             else
                             {
@@ -160,7 +160,7 @@ namespace Pathos
                         EnchantAsset.SetEnchantment(NewAdjustment);
 
                         Journal.EnchantAsset(TargetCharacter, EnchantAsset, IsImbueEnchant, false);
-                        Story.Invoking(t, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Green : Inv.Colour.Black);
+                        Story.Invoking(EnchantDelay, TargetCharacter.Square, EnchantAsset, IsImbueEnchant ? Inv.Colour.Green : Inv.Colour.Black);
                         // A pure conversion has zero leftover rank, so no rank caption is shown.
                         if (Adjustment != Modifier.Zero) // don't report the rank if this was only an item conversion.
                             Story.Caption(TargetCharacter.Square, Inv.Colour.White, Adjustment.ToString(), false);

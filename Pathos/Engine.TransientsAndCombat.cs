@@ -42,9 +42,9 @@ namespace Pathos
         {
             // Except removes the current map, so a teleported asset leaves its map whenever
             // another map of the level exists.
-            var Level = Map.Level != null ? Map.Level.GetMaps().Except(Map).GetRandomOrNull() ?? Map : Map;
+            var TeleportMap = Map.Level != null ? Map.Level.GetMaps().Except(Map).GetRandomOrNull() ?? Map : Map;
 
-            var Zone = Level.Zones.Where(Z => Z.Squares.Any(C => !C.IsObstructed(false))).GetRandomOrNull();
+            var Zone = TeleportMap.Zones.Where(Z => Z.Squares.Any(C => !C.IsObstructed(false))).GetRandomOrNull();
             if (Zone == null)
                 return null;
 
@@ -126,13 +126,13 @@ namespace Pathos
                         {
                             // An unprovoked attack costs a base of 50 karma. Attacking one's own
                             // ally adds a level-based reward on top, so betrayal costs more.
-                            int AddWeight = 50;
+                            int KarmaPenalty = 50;
 
                             if (DefenderProtected)
                             {
                                 DismissAlly(Defender);
 
-                                AddWeight += KarmaReward(Attacker, Defender);
+                                KarmaPenalty += KarmaReward(Attacker, Defender);
                             }
                             else
                             {
@@ -146,7 +146,7 @@ namespace Pathos
                             // the party before it turns on the attacker.
                             Generator.NeutraliseCharacter(Defender, false); // turn on defender.
 
-                            KarmaCharacter(Attacker, -AddWeight); // unprovoked attack.
+                            KarmaCharacter(Attacker, -KarmaPenalty); // unprovoked attack.
 
                             if (Defender.Party != null)
                             {
@@ -452,14 +452,14 @@ namespace Pathos
         /// </summary>
         internal AttackResult AttackCheck(int Roll, int AttackClass, int DefenceClass, Qualification Qualification)
         {
-            var HitRadius = Qualification == null ? 2 : 1;
+            var MissThreshold = Qualification == null ? 2 : 1;
             var HitThreshold = 20 - (Qualification?.Index ?? -1);
 
             if (Roll >= HitThreshold)
             {
                 return new AttackResult(true, AttackClass + 20 > DefenceClass);
             }
-            else if (Roll <= HitRadius)
+            else if (Roll <= MissThreshold)
             {
                 return new AttackResult(false, AttackClass + 1 < DefenceClass);
             }

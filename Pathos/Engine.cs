@@ -413,8 +413,8 @@ namespace Pathos
 
                     if (MapCharacterBusy)
                     {
-                      var MapCharacterMarchingOrder = GetEncumbrance(MapCharacter);
-                      if (MapCharacterMarchingOrder.NutritionConsumption)
+                      var MapCharacterEncumbrance = GetEncumbrance(MapCharacter);
+                      if (MapCharacterEncumbrance.NutritionConsumption)
                         Deplete--;
 
                       Deplete -= this.PropertyLookup.IncreasedMetabolism.Count(PropertySet);

@@ -268,12 +268,12 @@ namespace Pathos
 
             // Half of doors are shut. Of those, one in three is locked, and one in five is secret
             // on its own separate roll. Only locked doors can be trapped, on a further coin flip.
-            var StateProbability = RandomSupport.Hit(Chance.OneIn2);
-            var BlockedByHoldExit = StateProbability && RandomSupport.Hit(Chance.OneIn3);
-            var IsSecret = StateProbability && RandomSupport.Hit(Chance.OneIn5);
-            var State = BlockedByHoldExit ? DoorState.Locked : StateProbability ? DoorState.Closed : DoorState.Open;
+            var IsShut = RandomSupport.Hit(Chance.OneIn2);
+            var IsLocked = IsShut && RandomSupport.Hit(Chance.OneIn3);
+            var IsSecret = IsShut && RandomSupport.Hit(Chance.OneIn5);
+            var State = IsLocked ? DoorState.Locked : IsShut ? DoorState.Closed : DoorState.Open;
 
-            var Device = BlockedByHoldExit && RandomSupport.Hit(Chance.OneIn2) ? RandomDevice(Square, Square.Map.Difficulty) : null;
+            var Device = IsLocked && RandomSupport.Hit(Chance.OneIn2) ? RandomDevice(Square, Square.Map.Difficulty) : null;
             // The door is built inside a delegate, so the trap is made only after
             // PlaceSpecificDoor's passage assert has passed.
             PlaceSpecificDoor(Square, () => new Door(Gate, Orientation, State, IsSecret, SecretBarrier, Device != null ? NewTrap(Device, false) : null, null, false));
@@ -703,7 +703,7 @@ namespace Pathos
             if (Sellables.Length > 0)
             {
                 var StandardProbability = ProbabilitySupport.ToProbability(Sellables, I => I.Rarity);
-                var DefaultRarityCheck = StandardProbability.CheckCount();
+                var StandardCheckCount = StandardProbability.CheckCount();
                 // Items with rarity 0 get no weight in the standard table, so they go into a
                 // separate warning table. That table is ordered most expensive first.
                 var WarningItemArray = Sellables.Where(I => I.Rarity == 0).OrderByDescending(I => I.Price).ToArray();
@@ -717,11 +717,11 @@ namespace Pathos
                     // counter rises by one each call. The cheaper items, later in the order, are
                     // therefore far more likely to be picked.
                     WarningProbability = ProbabilitySupport.ToProbability(WarningItemArray, I => RareItemRarity += RareItemAdjustment++ * 100);
-                    var WarningItemInformation = WarningProbability.CheckCount();
+                    var WarningCheckCount = WarningProbability.CheckCount();
                     // A null entry is added to the standard table with a weight tied to the
                     // average standard weight. Drawing it falls through to the warning table, so
                     // rarity 0 items appear at a controlled rate. The weight is at least 1.
-                    StandardProbability.Add(Math.Max(1, (DefaultRarityCheck > 0 ? (StandardProbability.Total / DefaultRarityCheck) * WarningItemInformation / 2 : 1)), null);
+                    StandardProbability.Add(Math.Max(1, (StandardCheckCount > 0 ? (StandardProbability.Total / StandardCheckCount) * WarningCheckCount / 2 : 1)), null);
                 }
 
                 foreach (var _ in NumberHelper.NumberSeries(Items))
@@ -1603,12 +1603,12 @@ namespace Pathos
             Inv.Assert.Check(MinimumDifficulty >= 0, "MinimumDifficulty must be zero or more.");
             Inv.Assert.Check(MinimumDifficulty <= MaximumDifficulty, "MaximumDifficulty must be greater than or equal to MinimumDifficulty.");
 
-            var RemovedEntityList = Adventure.World.GetExtinctEntities().ToHashSetX();
+            var ExtinctEntitySet = Adventure.World.GetExtinctEntities().ToHashSetX();
             var HordeMinions = Horde.Minions.Where(M => M.Entity.Difficulty >= MinimumDifficulty && M.Entity.Difficulty <= MaximumDifficulty).ToArray();
             var HordeCavalries = Horde.Cavalries.Where(M => M.RiderEntity.Difficulty >= MinimumDifficulty && M.RiderEntity.Difficulty <= MaximumDifficulty && M.SteedEntity.Difficulty >= MinimumDifficulty && M.SteedEntity.Difficulty <= MaximumDifficulty).ToArray();
 
             var Leader = default(Character);
-            if (Horde.LeaderEntity is Entity LeaderEntity && LeaderEntity.Difficulty >= MinimumDifficulty && LeaderEntity.Difficulty <= MaximumDifficulty && !RemovedEntityList.Contains(LeaderEntity))
+            if (Horde.LeaderEntity is Entity LeaderEntity && LeaderEntity.Difficulty >= MinimumDifficulty && LeaderEntity.Difficulty <= MaximumDifficulty && !ExtinctEntitySet.Contains(LeaderEntity))
             {
                 if (SquareFunction() is Square LeaderSquare)
                 {
@@ -1621,15 +1621,15 @@ namespace Pathos
 
             foreach (var HordeMinion in HordeMinions)
             {
-                if (!RemovedEntityList.Contains(HordeMinion.Entity))
+                if (!ExtinctEntitySet.Contains(HordeMinion.Entity))
                 {
-                    var SquareCount = RandomSupport.Roll(HordeMinion.NumberDice);
+                    var MinionCount = RandomSupport.Roll(HordeMinion.NumberDice);
 
                     // prefer a group of minions to two minions and a horde... and a single minion looks like it escaped the horde.
-                    if (SquareCount <= 1 && HordeMinions.Length == 1)
-                        SquareCount = 2;
+                    if (MinionCount <= 1 && HordeMinions.Length == 1)
+                        MinionCount = 2;
 
-                    for (var SquareIndex = 0; SquareIndex < SquareCount; SquareIndex++)
+                    for (var SquareIndex = 0; SquareIndex < MinionCount; SquareIndex++)
                     {
                         // must use this approach to produce a random spread of squares rather than adjoining each other.
                         if (SquareFunction() is Square MinionSquare)
@@ -1645,7 +1645,7 @@ namespace Pathos
 
             foreach (var HordeCavalry in HordeCavalries)
             {
-                if (!RemovedEntityList.Contains(HordeCavalry.RiderEntity) && !RemovedEntityList.Contains(HordeCavalry.SteedEntity))
+                if (!ExtinctEntitySet.Contains(HordeCavalry.RiderEntity) && !ExtinctEntitySet.Contains(HordeCavalry.SteedEntity))
                 {
                     // Quoted as the existing comment; the extra rider applies only when there is
                     // exactly one cavalry group.

@@ -12,30 +12,30 @@ namespace Pathos
     {
         internal KnowledgeUnits(Shell Shell)
         {
-            var GF = Shell.Manifest.Glyphs.Icons;
+            var Icons = Shell.Manifest.Glyphs.Icons;
 
             this.KnowledgeUnitList = new Inv.DistinctList<KnowledgeUnit>();
 
             // The order of these units is the order they are shown in observation records.
 
-            AddKnowledgeUnit(GF.Fame, Literal.fame, Actor => Shell.Engine.CalculateFame(Actor).ToString("N0"));
-            AddKnowledgeUnit(GF.Tally, Literal.kills, Actor => Actor.Conduct.KillCount().ToString("N0"));
-            AddKnowledgeUnit(GF.Extinction, Literal.extinctions, Actor => Actor.Player.Adventure.World.GetExtinctionCount().ToString("N0"));
+            AddKnowledgeUnit(Icons.Fame, Literal.fame, Actor => Shell.Engine.CalculateFame(Actor).ToString("N0"));
+            AddKnowledgeUnit(Icons.Tally, Literal.kills, Actor => Actor.Conduct.KillCount().ToString("N0"));
+            AddKnowledgeUnit(Icons.Extinction, Literal.extinctions, Actor => Actor.Player.Adventure.World.GetExtinctionCount().ToString("N0"));
             // Encounter and spell counts are shown as found over total, for example "12 / 340";
             // only the found part is formatted with thousands separators.
-            AddKnowledgeUnit(GF.Entity, Literal.encounters, Actor => Actor.Character.Knowledge.GetEncounteredEntities().Count().ToString("N0") + " / " + Shell.Engine.EncounterCount.ToString());
-            AddKnowledgeUnit(GF.Spell, Literal.SPELLS, Actor => Actor.Character.Knowledge.GetLearnedSpells().Count().ToString("N0") + " / " + Actor.Player.Adventure.Manifest.Spells.List.Count.ToString());
-            AddKnowledgeUnit(GF.Artifact, Literal.ARTIFACTS, Actor => Actor.Character.GetPossessedUniques().Count().ToString("N0") + " / " + Actor.Player.Adventure.World.GetUniqueItems().Count().ToString());
-            AddKnowledgeUnit(GF.Reroll, Literal.re_rolls, Actor => Actor.Conduct.Rerolls.ToString("N0"));
-            AddKnowledgeUnit(GF.Resurrection, Literal.resurrections, Actor => Actor.Conduct.Resurrections.ToString("N0"));
-            AddKnowledgeUnit(GF.Depth, Literal.depth, Actor => Actor.Conduct.ExploredDepth().ToString("N0"));
-            AddKnowledgeUnit(GF.Actions, Literal.actions, Actor => Actor.Conduct.ActionTotal().ToString("N0"));
+            AddKnowledgeUnit(Icons.Entity, Literal.encounters, Actor => Actor.Character.Knowledge.GetEncounteredEntities().Count().ToString("N0") + " / " + Shell.Engine.EncounterCount.ToString());
+            AddKnowledgeUnit(Icons.Spell, Literal.SPELLS, Actor => Actor.Character.Knowledge.GetLearnedSpells().Count().ToString("N0") + " / " + Actor.Player.Adventure.Manifest.Spells.List.Count.ToString());
+            AddKnowledgeUnit(Icons.Artifact, Literal.ARTIFACTS, Actor => Actor.Character.GetPossessedUniques().Count().ToString("N0") + " / " + Actor.Player.Adventure.World.GetUniqueItems().Count().ToString());
+            AddKnowledgeUnit(Icons.Reroll, Literal.re_rolls, Actor => Actor.Conduct.Rerolls.ToString("N0"));
+            AddKnowledgeUnit(Icons.Resurrection, Literal.resurrections, Actor => Actor.Conduct.Resurrections.ToString("N0"));
+            AddKnowledgeUnit(Icons.Depth, Literal.depth, Actor => Actor.Conduct.ExploredDepth().ToString("N0"));
+            AddKnowledgeUnit(Icons.Actions, Literal.actions, Actor => Actor.Conduct.ActionTotal().ToString("N0"));
             // Asset worth carries a dollar prefix plus thousands separators, for example
             // "$12,345".
-            AddKnowledgeUnit(GF.Assets, Literal.assets, Actor => "$" + Actor.Conduct.AssetWorth().ToString("N0"));
+            AddKnowledgeUnit(Icons.Assets, Literal.assets, Actor => "$" + Actor.Conduct.AssetWorth().ToString("N0"));
             // Hours are formatted to one decimal before going into the duration format, so 90
             // minutes shows as "1.5".
-            AddKnowledgeUnit(GF.Duration, Literal.duration, Actor => Format.Duration_hours.Get(Actor.Player.Adventure.RunningDuration().TotalHours.ToString("N1")));
+            AddKnowledgeUnit(Icons.Duration, Literal.duration, Actor => Format.Duration_hours.Get(Actor.Player.Adventure.RunningDuration().TotalHours.ToString("N1")));
         }
 
         public IReadOnlyList<KnowledgeUnit> List => this.KnowledgeUnitList;

@@ -27,9 +27,9 @@ namespace Pathos
     {
       foreach (var Map in this.GetMaps())
       {
-        foreach (var Squares in Map.GetSquares())
+        foreach (var Square in Map.GetSquares())
         {
-          var SquareDestinationSite = Squares.Passage?.Destination?.Map?.Level?.Site;
+          var SquareDestinationSite = Square.Passage?.Destination?.Map?.Level?.Site;
 
           if (SquareDestinationSite != null && SquareDestinationSite != Site)
             return true;

@@ -648,11 +648,11 @@ namespace Pathos
         {
           // Stealing from oneself means stealing from a mobile ally of the same sex within five
           // squares; with none the effect stops.
-          var SelfOrNull = this.Engine.ConcentricFindSquare(TargetSquare, 5, S => S.Character != null && S.Character != SourceCharacter && this.Engine.IsAllyOf(SourceCharacter, S.Character) && this.Engine.Locomotive(S.Character) && S.Character.Male == SourceCharacter.Male);
-          if (SelfOrNull == null)
+          var AllySquare = this.Engine.ConcentricFindSquare(TargetSquare, 5, S => S.Character != null && S.Character != SourceCharacter && this.Engine.IsAllyOf(SourceCharacter, S.Character) && this.Engine.Locomotive(S.Character) && S.Character.Male == SourceCharacter.Male);
+          if (AllySquare == null)
             return; // fizzled.
 
-          TargetCharacter = SelfOrNull.Character;
+          TargetCharacter = AllySquare.Character;
           IsSelf = true;
         }
 

@@ -232,8 +232,8 @@ namespace Pathos
 		}
 		private void WhenSourceKarma(Interaction Interaction, WhenSourceKarmaEffect Effect)
 		{
-			var Standing = Interaction.SourceCharacter != null && Interaction.SourceCharacter.Karma.Standing == Effect.Standing;
-			Engine.ApplyEffects(Interaction, (Standing ? Effect.ThenApply : Effect.ElseApply).Effects);
+			var HasStanding = Interaction.SourceCharacter != null && Interaction.SourceCharacter.Karma.Standing == Effect.Standing;
+			Engine.ApplyEffects(Interaction, (HasStanding ? Effect.ThenApply : Effect.ElseApply).Effects);
 		}
 		private void WhenSourceReplica(Interaction Interaction, WhenSourceReplicaEffect Effect)
 		{

@@ -380,11 +380,11 @@ namespace Pathos
 		{
 			// The source character is preferred as the pacifier; the target is used only when
 			// there is no source.
-			var TargetCharacter = Interaction.SourceCharacter;
-			if (TargetCharacter == null)
-				TargetCharacter = Interaction.TargetCharacter;
+			var PacifierCharacter = Interaction.SourceCharacter;
+			if (PacifierCharacter == null)
+				PacifierCharacter = Interaction.TargetCharacter;
 
-			if (TargetCharacter != null)
+			if (PacifierCharacter != null)
 			{
 				var TargetSquare = Interaction.TargetSquare;
 
@@ -417,9 +417,9 @@ namespace Pathos
 									// only made neutral; neutral non-domestic ones get just the
 									// peace sign.
 									if (TargetEffectCharacter.GetEntity().IsDomestic && TargetEffectCharacter.Neutral)
-										Engine.CharmCharacter(TargetCharacter, TargetEffectCharacter, Clock.Zero, Delay.Zero);
+										Engine.CharmCharacter(PacifierCharacter, TargetEffectCharacter, Clock.Zero, Delay.Zero);
 									else if (!TargetEffectCharacter.Neutral)
-										Engine.NeutraliseCharacter(TargetEffectCharacter, TargetCharacter);
+										Engine.NeutraliseCharacter(TargetEffectCharacter, PacifierCharacter);
 
 									Engine.Story.Signing(Delay.HalfSecond, TargetEffectCharacter.Square, Engine.Manifest.Glyphs.Icons.Peace.Glyph, Inv.Colour.AliceBlue);
 								}
@@ -901,10 +901,8 @@ namespace Pathos
 					TestAsset.HasCapacity(AssetCapacity.Animate));
 			}
 
-			void CorruptAnimated(Character Character)
+			void CorruptAnimated(Character AnimatedCharacter)
 			{
-				var AnimatedCharacter = Character;
-
 				var StarterInventory = new EntityInventory(AnimatedCharacter.GetEntity());
 				// The creature's own starting inventory is saved so that the caster's inventory
 				// can be copied in just for the magical-asset visit and then swapped back.

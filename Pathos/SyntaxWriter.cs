@@ -1605,14 +1605,14 @@ namespace Pathos
             {
                 Base.WriteSpace();
                 Base.WriteKeyword("skills");
-                foreach (var Skill in Character.Competencies)
+                foreach (var Competency in Character.Competencies)
                 {
                     Base.WriteSpace();
-                    Base.WriteIdentifier(Skill.Skill.Name);
-                    if (Skill.Rating != 0)
+                    Base.WriteIdentifier(Competency.Skill.Name);
+                    if (Competency.Rating != 0)
                     {
                         Base.WriteColon();
-                        Base.WriteInteger(Skill.Rating);
+                        Base.WriteInteger(Competency.Rating);
                     }
                 }
             }

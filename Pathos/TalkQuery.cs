@@ -135,7 +135,7 @@ namespace Pathos
                 this.TextBlock.AddMarkdownText(Stage.RenderDialogueDocument(NavigateNode.Document));
                 PanelList.Add(TextBlock);
 
-                var IsFocused = true;
+                var FocusPending = true;
 
                 foreach (var DialogueBranch in this.NavigateNode.Branches)
                 {
@@ -154,9 +154,9 @@ namespace Pathos
 
                             // Keyboard focus goes to the first enabled visible branch only; later
                             // branches leave focus alone.
-                            if (IsFocused && BranchButton.IsEnabled)
+                            if (FocusPending && BranchButton.IsEnabled)
                             {
-                                IsFocused = false;
+                                FocusPending = false;
                                 Shell.Keyboard.SetFocus(BranchButton);
                             }
                         }

@@ -687,11 +687,11 @@ namespace Pathos
         int Index = Result.IndexOf('_');
         while (Index >= 0)
         {
-          int Index2 = Result.IndexOf('_', Index + 1);
+          int CloseIndex = Result.IndexOf('_', Index + 1);
           // A lone underscore with no closing partner ends the scan and is left in place.
-          if (Index2 > Index)
+          if (CloseIndex > Index)
           {
-            var TermMark = Result.Substring(Index + 1, Index2 - Index - 1);
+            var TermMark = Result.Substring(Index + 1, CloseIndex - Index - 1);
 
             var PostKeyIndex = TermMark.IndexOf(Escape);
 
@@ -699,7 +699,7 @@ namespace Pathos
 
             // The whole mark, suffix included, is the lookup key; the text before the escape is
             // the fallback when no module term is defined, so "_Gold//x_" falls back to "Gold".
-            Result = Result.Substring(0, Index) + Map.ModuleTerm.Get(TermMark, TermText) + Result.Substring(Index2 + 1);
+            Result = Result.Substring(0, Index) + Map.ModuleTerm.Get(TermMark, TermText) + Result.Substring(CloseIndex + 1);
 
             // Scanning restarts from the start because the replacement may change the string's
             // length; a replacement that itself contains underscores would be scanned again.
@@ -782,10 +782,10 @@ namespace Pathos
       var ArgumentIndex = Result.IndexOf('{');
       while (ArgumentIndex >= 0)
       {
-        var ArgumentIndex2 = Result.IndexOf('}', ArgumentIndex + 1);
-        if (ArgumentIndex2 > ArgumentIndex)
+        var ArgumentEndIndex = Result.IndexOf('}', ArgumentIndex + 1);
+        if (ArgumentEndIndex > ArgumentIndex)
         {
-          var ArgumentKey = Result.Substring(ArgumentIndex + 1, ArgumentIndex2 - ArgumentIndex - 1);
+          var ArgumentKey = Result.Substring(ArgumentIndex + 1, ArgumentEndIndex - ArgumentIndex - 1);
 
           var ArgumentPosition = this.ArgumentList.IndexOf(ArgumentKey);
           // A key not found among the source template's own keys takes the next position in order,
@@ -796,7 +796,7 @@ namespace Pathos
 
           // Only the key between the braces is replaced by its position, so "{Name}" with Name
           // listed second becomes "{1}", ready for String.Format.
-          Result = Result.Substring(0, ArgumentIndex + 1) + ArgumentPosition.ToString() + Result.Substring(ArgumentIndex2);
+          Result = Result.Substring(0, ArgumentIndex + 1) + ArgumentPosition.ToString() + Result.Substring(ArgumentEndIndex);
 
           // After the substitution the index is a single digit or more; skipping 3 past the
           // opening brace steps over "{n}" for one-digit positions so the rewritten key is not

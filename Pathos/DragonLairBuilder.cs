@@ -217,7 +217,6 @@ namespace Pathos
             foreach (var ConstructionSquare in DragonLairMap.GetSquares(HalfDragonLairRegion).Where(S => S.Floor != null && S.GetAdjacentSquares(1).Any(Neighbour => Neighbour.Wall != null)))
               Generator.PlaceFloor(ConstructionSquare, DragonLairHardGround);
 
-            var ChamberMannaLeft = 0;
             var ChamberCounter = 1;
             var ChamberEgg = Codex.Eggs.List.Find(E => E.Layer == ChamberEntity);
 
@@ -244,9 +243,8 @@ namespace Pathos
               {
                 // Coins grow with the chamber index and shrink as dragons fill the chamber. In
                 // chamber 3 after 4 dragons, ChamberCounter is 5, so the roll is 3d16+48.
-                var ManaAmount = RandomSupport.Roll(ChamberIndex.d(21 - ChamberCounter) + (ChamberIndex * (21 - ChamberCounter)));
-                Generator.DropCoins(EntitySquare, ManaAmount);
-                ChamberMannaLeft += ManaAmount;
+                var CoinAmount = RandomSupport.Roll(ChamberIndex.d(21 - ChamberCounter) + (ChamberIndex * (21 - ChamberCounter)));
+                Generator.DropCoins(EntitySquare, CoinAmount);
               }
             }
           }

@@ -139,11 +139,11 @@ namespace Pathos
           {
             Generator.PlaceFloor(EntitySquare, FarmVariant.FieldGround);
 
-            var FarmInnerGate = EntitySquare == FarmAreaSquare;
-            if ((FarmInnerGate && StrangeCreatureSpawn) ||
-                (!FarmInnerGate && Chance.OneIn3.Hit()))
+            var IsCentreSquare = EntitySquare == FarmAreaSquare;
+            if ((IsCentreSquare && StrangeCreatureSpawn) ||
+                (!IsCentreSquare && Chance.OneIn3.Hit()))
             {
-              if (FarmInnerGate && StrangeCreatureSpawn)
+              if (IsCentreSquare && StrangeCreatureSpawn)
                 Generator.PlaceCharacter(EntitySquare, StrangeEntity);
               else
                 Generator.PlaceSpecificCharacter(EntitySquare, FarmClearing.Section.MinimumDifficulty, FarmClearing.Section.MaximumDifficulty, FarmVariant.EntityList);
@@ -153,7 +153,7 @@ namespace Pathos
               {
                 Generator.NeutralCharacter(Character);
 
-                if (FarmInnerGate && StrangeCreatureSpawn)
+                if (IsCentreSquare && StrangeCreatureSpawn)
                 {
                   ActStrange(Character);
 

@@ -777,8 +777,8 @@ namespace Pathos
             {
                 if (Character.IsAnimatedAsset())
                 {
-                    foreach (var SabotagedAsset in EnumerateAsset(Character.Animated.Asset))
-                        yield return SabotagedAsset;
+                    foreach (var AnimatedAsset in EnumerateAsset(Character.Animated.Asset))
+                        yield return AnimatedAsset;
                 }
 
                 foreach (var OwnedAsset in EnumerateAssets(Character.Inventory.GetOwnedAssets()))

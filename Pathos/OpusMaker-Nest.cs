@@ -21,7 +21,7 @@ partial class OpusMaker
 
             var AboveMap = Maker.OverlandMap;
 
-            var NestCorners = new Inv.DistinctList<Square>();
+            var NestCentres = new Inv.DistinctList<Square>();
 
             foreach (var NestClearing in Section.Clearings)
             {
@@ -50,9 +50,9 @@ partial class OpusMaker
 
                     Generator.PlaceRoom(AboveMap, Codex.Barriers.cave_wall, Codex.Grounds.cave_floor, RoomRegion);
 
-                    var NestCorner = RoomRegion.Midpoint();
+                    var NestCentre = RoomRegion.Midpoint();
 
-                    var NestSquare = AboveMap[NestCorner.X, NestCorner.Y];
+                    var NestSquare = AboveMap[NestCentre.X, NestCentre.Y];
 
                     // Opens the four orthogonal edge midpoints of the room wall at distance
                     // RoomMargin, giving entrances on every side.
@@ -74,23 +74,23 @@ partial class OpusMaker
                     // Only the 7x7 room has space for inner corner pillars; in a 5x5 room the
                     // squares at distance 1 are the trap ring handled below.
                     if (RoomMargin == 3)
-                        foreach (var NestSide in NestSquare.GetCornerSquares(RoomMargin - 1))
+                        foreach (var NestPillar in NestSquare.GetCornerSquares(RoomMargin - 1))
                         {
-                            Generator.RemoveFloor(NestSide);
-                            Generator.PlaceSolidWall(NestSide, Codex.Barriers.cave_wall);
+                            Generator.RemoveFloor(NestPillar);
+                            Generator.PlaceSolidWall(NestPillar, Codex.Barriers.cave_wall);
                         }
 
-                    foreach (var NestOrthogonal in NestSquare.GetAdjacentSquares(1))
+                    foreach (var NestAdjacent in NestSquare.GetAdjacentSquares(1))
                     {
                         // Only the four diagonal neighbours of the centre qualify, because they
                         // differ from it on both axes. Each gets a boulder one time in four and
                         // otherwise a trap.
-                        if (NestOrthogonal.X != NestSquare.X && NestOrthogonal.Y != NestSquare.Y)
+                        if (NestAdjacent.X != NestSquare.X && NestAdjacent.Y != NestSquare.Y)
                         {
                             if (RandomSupport.Hit(Chance.OneIn4))
-                                Generator.PlaceBoulder(NestOrthogonal, Codex.Blocks.clay_boulder);
+                                Generator.PlaceBoulder(NestAdjacent, Codex.Blocks.clay_boulder);
                             else
-                                Generator.PlaceTrap(NestOrthogonal, NestVariant.Device, true);
+                                Generator.PlaceTrap(NestAdjacent, NestVariant.Device, true);
                         }
                     }
 
@@ -110,7 +110,7 @@ partial class OpusMaker
 
                     // Only carved caves are recorded, and the cave's staircase is later placed on
                     // one of these centres.
-                    NestCorners.Add(NestSquare);
+                    NestCentres.Add(NestSquare);
                 }
                 else
                 {
@@ -199,22 +199,22 @@ partial class OpusMaker
 
                     // This assumes at least one overland cave was carved; with no nest centres
                     // there is no square to link the staircase to.
-                    var StartSquare = RandomSupport.GetRandom(NestCorners);
+                    var StartSquare = RandomSupport.GetRandom(NestCentres);
 
                     // The arrival point expands outward from the middle to the first floor square,
                     // and the finish shrinks inward from the map width. The two searches can
                     // therefore land on different squares.
-                    var NextMap = Generator.ExpandingFindSquare(CaveMap.Midpoint, CaveMap.Width, S => S.Floor != null);
+                    var ArriveSquare = Generator.ExpandingFindSquare(CaveMap.Midpoint, CaveMap.Width, S => S.Floor != null);
 
-                    Generator.PlacePassage(StartSquare, Codex.Portals.clay_staircase_down, NextMap);
+                    Generator.PlacePassage(StartSquare, Codex.Portals.clay_staircase_down, ArriveSquare);
 
-                    Generator.PlacePassage(NextMap, Codex.Portals.clay_staircase_up, StartSquare);
+                    Generator.PlacePassage(ArriveSquare, Codex.Portals.clay_staircase_up, StartSquare);
 
                     var FinishSquare = Generator.ReducingFindSquare(CaveMap.Midpoint, CaveMap.Width, S => S.Floor != null);
 
                     Generator.PlacePassage(FinishSquare, Codex.Portals.wooden_ladder_down, null);
 
-                    CaveLevel.SetTransitions(NextMap, FinishSquare);
+                    CaveLevel.SetTransitions(ArriveSquare, FinishSquare);
 
                     // Void squares touching open floor become lit cave walls, enclosing the carved
                     // paths before the corner pass relies on Wall.
@@ -267,14 +267,14 @@ partial class OpusMaker
 
                     // Squares fully surrounded by floor count as open cave interior, so moss and
                     // eggs land in wider chambers rather than in single-width corridors.
-                    foreach (var NullSquare in CaveMap.GetSquares().Where(S => S.Floor != null && S.GetAdjacentSquares(1).All(a => a.Floor != null)))
+                    foreach (var ChamberSquare in CaveMap.GetSquares().Where(S => S.Floor != null && S.GetAdjacentSquares(1).All(a => a.Floor != null)))
                     {
                         // NOTE: CaveMap is not repaired at this stage, so the terrain may be an unexpected state.
 
-                        Generator.ReplaceFloor(NullSquare, Codex.Grounds.moss);
+                        Generator.ReplaceFloor(ChamberSquare, Codex.Grounds.moss);
 
                         if (RandomSupport.Hit(Chance.OneIn2))
-                            PlaceEgg(NullSquare);
+                            PlaceEgg(ChamberSquare);
                     }
 
                     Generator.RepairMap(CaveMap, CaveMap.Region);
@@ -285,8 +285,8 @@ partial class OpusMaker
 
                     // generate the lair below.
                     {
-                        var LairLairName = Generator.EscapedModuleTerm(NestVariant.LairName);
-                        var LairMap = Generator.Adventure.World.AddMap(LairLairName, 32, 32);
+                        var LairMapName = Generator.EscapedModuleTerm(NestVariant.LairName);
+                        var LairMap = Generator.Adventure.World.AddMap(LairMapName, 32, 32);
                         LairMap.SetDifficulty(Section.Distance + 2);
                         LairMap.SetTerminal(true);
                         LairMap.SetAtmosphere(Codex.Atmospheres.cavern);
@@ -310,9 +310,9 @@ partial class OpusMaker
                             // degrees, becomes the treasure pocket.
                             var MarginCenter = RandomSupport.GetRandomOrNull(LairMap.GetCircleOuterSquares(NestCircle.Expand(MarginRadius - 1)));
                             var MarginCircle = new Inv.Circle(MarginCenter.Point, MarginRadius);
-                            var OtherCircle = MarginCenter.Rotate(NestCircle.Origin, 180);
+                            var OtherCentre = MarginCenter.Rotate(NestCircle.Origin, 180);
 
-                            var OtherMarginCircle = new Inv.Circle(OtherCircle.Point, MarginRadius);
+                            var OtherMarginCircle = new Inv.Circle(OtherCentre.Point, MarginRadius);
 
                             // caldera
                             {
@@ -370,9 +370,9 @@ partial class OpusMaker
                                     OtherSquare.SetLit(true);
                                 }
 
-                                Generator.PlaceUniqueAsset(OtherCircle);
+                                Generator.PlaceUniqueAsset(OtherCentre);
 
-                                foreach (var OtherNeighbour in OtherCircle.GetAdjacentSquares(1))
+                                foreach (var OtherNeighbour in OtherCentre.GetAdjacentSquares(1))
                                 {
                                     Generator.DropCoins(OtherNeighbour, Generator.RandomCoinQuantity(OtherNeighbour));
                                     Generator.PlaceTrap(OtherNeighbour, NestVariant.Device, false);
@@ -404,13 +404,13 @@ partial class OpusMaker
 
                                 var NestEntity = Maker.SelectUniqueEntity(NestVariant.Boss);
 
-                                var Figure = Maker.NewEvilCharacter(LairSquare, NestEntity);
+                                var NestBoss = Maker.NewEvilCharacter(LairSquare, NestEntity);
 
-                                Generator.PlaceCharacter(LairSquare, Figure);
+                                Generator.PlaceCharacter(LairSquare, NestBoss);
 
                                 Generator.RepairMap(LairMap, LairMap.Region);
 
-                                LairMap.AddArea(LairLairName).AddMapZones();
+                                LairMap.AddArea(LairMapName).AddMapZones();
                             }
                         }
                     }

@@ -84,8 +84,8 @@ namespace Pathos
         var FinaleTopSquare = Maker.FinaleSquare.Adjacent(Direction.North, FinaleCircle.Radius);
         var FinaleBottomSquare = Maker.FinaleSquare.Adjacent(Direction.South, FinaleCircle.Radius);
 
-        var FinaleLeftSquare = Maker.FinaleSquare.Adjacent(Direction.East, FinaleCircle.Radius);
-        var FinaleRightSquare = Maker.FinaleSquare.Adjacent(Direction.West, FinaleCircle.Radius);
+        var FinaleRightSquare = Maker.FinaleSquare.Adjacent(Direction.East, FinaleCircle.Radius);
+        var FinaleLeftSquare = Maker.FinaleSquare.Adjacent(Direction.West, FinaleCircle.Radius);
 
         var FinaleHorizontalSquare = Maker.FinaleSquare.Adjacent(Direction.Northeast, FinaleCircle.Radius);
         var FinaleHorizontalTargetSquare = Maker.FinaleSquare.Adjacent(Direction.Southwest, FinaleCircle.Radius);
@@ -137,8 +137,8 @@ namespace Pathos
 
         // The two lists start at opposite corners and advance in opposite directions (south and
         // north), so they sit on opposite sides of the pit diagonal.
-        var FinaleHorizontalList = NewPathSquares(FinaleInvert ? FinaleRightSquare : FinaleLeftSquare, FinaleTopSquare, Direction.South).ToDistinctList();
-        var FinaleVerticalList = NewPathSquares(FinaleBottomSquare, FinaleInvert ? FinaleLeftSquare : FinaleRightSquare, Direction.North).ToDistinctList();
+        var FinaleHorizontalList = NewPathSquares(FinaleInvert ? FinaleLeftSquare : FinaleRightSquare, FinaleTopSquare, Direction.South).ToDistinctList();
+        var FinaleVerticalList = NewPathSquares(FinaleBottomSquare, FinaleInvert ? FinaleRightSquare : FinaleLeftSquare, Direction.North).ToDistinctList();
 
         // MarbleHit swaps the halves, so good characters always land on the same kind of floor,
         // whichever half is marble.
@@ -251,8 +251,8 @@ namespace Pathos
             Prisoner = Codex.Kinds.troll,
             MiddleAction = (S) =>
             {
-              var S_Asset = Generator.NewSpecificAsset(S, Codex.Items.sack);
-              Generator.PlaceAsset(S, S_Asset);
+              var SackAsset = Generator.NewSpecificAsset(S, Codex.Items.sack);
+              Generator.PlaceAsset(S, SackAsset);
 
               var NewProudfoot = Generator.NewCharacter(S, Codex.Entities.proudfoot);
 
@@ -262,14 +262,14 @@ namespace Pathos
                 if (Asset.Container != null)
                   Generator.PlaceAsset(S, Asset);
                 else
-                  S_Asset.Container.Stash.Add(Asset);
+                  SackAsset.Container.Stash.Add(Asset);
               }
 
               // The sack always ends up with at least one item besides the corpse.
-              if (S_Asset.Container.Stash.Count == 0)
-                S_Asset.Container.Stash.Add(Generator.NewSpecificAsset(S, Codex.Items.ring_of_invisibility));
+              if (SackAsset.Container.Stash.Count == 0)
+                SackAsset.Container.Stash.Add(Generator.NewSpecificAsset(S, Codex.Items.ring_of_invisibility));
 
-              S_Asset.Container.Stash.Add(Generator.CorpseCharacter(NewProudfoot));
+              SackAsset.Container.Stash.Add(Generator.CorpseCharacter(NewProudfoot));
             }
           },
           new HengeVariant()
@@ -433,7 +433,7 @@ namespace Pathos
             Generator.PlaceFloor(MazeCenterSquare, Codex.Grounds.obsidian_floor);
           }
 
-          var HellInverMaze = HellInnerMaze.Reduce(5);
+          var HellCoreMaze = HellInnerMaze.Reduce(5);
 
           // magma balance tiles
           var NorthBalance = new Inv.Point(HellCenter.X, HellCentreSafeStep);
@@ -495,7 +495,7 @@ namespace Pathos
 
           {
             // Magma prison
-            foreach (var ReserveSquare in HellMap.GetCircleInnerSquares(HellInverMaze).Where(S => S.Floor == null))
+            foreach (var ReserveSquare in HellMap.GetCircleInnerSquares(HellCoreMaze).Where(S => S.Floor == null))
             {
               ReserveSquare.SetLit(true);
               Generator.PlaceFloor(ReserveSquare, Codex.Grounds.lava);
@@ -633,7 +633,7 @@ namespace Pathos
 
             // Each zone in the maze bands gets traps and loot once. The prison core is excluded,
             // and so are squares with spills (the blaze ring).
-            foreach (var HellTrapZone in HellMap.GetCircleInnerSquares(HellCenterMazeMid).Except(HellMap.GetCircleInnerSquares(HellInverMaze)).Where(S => S.Floor != null && S.Wall == null && S.Spill == null).Select(S => S.Zone).Distinct())
+            foreach (var HellTrapZone in HellMap.GetCircleInnerSquares(HellCenterMazeMid).Except(HellMap.GetCircleInnerSquares(HellCoreMaze)).Where(S => S.Floor != null && S.Wall == null && S.Spill == null).Select(S => S.Zone).Distinct())
             {
               var HellTrapSquares = HellTrapZone.Squares.Where(Generator.CanPlaceTrap).ToDistinctList();
 

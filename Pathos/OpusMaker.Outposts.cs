@@ -53,26 +53,26 @@ namespace Pathos
 
                 // fortification boundary.
                 var FortRegion = new Region(FortCenterX - FortSize - 1, FortCenterY - FortSize - 1, FortCenterX + FortSize + 1, FortCenterY + FortSize + 1);
-                var FortCircleZone = new Circle(FortCenterX, FortCenterY, FortSize);
+                var FortInnerCircle = new Circle(FortCenterX, FortCenterY, FortSize);
 
-                var VerticalGateSquare = OverlandMap[FortCenterX, FortCenterY];
+                var FortCentreSquare = OverlandMap[FortCenterX, FortCenterY];
 
                 // One random square at distance FortSize + 1 from the centre becomes the locked
                 // gate. The wall-ring loop below skips that square.
-                var VerticalGateNeighbourCircle = RandomSupport.GetRandomOrNull(VerticalGateSquare.GetNeighbourSquares(FortSize + 1));
+                var GateSquare = RandomSupport.GetRandomOrNull(FortCentreSquare.GetNeighbourSquares(FortSize + 1));
 
-                foreach (var Square in OverlandMap.GetCircleInnerSquares(FortCircleZone))
+                foreach (var Square in OverlandMap.GetCircleInnerSquares(FortInnerCircle))
                 {
                     Square.SetLit(true);
                     Generator.PlaceFloor(Square, OutpostVariant.Ground);
                 }
 
-                Generator.PlaceFloor(VerticalGateNeighbourCircle, OutpostVariant.Ground);
-                Generator.PlaceLockedVerticalDoor(VerticalGateNeighbourCircle, OutpostVariant.Gate, OutpostVariant.Barrier, false, false, null, null);
+                Generator.PlaceFloor(GateSquare, OutpostVariant.Ground);
+                Generator.PlaceLockedVerticalDoor(GateSquare, OutpostVariant.Gate, OutpostVariant.Barrier, false, false, null, null);
 
-                foreach (var Square in OverlandMap.GetCircleOuterSquares(FortCircleZone))
+                foreach (var Square in OverlandMap.GetCircleOuterSquares(FortInnerCircle))
                 {
-                    if (Square != VerticalGateNeighbourCircle)
+                    if (Square != GateSquare)
                     {
                         if (Square.Floor != null)
                             Generator.RemoveFloor(Square);
@@ -100,7 +100,7 @@ namespace Pathos
 
                     // The drawbridge is placed on a moat square orthogonally beside the gate. If
                     // none exists, the gate opens straight onto water or dirt.
-                    var DrawbridgeSquare = RandomSupport.GetRandomOrNull(VerticalGateNeighbourCircle.GetCompassSquares(1).Where(S => S.Floor?.Ground == OutpostVariant.Moat));
+                    var DrawbridgeSquare = RandomSupport.GetRandomOrNull(GateSquare.GetCompassSquares(1).Where(S => S.Floor?.Ground == OutpostVariant.Moat));
                     if (DrawbridgeSquare != null)
                         Generator.PlaceBridge(DrawbridgeSquare, OutpostVariant.Drawbridge, BridgeOrientation.Auto);
 
@@ -162,7 +162,7 @@ namespace Pathos
 
                 // The square one step inside the gate, toward the centre, is opened so the gate
                 // always leads onto floor.
-                var EnterSquare = VerticalGateNeighbourCircle.Adjacent(VerticalGateNeighbourCircle.AsDirection(VerticalGateSquare), 1);
+                var EnterSquare = GateSquare.Adjacent(GateSquare.AsDirection(FortCentreSquare), 1);
                 if (EnterSquare.Wall != null)
                 {
                     Generator.RemoveWall(EnterSquare);

@@ -65,20 +65,20 @@ X..X.X.X..X
 
                 // Half sizes centre the grid; a width of 7 gives an offset of 3, so columns run
                 // from centre minus 3 to centre plus 3.
-                var PrintRadius = PrintGrid.Width / 2;
-                var PrintHeight = PrintGrid.Height / 2;
+                var PrintHalfWidth = PrintGrid.Width / 2;
+                var PrintHalfHeight = PrintGrid.Height / 2;
                 // The print is placed only when both half sizes fit inside the clearing radius;
                 // otherwise nothing is stamped.
-                if (PrintRadius <= PrintClearing.Circle.Radius && PrintHeight <= PrintClearing.Circle.Radius)
+                if (PrintHalfWidth <= PrintClearing.Circle.Radius && PrintHalfHeight <= PrintClearing.Circle.Radius)
                 {
                     // Each row starts at the top edge relative to the centre and steps down one
                     // square at a time.
-                    var GridY = PrintCentral.Y - PrintHeight;
+                    var GridY = PrintCentral.Y - PrintHalfHeight;
                     for (var Y = 0; Y < PrintGrid.Height; Y++)
                     {
                         // The column start resets on every row so each row lines up under the
                         // previous one.
-                        var GridX = PrintCentral.X - PrintRadius;
+                        var GridX = PrintCentral.X - PrintHalfWidth;
                         for (var X = 0; X < PrintGrid.Width; X++)
                         {
                             var PrintSquare = OverlandMap[GridX, GridY];

@@ -53,22 +53,22 @@ namespace Pathos
                 }
 
                 // Working copy of unpaired clearings, so each clearing is paired at most once.
-                var ClearingMap = Section.Clearings.ToDistinctList();
+                var UnpairedClearings = Section.Clearings.ToDistinctList();
 
                 foreach (var Clearing in Section.Clearings)
                 {
                     // Removing the current clearing first stops it from being chosen as its own
                     // nearest partner.
-                    ClearingMap.Remove(Clearing);
+                    UnpairedClearings.Remove(Clearing);
 
-                    var OtherClearing = ClearingMap.OrderBy(C => C.Circle.Origin.ManhattanDistance(Clearing.Circle.Origin)).FirstOrDefault();
+                    var OtherClearing = UnpairedClearings.OrderBy(C => C.Circle.Origin.ManhattanDistance(Clearing.Circle.Origin)).FirstOrDefault();
                     // Null when the current clearing was already paired or is the last one left
                     // over, so an odd clearing gets no link of its own.
                     if (OtherClearing != null)
                     {
                         // The partner is removed too, so it is skipped as a candidate for later
                         // clearings; with four clearings this gives two links, not four.
-                        ClearingMap.Remove(OtherClearing);
+                        UnpairedClearings.Remove(OtherClearing);
 
                         var StartSquare = OverlandMap[Clearing.Circle.X, Clearing.Circle.Y];
                         var EndSquare = OverlandMap[OtherClearing.Circle.X, OtherClearing.Circle.Y];

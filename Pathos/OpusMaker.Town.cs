@@ -32,9 +32,9 @@ namespace Pathos
 
                 // Reduce(1) leaves the one-square rim for the frame doors and boundary walls. Only
                 // empty squares are floored, so nothing placed earlier is overwritten.
-                foreach (var ThemSquare in SewerMap.GetSquares(ThemeBuilding.Region.Reduce(1))
+                foreach (var ThemeSquare in SewerMap.GetSquares(ThemeBuilding.Region.Reduce(1))
                     .Where(S => S.Floor == null))
-                    Generator.PlaceFloor(ThemSquare, SewerGround);
+                    Generator.PlaceFloor(ThemeSquare, SewerGround);
 
                 Square LastSquare = null;
                 // The midpoints are walked in list order, each joined to the one before, so every
@@ -128,28 +128,28 @@ namespace Pathos
                     }
                 }.Where(L => L.Primary.Difficulty >= Section.MinimumDifficulty && L.Primary.Difficulty <= Section.MaximumDifficulty).LastOrDefaultByOrder(L => L.Primary.Difficulty);
 
-                var ThemSquare2 = SewerMap[ThemeBuilding.Region.Midpoint()];
+                var ThemeCentreSquare = SewerMap[ThemeBuilding.Region.Midpoint()];
                 if (SecureCharacter != null)
                 {
                     // The prisoner is caged in the chamber centre. Orthogonal neighbours become
                     // permanent bars and diagonal ones become solid walls.
                     ThemeZone.SetAccessRestricted(true);
-                    Generator.PlaceCharacter(ThemSquare2, SecureCharacter);
-                    foreach (var G in ThemSquare2.GetAdjacentSquares(1))
+                    Generator.PlaceCharacter(ThemeCentreSquare, SecureCharacter);
+                    foreach (var CageSquare in ThemeCentreSquare.GetAdjacentSquares(1))
                     {
-                        if (G.X == ThemSquare2.X || G.Y == ThemSquare2.Y)
-                            Generator.PlacePermanentWall(G, SewerGrill, WallSegment.Whole);
+                        if (CageSquare.X == ThemeCentreSquare.X || CageSquare.Y == ThemeCentreSquare.Y)
+                            Generator.PlacePermanentWall(CageSquare, SewerGrill, WallSegment.Whole);
                         else
                         {
-                            Generator.RemoveFloor(G);
-                            Generator.PlacePermanentWall(G, SewerBarrier, WallSegment.Whole);
+                            Generator.RemoveFloor(CageSquare);
+                            Generator.PlacePermanentWall(CageSquare, SewerBarrier, WallSegment.Whole);
                         }
                     }
                     // One neighbour square of the cage is cleared and given a locked iron door set
                     // in bars.
-                    var NecrodSquare = ThemSquare2.GetNeighbourSquares(1).GetRandomOrNull();
-                    Generator.RemoveWall(NecrodSquare);
-                    Generator.PlaceLockedVerticalDoor(NecrodSquare, Codex.Gates.iron_door, SewerGrill, false, true);
+                    var CageDoorSquare = ThemeCentreSquare.GetNeighbourSquares(1).GetRandomOrNull();
+                    Generator.RemoveWall(CageDoorSquare);
+                    Generator.PlaceLockedVerticalDoor(CageDoorSquare, Codex.Gates.iron_door, SewerGrill, false, true);
                 }
                 else
                 {
@@ -160,15 +160,15 @@ namespace Pathos
                         RandomBoss = null;
 
                         var KingOfRats = Codex.Entities.rat_king;
-                        Generator.PlaceFixture(ThemSquare2, Codex.Features.throne);
-                        Generator.PlaceCharacter(ThemSquare2, KingOfRats);
+                        Generator.PlaceFixture(ThemeCentreSquare, Codex.Features.throne);
+                        Generator.PlaceCharacter(ThemeCentreSquare, KingOfRats);
 
                         // Promotes by the gap to the section maximum. For example, a maximum of 12
                         // against a king difficulty of 9 gives 3 ranks. A gap of zero or less
                         // means no promotion.
                         var PromoteRank = Section.MaximumDifficulty - KingOfRats.Difficulty;
                         if (PromoteRank > 0)
-                            Generator.PromoteCharacter(ThemSquare2.Character, PromoteRank);
+                            Generator.PromoteCharacter(ThemeCentreSquare.Character, PromoteRank);
 
                         // Every placeable interior square gets a sewer rat, and each rat has a 1
                         // in 5 chance of cheese.
@@ -191,7 +191,7 @@ namespace Pathos
                 // sends the boss to a free square found within 10.
                 if (RandomBoss != null)
                 {
-                    var BossSquare = ThemSquare2.IsOccupied() ? Generator.ExpandingFindSquare(ThemSquare2, 10) : ThemSquare2;
+                    var BossSquare = ThemeCentreSquare.IsOccupied() ? Generator.ExpandingFindSquare(ThemeCentreSquare, 10) : ThemeCentreSquare;
 
                     Generator.PlaceCharacter(BossSquare, RandomBoss.Primary);
                     if (BossSquare.Character != null)
@@ -206,39 +206,39 @@ namespace Pathos
                     // member with no free square within 10 of the centre is skipped.
                     foreach (var Index in NumberHelper.NumberSeries(RandomSupport.NextNumber(3, 4)))
                     {
-                        var RatManSquare = Generator.ExpandingFindSquare(ThemSquare2, 10);
-                        if (RatManSquare != null)
+                        var SecondarySquare = Generator.ExpandingFindSquare(ThemeCentreSquare, 10);
+                        if (SecondarySquare != null)
                         {
-                            Generator.PlaceCharacter(RatManSquare, RandomBoss.Secondary);
-                            if (RatManSquare.Character != null)
-                                Generator.GainRandomAsset(RatManSquare.Character);
+                            Generator.PlaceCharacter(SecondarySquare, RandomBoss.Secondary);
+                            if (SecondarySquare.Character != null)
+                                Generator.GainRandomAsset(SecondarySquare.Character);
                         }
                     }
 
                     foreach (var Index in NumberHelper.NumberSeries(RandomSupport.NextNumber(5, 7)))
                     {
-                        var RatSquare2 = Generator.ExpandingFindSquare(ThemSquare2, 10);
-                        if (RatSquare2 != null)
-                            Generator.PlaceCharacter(RatSquare2, RandomBoss.Ordinary);
+                        var OrdinarySquare = Generator.ExpandingFindSquare(ThemeCentreSquare, 10);
+                        if (OrdinarySquare != null)
+                            Generator.PlaceCharacter(OrdinarySquare, RandomBoss.Ordinary);
                     }
                 }
 
                 // Ladder site: a midpoint of a non-theme building where both the town and sewer
                 // squares accept a portal. Failing that, any interior square of those buildings.
                 // Failing both, there is no ladder.
-                var WallSquare = BuildingList.Where(B => B != ThemeBuilding).Select(B => TownMap[B.Region.Midpoint()])
+                var LadderSquare = BuildingList.Where(B => B != ThemeBuilding).Select(B => TownMap[B.Region.Midpoint()])
                     .Where(S => Generator.CanPlacePortal(S) && Generator.CanPlacePortal(SewerMap[S.Point])).GetRandomOrNull()
                     ?? BuildingList.Where(B => B != ThemeBuilding).SelectMany(B => TownMap.GetSquares(B.Region.Reduce(1))
                     .Where(S => Generator.CanPlacePortal(S) && Generator.CanPlacePortal(SewerMap[S.Point]))).GetRandomOrNull();
 
-                if (WallSquare != null)
+                if (LadderSquare != null)
                 {
-                    var MatchingSquare = SewerMap[WallSquare.Point];
+                    var MatchingSquare = SewerMap[LadderSquare.Point];
 
                     // Both maps share coordinates, so the two passages sit at the same point and
                     // lead to each other.
-                    Generator.PlacePassage(WallSquare, Codex.Portals.wooden_ladder_down, MatchingSquare);
-                    Generator.PlacePassage(MatchingSquare, Codex.Portals.wooden_ladder_up, WallSquare);
+                    Generator.PlacePassage(LadderSquare, Codex.Portals.wooden_ladder_down, MatchingSquare);
+                    Generator.PlacePassage(MatchingSquare, Codex.Portals.wooden_ladder_up, LadderSquare);
                 }
 
                 foreach (var SewerSquare in SewerMap.GetSquares(SewerRegion))
@@ -377,7 +377,7 @@ namespace Pathos
             {
                 var VendorMap = Maker.OverlandMap;
 
-                var IsCowLand = RandomSupport.Hit(Chance.OneIn3);
+                var IsShrine = RandomSupport.Hit(Chance.OneIn3);
 
                 var CenterX = VendorClearing.Circle.X;
                 var CenterY = VendorClearing.Circle.Y;
@@ -387,8 +387,8 @@ namespace Pathos
                 var CenterSquare = VendorMap[CenterX, CenterY];
                 var CenterCircle = new Circle(CenterX, CenterY, CenterRadius);
 
-                var BoundaryBarrier = IsCowLand ? Codex.Barriers.tree : Codex.Barriers.wooden_wall;
-                var BoundaryGround = IsCowLand ? Codex.Grounds.grass : Codex.Grounds.wooden_floor;
+                var BoundaryBarrier = IsShrine ? Codex.Barriers.tree : Codex.Barriers.wooden_wall;
+                var BoundaryGround = IsShrine ? Codex.Grounds.grass : Codex.Grounds.wooden_floor;
 
                 var BuildingZone = VendorMap.AddZone();
 
@@ -424,7 +424,7 @@ namespace Pathos
                 {
                     var VendorTrigger = BuildingZone.InsertTrigger();
 
-                    if (IsCowLand)
+                    if (IsShrine)
                     {
                         var Shrine = Maker.NextRandomShrine();
 

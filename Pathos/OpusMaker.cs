@@ -91,13 +91,13 @@ namespace Pathos
                 // The origin is built inside the section's smallest clearing; the outer circle
                 // bounds the grass zone above and the circle reduced by one bounds the cave below.
                 OpusClearing Clearing = Section.SmallestClearing;
-                var ChampionCircle = Clearing.Circle;
+                var ClearingCircle = Clearing.Circle;
                 var CentreCircle = Clearing.Circle.Reduce(1);
 
                 // The underground arrival uses the clearing centre while the overland ladder uses
                 // the reduced circle's centre; the passages placed later link these two squares to
                 // each other.
-                var UndergroundSquare = UndergroundMap[ChampionCircle.X, ChampionCircle.Y];
+                var UndergroundSquare = UndergroundMap[ClearingCircle.X, ClearingCircle.Y];
                 UndergroundMap.Level.SetTransitions(UndergroundSquare, null);
 
                 var OverlandSquare = OverlandMap[CentreCircle.X, CentreCircle.Y];
@@ -108,7 +108,7 @@ namespace Pathos
                 // Inner and outer squares are unioned so the rim of the circle is also
                 // spawn-restricted and lit; only squares that already have a floor are turned to
                 // grass.
-                foreach (var Square in OverlandMap.GetCircleInnerSquares(ChampionCircle).Union(OverlandMap.GetCircleOuterSquares(ChampionCircle)))
+                foreach (var Square in OverlandMap.GetCircleInnerSquares(ClearingCircle).Union(OverlandMap.GetCircleOuterSquares(ClearingCircle)))
                 {
                     if (Square.Floor != null)
                     {

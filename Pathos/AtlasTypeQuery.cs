@@ -114,7 +114,7 @@ namespace Pathos
 
                 var CurrentOrdinal = 0;
                 Inv.TableRow CurrentRow = null;
-                foreach (var AtlaType in Shell.AtlasTypeList)
+                foreach (var AtlasType in Shell.AtlasTypeList)
                 {
                     // Cells fill left to right in two columns; with five atlases, ordinals 0, 2
                     // and 4 start rows, giving three rows with the last one half filled.
@@ -122,7 +122,7 @@ namespace Pathos
                     if (ColumnIndex == 0)
                         CurrentRow = this.Base.AddStarRow(1);
 
-                    var Cell = this.AddAtlasTypeCell(AtlaType, ColumnIndex == 0 ? PrimaryColumn : SecondaryColumn, CurrentRow);
+                    this.AddAtlasTypeCell(AtlasType, ColumnIndex == 0 ? PrimaryColumn : SecondaryColumn, CurrentRow);
 
                     CurrentOrdinal++;
                 }
@@ -140,11 +140,11 @@ namespace Pathos
                     Button.GraphicBackground.In(this.Shell.GetBackgroundColour());
             }
 
-            private AtlasTypeButton AddAtlasTypeCell(AtlasType AtlaType, Inv.TableColumn Column, Inv.TableRow Row)
+            private AtlasTypeButton AddAtlasTypeCell(AtlasType AtlasType, Inv.TableColumn Column, Inv.TableRow Row)
             {
-                var Result = new AtlasTypeButton(this.Shell, this.Surface, AtlaType);
-                Result.IsSelected = AtlaType == this.SelectedAtlasType;
-                Result.IsEnabled = this.Shell.AtlasTypeList.Contains(AtlaType);
+                var Result = new AtlasTypeButton(this.Shell, this.Surface, AtlasType);
+                Result.IsSelected = AtlasType == this.SelectedAtlasType;
+                Result.IsEnabled = this.Shell.AtlasTypeList.Contains(AtlasType);
                 Result.SelectEvent += () =>
                 {
                     // The first tap on an unselected tile only highlights it; a second tap on the
@@ -158,7 +158,7 @@ namespace Pathos
                         foreach (var Button in this.ButtonList)
                             Button.IsSelected = Result == Button;
 
-                        this.SelectedAtlasType = AtlaType;
+                        this.SelectedAtlasType = AtlasType;
                     }
                 };
 

@@ -1381,8 +1381,7 @@ namespace Pathos
     private void Untrap(Character Character, UntrapCommand Command)
     {
       Square UntrapSquare = Command.Square;
-      var Descriptor = UntrapSquare.Trap ?? UntrapSquare.Door?.Trap;
-      Trap Trap = Descriptor;
+      Trap Trap = UntrapSquare.Trap ?? UntrapSquare.Door?.Trap;
       Device Device = Trap?.Device;
 
       Direction UntrapDirection = Character.Square .AsDirection(UntrapSquare);
@@ -2371,8 +2370,7 @@ namespace Pathos
       }
       else
       {
-        var Interaction = Command.Operation;
-        switch (Interaction)
+        switch (Command.Operation)
         {
           case AssetOperation.Lock:
           case AssetOperation.Unlock:

@@ -729,15 +729,13 @@ namespace Pathos
 
             // A price never falls below one coin per unit.
             if (PriceUnitGold <= Gold.Zero)
-                PriceUnitGold = Gold.FromCoins(1);
+                PriceUnitGold = Gold.One;
 
             // A partial quantity is used only when it lies strictly between 0 and the full stack.
             // Otherwise the whole stack is priced.
             var Count = PartialQuantity > 0 && PartialQuantity < Asset.Quantity ? PartialQuantity : Asset.Quantity;
 
-            var PriceGold = PriceUnitGold * Count;
-
-            return PriceGold;
+            return PriceUnitGold * Count;
         }
     }
 }

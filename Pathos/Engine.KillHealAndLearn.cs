@@ -792,8 +792,6 @@ namespace Pathos
     }
     internal void GainSkill(Character Character, bool RandomPoints, Skill[] SkillArray)
     {
-      var CapableCharacter = Character;
-
       var TryRandomSkillList = new Func<IEnumerable<Skill>, Skill>(M =>
       {
         Skill Result = null;
@@ -803,7 +801,7 @@ namespace Pathos
         while (Result == null && TryFindSkillList.Count > 0)
         {
           var TryFindSkill = RandomSupport.GetRandomOrNull(TryFindSkillList);
-          if (TryFindSkill.CanBeSelected() && CapableCharacter.CanUseSkill(TryFindSkill))
+          if (TryFindSkill.CanBeSelected() && Character.CanUseSkill(TryFindSkill))
             Result = TryFindSkill;
           else
             TryFindSkillList.Remove(TryFindSkill);

@@ -29,7 +29,7 @@ namespace Pathos
         }
 
         public static readonly Entropy Zero = new Entropy(0L);
-        public static readonly Entropy Limit = new Entropy(1000L);
+        public static readonly Entropy Limit = new Entropy(MaxValue);
 
         public static Entropy FromUnits(long Units) => new Entropy(Units);
         
@@ -103,7 +103,7 @@ namespace Pathos
         /// <summary>
         /// Shown as a whole percentage of Limit, so 250 units displays as "25%" in percent format.
         /// </summary>
-        public override string ToString() => ((float)this.Units / (float)Entropy.Limit.Units).ToString("P0");
+        public override string ToString() => ((float)this.Units / Entropy.Limit.Units).ToString("P0");
 
         int IComparable.CompareTo(object obj) => Units.CompareTo(((Entropy)obj).Units);
     }

@@ -1498,9 +1498,7 @@ namespace Pathos
         {
             Inv.Assert.CheckNotNull(Square, nameof(Square));
 
-            var Character = CreateCharacter(Square, Entity);
-
-            return Character;
+            return CreateCharacter(Square, Entity);
         }
 
         public void PlaceZoo(IReadOnlyList<Square> SquareList, Zoo Zoo, int MinimumDifficulty, int MaximumDifficulty)
@@ -1647,8 +1645,6 @@ namespace Pathos
             {
                 if (!ExtinctEntitySet.Contains(HordeCavalry.RiderEntity) && !ExtinctEntitySet.Contains(HordeCavalry.SteedEntity))
                 {
-                    // Quoted as the existing comment; the extra rider applies only when there is
-                    // exactly one cavalry group.
                     var CavalryCount = RandomSupport.Roll(HordeCavalry.NumberDice) + (HordeCavalries.Length == 1 ? 1 : 0); // one extra rider when there is only one cavalry squad.
                     for (var MinionIndex = 0; MinionIndex < CavalryCount; MinionIndex++)
                     {

@@ -41,9 +41,9 @@ namespace Pathos
             return new Gold(Gold.Coins + Add.Coins);
         }
 
-        public static Gold operator -(Gold Gold, Gold Add)
+        public static Gold operator -(Gold Gold, Gold Subtract)
         {
-            return new Gold(Gold.Coins - Add.Coins);
+            return new Gold(Gold.Coins - Subtract.Coins);
         }
 
         public static bool operator <(Gold A, Gold B)

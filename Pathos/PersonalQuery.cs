@@ -227,8 +227,7 @@ namespace Pathos
             this.QuickIconArray = new QuickIcon[8];
             foreach (var Index in Inv.Support.NumberHelper.NumberSeries(this.QuickIconArray.Length))
             {
-                var Image = new QuickIcon(Stage, Surface, (QuickOrientation)(Index + 1));
-                this.QuickIconArray[Index] = Image;
+                this.QuickIconArray[Index] = new QuickIcon(Stage, Surface, (QuickOrientation)(Index + 1));
             }
         }
 

@@ -5,7 +5,7 @@ namespace Pathos
     /// </summary>
     public sealed class Profile
     {
-        public float JournalDelay { get; set; } = 0F; // the shell's Game.DefaultJournalValue: the default message delay
+        public float JournalDelay { get; set; } = Game.DefaultJournalValue; // the default message delay
         /// <summary>
         /// Size of a board square in points; 0 means automatic (Shell.DefaultZoom).
         /// </summary>

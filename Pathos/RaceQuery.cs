@@ -87,7 +87,7 @@ namespace Pathos
             var Edge = Math.Min(Shell.Window.Width, Shell.Window.Height);
             // Width is at least the smaller of 1080 and the short window edge, and grows to the
             // window width minus both edge widths.
-            RenderWidth = Math.Max(Math.Min(1080, Edge), (int)(Shell.Window.Width - Shell.EdgeWidth * 2));
+            RenderWidth = Math.Max(Math.Min(1080, Edge), Shell.Window.Width - Shell.EdgeWidth * 2);
             RenderHeight = Math.Min(1080, Edge);
             RenderPanel.Size.Set(RenderWidth, RenderHeight);
         }

@@ -251,7 +251,7 @@ namespace Pathos
             }
         }
 
-        public IEnumerable<Asset> GetAssets() => (IEnumerable<Asset>)Stash?.GetAssets() ?? Array.Empty<Asset>();
+        public IEnumerable<Asset> GetAssets() => Stash?.GetAssets() ?? Array.Empty<Asset>();
         public bool HasAssets() => Stash != null && Stash.Count > 0;
         public bool HasAsset(Asset Asset) => Stash != null && Stash.Contains(Asset);
         /// <summary>

@@ -663,11 +663,7 @@ namespace Pathos
 
     internal static MethodInfo GetMethod(Type Type)
     {
-      var Result = TypeGetNameDictionary.GetValueOrDefault(Type);
-      if (Result == null)
-        return null;
-      else
-        return Result;
+      return TypeGetNameDictionary.GetValueOrDefault(Type);
     }
 
     public const string Escape = "//";

@@ -10,7 +10,7 @@ namespace Pathos
   {
     private readonly Engine Engine;
 
-    public Journal()
+    private Journal()
     {
     }
     /// <summary>
